@@ -1,0 +1,347 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Threading.Tasks;
+using ZENVIVIO.RetailPDA.Services.DataLayer;
+using ZENVIVIO.RetailPDA.Models;
+using ZENVIVIO.RetailPDA.Controls;
+using Microsoft.AppCenter.Analytics;
+using System.Collections;
+using Xamarin.Forms;
+using System.Net.Sockets;
+
+namespace ZENVIVIO.RetailPDA.Services.DataLayer
+{
+    public class DataLayer_WinRetail : IDataLayer
+    {
+        private NetworkStream ApplicationStream; 
+
+        public string ServerIP;
+        public int ServerPort;
+
+        public DataLayer_WinRetail()
+        {
+            //use socketlite to communitcate
+            WRCommunication.ServerIP = "10.10.190.70";
+            WRCommunication.ServerPort = 6767;
+            
+            WRCommunication.bytesToSend = new byte[256];
+            
+            WRCommunication.buffer = new byte[WRCommunication.iBufferLength];
+            WRCommunication.retryProvider = new RetryWithExponentialBackoff(20, 1000, 5000);
+        }
+        public async Task<List<IControlPrivileges>> GetUserPrivileges(string userName)
+        {
+            ArrayList alParameterNames = new ArrayList();
+            alParameterNames.Add("SiteID");
+            alParameterNames.Add("UserName");
+            ArrayList alParameterValues = new ArrayList();
+            alParameterValues.Add("DEFST");
+            alParameterValues.Add(userName);
+
+            List<IControlPrivileges> controlPrivileges = new List<IControlPrivileges>();
+            await Task.Delay(1);
+
+            DataSet dataSet;
+            try
+            {
+                dataSet = await WRCommunication.ExecuteStoredProcedure("PDAUSRPRV", alParameterNames, alParameterValues);
+                if (dataSet == null)
+                    return controlPrivileges;
+            }
+            catch (Exception)
+            {
+                return controlPrivileges;
+            }
+            if (dataSet.Tables.Count > 0 && dataSet.Tables[0].Rows.Count > 0)
+            {
+                foreach (DataRow row in dataSet.Tables[0].Rows)
+                {
+                    string siteID = row["SiteID"].ToString().Trim();
+                    string user = row["UserName"].ToString().Trim();
+                    string optionName = row["OptionName"].ToString().Trim();
+                    string menuOptionID = row["MenuOptionID"].ToString().Trim();
+                    string controlName = row["ControlName"].ToString().Trim();
+                    bool isVisible = Convert.ToBoolean(row["IsVisible"]);
+                    bool isEnabled = Convert.ToBoolean(row["IsEnabled"]);
+
+                    IControlPrivileges controlPrivilege = new ControlPrivileges(siteID, user, optionName, menuOptionID, controlName, isVisible, isEnabled);
+                    controlPrivileges.Add(controlPrivilege);
+                }
+                return controlPrivileges;
+            }
+            return controlPrivileges;
+        }
+
+        public async Task<List<IMenuOptions>> GetMenuOptions(string userName)
+        {
+            List<IMenuOptions> menuOptionList = new List<IMenuOptions>();
+
+            ArrayList alParameterNames = new ArrayList();
+            alParameterNames.Add("UserName");
+            alParameterNames.Add("Package");
+            alParameterNames.Add("MenuID");
+            ArrayList alParameterValues = new ArrayList();
+            alParameterValues.Add(userName);
+            alParameterValues.Add("WINPDA");
+            alParameterValues.Add("cmdPricing");
+
+            DataSet dataSet;
+            try
+            {
+                dataSet = await WRCommunication.ExecuteStoredProcedure("USERACCESS", alParameterNames, alParameterValues);
+                if (dataSet == null)
+                    return menuOptionList;
+            }
+            catch (Exception)
+            {
+                return menuOptionList;
+            }
+            
+            if (dataSet.Tables.Count > 0 && dataSet.Tables[0].Rows.Count > 0)
+            {
+                foreach (DataRow row in dataSet.Tables[0].Rows)
+                {
+                    string menuID = "cmdPricing";
+                    string optionID = row["OptionID"].ToString().Trim();
+                    string caption = row["Caption"].ToString().Trim();
+
+                    IMenuOptions menuOptions = new MenuOptions(menuID, optionID, caption);
+                    menuOptionList.Add(menuOptions);
+                }
+                return menuOptionList;
+            }
+            return menuOptionList;
+        }
+        public async Task<string> GetStringSystemSettingID(string strSystemSettingID, string settingDefault)
+        {
+            ArrayList alParameterNames = new ArrayList();
+            alParameterNames.Add("SystemSettingID");
+            ArrayList alParameterValues = new ArrayList();
+            alParameterValues.Add(strSystemSettingID);
+
+            DataSet dsSetting;
+            try
+            {
+                dsSetting = await WRCommunication.ExecuteStoredProcedure("SYSETADGET", alParameterNames, alParameterValues);
+                if (dsSetting == null)
+                return settingDefault;
+            }
+            catch (Exception)
+            {
+                return settingDefault;
+            }
+            alParameterNames.Clear();
+            alParameterValues.Clear();
+
+            if (dsSetting.Tables.Count > 0 && dsSetting.Tables[0].Rows.Count > 0)
+                return dsSetting.Tables[0].Rows[0][0].ToString().Trim();
+            else
+                return settingDefault;
+        }
+
+        public async Task<string> GetWholesalerAddInfo(string strFlagID, string strSupplierID, string strCategoryID, string strDefault)
+        {
+            ArrayList alParameterNames = new ArrayList { "FlagID", "SupplierID", "CategoryID" };
+            ArrayList alParameterValues = new ArrayList { strFlagID, strSupplierID, strCategoryID };
+
+            DataSet dsSetting;
+            try
+            {
+                dsSetting = await WRCommunication.ExecuteStoredProcedure("WHADDGET", alParameterNames, alParameterValues);
+                if (dsSetting == null)
+                    return strDefault;
+            }
+            catch (Exception)
+            {
+                return strDefault;
+            }
+            alParameterNames.Clear();
+            alParameterValues.Clear();
+
+            if (dsSetting.Tables.Count > 0 && dsSetting.Tables[0].Rows.Count > 0)
+                return dsSetting.Tables[0].Rows[0]["Value"].ToString().Trim();
+            else
+                return strDefault;
+        }
+
+        public async Task<IPriceCheck> GetPluDetails(string strScanCode)
+        {
+            string Barcode = strScanCode.PadLeft(13, '0');
+
+            ArrayList alParameterNames = new ArrayList();
+            alParameterNames.Add("SiteID");
+            alParameterNames.Add("SupplierID");
+            alParameterNames.Add("PLUID");
+            ArrayList alParameterValues = new ArrayList();
+            alParameterValues.Add("DEFST");
+            alParameterValues.Add("DEFAULTSUPPLIER");
+            alParameterValues.Add(Barcode);
+
+            DataSet dsPriceCheck;
+            try
+            {
+                dsPriceCheck = await WRCommunication.ExecuteStoredProcedure("PDAPLUGET", alParameterNames, alParameterValues);
+                if (dsPriceCheck == null)
+                    return new PriceCheck(Barcode, "NO RESULT.", "", "", 0.0M, 0.0M, 0.0M, 0.0M, "DEFAULT", DateTime.Now, 0.0M, 0.0M, 0.0M, "", "");
+
+            }
+            catch (Exception ex)
+            {
+                return new PriceCheck(Barcode, ex.Message, "", "", 0.0M, 0.0M, 0.0M, 0.0M, "DEFAULT", DateTime.Now, 0.0M, 0.0M, 0.0M, "", "");
+            }
+            alParameterNames.Clear();
+            alParameterValues.Clear();
+
+            if (dsPriceCheck.Tables.Count > 0 && dsPriceCheck.Tables[0].Rows.Count > 0)
+            {
+                string LabelTypeID = dsPriceCheck.Tables[0].Rows[0]["LabelTypeID"].ToString();
+                string price = dsPriceCheck.Tables[0].Rows[0]["Price"].ToString();
+                string rrp = dsPriceCheck.Tables[0].Rows[0]["RRP"].ToString();
+
+                return new PriceCheck(
+                Barcode,
+                dsPriceCheck.Tables[0].Rows[0]["Description"].ToString(),
+                dsPriceCheck.Tables[0].Rows[0]["DepartmentDescription"].ToString(),
+                dsPriceCheck.Tables[0].Rows[0]["ItemDesc"].ToString(),
+                Convert.ToDecimal(dsPriceCheck.Tables[0].Rows[0]["Price"].ToString()),
+                Convert.ToDecimal(dsPriceCheck.Tables[0].Rows[0]["Cost"].ToString()),
+                Convert.ToDecimal(dsPriceCheck.Tables[0].Rows[0]["UnitsInStock"].ToString()),
+                Convert.ToDecimal(dsPriceCheck.Tables[0].Rows[0]["VATPercentage"].ToString()),
+                dsPriceCheck.Tables[0].Rows[0]["SupplierID"].ToString(),
+                dsPriceCheck.Tables[0].Rows[0]["LastSold"].ToString().Trim().Length > 0 ? Convert.ToDateTime(dsPriceCheck.Tables[0].Rows[0]["LastSold"]) : DateTime.Now,
+                Convert.ToDecimal(dsPriceCheck.Tables[0].Rows[0]["UnitsInOuter"].ToString()),
+                Convert.ToDecimal(dsPriceCheck.Tables[0].Rows[0]["RRP"].ToString()),
+                0.0M,
+                dsPriceCheck.Tables[0].Rows[0]["LabelTypeID"].ToString(),
+                dsPriceCheck.Tables[0].Rows[0]["PLOFCode"].ToString()
+                );
+            }
+            else
+                return new PriceCheck(Barcode, "NOT ON FILE!", "", "", 0.0M, 0.0M, 0.0M, 0.0M, "DEFAULT", DateTime.Now, 0.0M, 0.0M, 0.0M, "", "");
+        }
+
+        public async Task<ILabelPrintBO> PrintPLULabel(string strScanCode)
+        {
+            string Barcode = strScanCode.PadLeft(13, '0');
+
+            ArrayList alParameterNames = new ArrayList();
+            alParameterNames.Add("SiteID");
+            alParameterNames.Add("PDAID");
+            alParameterNames.Add("PLUID");
+            ArrayList alParameterValues = new ArrayList();
+            alParameterValues.Add("DEFST");
+            alParameterValues.Add(Application.Current.Properties["UnitID"]);
+            alParameterValues.Add(strScanCode);
+
+            DataSet dsPLULBL;
+            try
+            {
+                dsPLULBL = await WRCommunication.ExecuteStoredProcedure("PDAPLULBL", alParameterNames, alParameterValues);
+                if (dsPLULBL == null)
+                    return new LabelPrintBO("000000");
+            }
+            catch (Exception ex)
+            {
+                return new LabelPrintBO("000000");
+            }
+            alParameterNames.Clear();
+            alParameterValues.Clear();
+
+            if (dsPLULBL.Tables.Count > 0 && dsPLULBL.Tables[0].Rows.Count > 0)
+                return new LabelPrintBO(dsPLULBL.Tables[0].Rows[0]["PLUID"].ToString());
+            else
+                return new LabelPrintBO("000000");
+        }
+
+
+        public async Task<IUser> GetUser(string userName)
+        {
+            await Task.Delay(1);
+            // USERGET
+            ArrayList alParameterNames = new ArrayList();
+            alParameterNames.Add("UserName");
+            alParameterNames.Add("App");
+            ArrayList alParameterValues = new ArrayList();
+            alParameterValues.Add(userName.ToLower());
+            alParameterValues.Add("WinPDA");
+
+            DataSet dsPasswordDetails;
+            try
+            {
+                dsPasswordDetails = await WRCommunication.ExecuteStoredProcedure("USERGET", alParameterNames, alParameterValues);
+                if (dsPasswordDetails == null)
+                    return new User(userName, "NO RESULT.", "user", "one", true, true, "DEFST", "Def Store", false);
+            }
+            catch (Exception ex)
+            {
+                return new User(userName, ex.Message, "user", "one", true, true, "DEFST", "Def Store", false);
+            }
+
+            if (dsPasswordDetails.Tables.Count > 0 && dsPasswordDetails.Tables[0].Rows.Count > 0)
+            {
+                object firstname = dsPasswordDetails.Tables[0].Rows[0]["FirstName"];
+                object lastname = dsPasswordDetails.Tables[0].Rows[0]["LastName"];
+                object isSuperUser = dsPasswordDetails.Tables[0].Rows[0]["IsSuperUser"];
+                int passwordLength = dsPasswordDetails.Tables[0].Rows[0]["Password"].ToString().Length;
+                object isActive = dsPasswordDetails.Tables[0].Rows[0]["IsActive"];
+                object withBO = dsPasswordDetails.Tables[0].Rows[0]["WithBO"];
+                object siteID = dsPasswordDetails.Tables[0].Rows[0]["SiteID"];
+                object sitedescription = dsPasswordDetails.Tables[0].Rows[0]["SiteDescription"];
+
+                return new User(userName, dsPasswordDetails.Tables[0].Rows[0]["Password"].ToString(), "user", "one", true, true, "DEFST", "Def Store", false);
+            }
+            else
+                return new User("1", "1", "user", "one", true, true, "DEFST", "Def Store", false);
+        }
+
+        public async Task<bool> IsMultiSite()
+        {
+            bool bMulti = false;
+            DataSet dsPasswordDetails;
+
+            ArrayList alParameterNames = new ArrayList();
+            ArrayList alParameterValues = new ArrayList();
+
+            try
+            {
+                dsPasswordDetails = await WRCommunication.ExecuteStoredProcedure("PDASITEGET", alParameterNames, alParameterValues);
+                if (dsPasswordDetails == null)
+                    return false;
+            }
+            catch (Exception ex)
+            {
+                return false;
+            }
+
+            if (dsPasswordDetails.Tables.Count > 0 && dsPasswordDetails.Tables[0].Rows.Count > 0)
+            {
+                if (dsPasswordDetails.Tables[0].Rows.Count > 1)
+                {
+                    bMulti = true;
+                }
+                else
+                    bMulti = false;
+            }
+            return bMulti;
+        }
+
+        public async Task<bool> Connect()
+        {
+            try
+            {
+                await WRCommunication.EstablishConnection();
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+             return true;
+        }
+
+        public async Task<Tuple<string, string>> GetUnitIdAndName()
+        {            
+            return  await WRCommunication.GetUnitIDAndName();       
+        }       
+    }
+}

@@ -1,0 +1,60 @@
+using ZENVIVIO.RetailPDA.Services.DataLayer;
+using System.Data;
+using System.Collections.Generic;
+using System.IO;
+
+namespace ZENVIVIO.RetailPDA.Models
+{
+    class GlobalData
+    {
+        public static Stream ApplicationWriteStream;
+        public const int SERVER_PORT = 6767;
+        public static string USERID;
+        public static string USERNAME;
+        public static string APP_PATH = "DPATH";
+        public static bool ISMULTISITE = false;
+        public static string SITECODE = "";
+        public static string SITENAME = "";
+        public static string SITEDEFSUPPLIERID = "";
+        public static string SITEDEFLOCATIONID = "";
+        public static string SITEDEFBINLOCATIONID = "";
+        public static string MASTERSITECODE = "";
+        public static string SITECURRENCYCODE = "";
+        public static string SITEUNC = "";
+        public static string LABELPRINTERTYPE = "";
+        public static bool WiFiPrintEnabled = false;
+        public static bool WiFiPrint = false;
+        public static string APP_TITLE = "ZENVIVIO WinRetail Mobile";
+        public static bool ISSUPERUSER = false;
+        public static int OPTIONS_PER_PAGE = 4;
+        public static bool NEWSMODULE = false;
+        public static bool ISWAREHSSITE = false;
+        public static DataTable dtabCurrentOrderItems;
+        public static bool MULTISITEBRANCHHHT = false;
+        public static string NONPLUCODES;
+        public static string NONPLULENGTHS;
+        public static string DEVICETYPE;
+        public static string DEVICESERIALNO;
+        public static string DEVICEWINIMAGE;
+        public static DataTable dtabCurrentTransferItems;
+        public static string UNITNAME;
+        public static string WAREHOUSESITECODE;
+        public static string WAREHOUSESUPPLIERID;
+        public static string SHOPTYPE;
+        public static bool AUTOVERSIONUPDATE=false;
+        public static bool CHARBARCODE = false;
+        public static int WIFICOUNTDOWN = 0;
+        public static int MAXSTKTAKEOUTERS = 999;
+        public static int MAXSTKTAKEUNITS = 9999;
+        public static bool USECAGEMANIFEST = false;
+        public static IDataLayer DAL = null;
+    }
+
+    // Making globals to avoid the model being created each time a page in navigation stack
+    // such as userlogin is recreated each time the login page is created when navigating.
+    public class GlobalPrivileges
+    {
+        public static List<IControlPrivileges> globalPrivileges = new List<IControlPrivileges>();
+        public static List<IMenuOptions> globalMenuOptions = new List<IMenuOptions>();
+    }
+}

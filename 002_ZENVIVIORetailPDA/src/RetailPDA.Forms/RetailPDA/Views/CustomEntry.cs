@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace ZENVIVIO.RetailPDA.Views
+{
+	public class CustomEntry : Entry
+	{
+	}
+}

@@ -1,0 +1,8 @@
+namespace ZENVIVIO.RetailPDA.Models
+{
+    public interface ILabelPrintBO
+    {
+        //Properties
+        string PLUID { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace ZENVIVIO.RetailPDA.Models
+{
+    public interface IUser
+    {
+        //Properties
+        String UserName { get; set; }
+        String Password { get; set; }
+    }
+}

@@ -1,0 +1,31 @@
+using ZENVIVIO.RetailPDA.Models;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace ZENVIVIO.RetailPDA.Services.DataLayer
+{
+    public enum DataLayerType
+    {
+        WinRetail,
+        CloudRetail,
+        OtherBackOffice
+
+    }
+    public interface IDataLayer
+    {
+        /// <summary>
+        /// Used to connect to BO. Eg: via DB/Sockets/Portal..etc.
+        /// </summary>
+        Task<bool> Connect();
+        Task<IPriceCheck> GetPluDetails(string strScanCode);
+        Task<IUser> GetUser(string userName);
+        Task<Tuple<string, string>> GetUnitIdAndName();
+        Task<List<IControlPrivileges>> GetUserPrivileges(string userName);
+        Task<List<IMenuOptions>> GetMenuOptions(string userName);
+        Task<string> GetStringSystemSettingID(string strSystemSettingID, string settingDefault);
+        Task<string> GetWholesalerAddInfo(string flagID, string SupplierID, string Category, string settingDefault);
+        Task<ILabelPrintBO> PrintPLULabel(string strScanCode);
+        Task<bool> IsMultiSite();
+    }
+}

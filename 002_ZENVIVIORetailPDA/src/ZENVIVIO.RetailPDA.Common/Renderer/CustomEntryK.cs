@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+namespace ZENVIVIO.RetailPDA.Renderer
+{
+    public class CustomEntryK : Entry
+    {
+        public CustomEntryK()
+        {
+        }
+    }
+}

@@ -1,0 +1,210 @@
+namespace ZENVIVIO.RetailPDA.ViewModels
+{
+    using System;
+    using System.ComponentModel;
+    using System.Runtime.CompilerServices;
+    using System.Threading.Tasks;
+    using System.Windows.Input;
+
+    using ZENVIVIO.RetailPDA.Models;
+    using ZENVIVIO.RetailPDA.Services.DataLayer;
+
+    using Microsoft.AppCenter.Analytics;
+    using Microsoft.AppCenter.Crashes;
+
+    using Xamarin.Forms;
+
+    public class LoginViewModel : INotifyPropertyChanged
+    {
+        public LoginViewModel()
+        {
+        }
+
+        private string _userName { get; set; }
+
+        public string UserName
+        {
+            get
+            {
+                return this._userName;
+            }
+            set
+            {
+                this._userName = value;
+                this.OnPropertyChanged("UserName");
+            }
+        }
+
+        private bool goodLogin;
+
+        IDataLayer DAL;
+
+        private bool isBusy;
+
+        public bool IsBusy
+        {
+            get
+            {
+                return this.isBusy;
+            }
+
+            set
+            {
+                this.isBusy = value;
+                this.OnPropertyChanged("IsBusy");
+            }
+        }
+
+        private bool _loginStatus;
+
+        private string _password = "";
+
+        public string Password
+        {
+            get
+            {
+                return this._password;
+            }
+
+            set
+            {
+                this._password = value;
+                this.OnPropertyChanged("Password");
+            }
+        }
+
+        private bool _dismissed { get; set; }
+
+        public bool Dismissed
+        {
+            get
+            {
+                return this._dismissed;
+            }
+
+            set
+            {
+                this._dismissed = value;
+                this.OnPropertyChanged("Dismissed");
+            }
+        }
+
+        public bool LoginStatus
+        {
+            get
+            {
+                return this._loginStatus;
+            }
+
+            set
+            {
+                this._loginStatus = value;
+                this.OnPropertyChanged("LoginStatus");
+            }
+        }
+
+        ICommand loginCommand;
+
+        public ICommand LoginCommand
+        {
+            get
+            {
+                return this.loginCommand ?? (this.loginCommand = new Command(
+                    () =>
+                    {
+                        this.ExecLoginCommand();
+                    }));
+            }
+        }
+
+        public async void ExecLoginCommand()
+        {
+            this.IsBusy = true;
+
+            this.DAL = new DataAccessLayer(DataLayerType.WinRetail);
+
+            GlobalData.DAL = this.DAL;
+
+            await this.DAL.Connect();
+
+            await this.processUserLogin(this.UserName);
+
+            Tuple<string, string> t = await this.processUnitIdAndName();
+            string unitId = t.Item1;
+            string unitName = t.Item2;
+
+            Application.Current.Properties["UnitID"] = unitId;
+            Application.Current.Properties["UnitName"] = unitName;
+
+            Application.Current.Properties["SHOPTYPE"] = await this.processShopTypeSetting();
+
+            await this.processIsMultiSite();
+
+            Application.Current.Properties["WIFICOUNTDOWN"] =
+                System.Convert.ToInt16(await this.processWIFICountdownSetting());
+
+            await this.processUserPrivileges();
+            await this.processMenuOptions();
+
+            this.LoginStatus = this.goodLogin;
+            this.Dismissed = true;
+        }
+
+        private async Task processUserLogin(string userName)
+        {
+            if ((await this.DAL.GetUser(userName)).Password.Trim() == this.Password.Trim())
+            {
+                this.goodLogin = true;
+            }
+            else
+            {
+                this.goodLogin = false;
+            }
+
+            this.IsBusy = false;
+
+            Analytics.TrackEvent("login111");
+        }
+
+        private async Task<Tuple<string, string>> processUnitIdAndName()
+        {
+            return await this.DAL.GetUnitIdAndName();
+        }
+
+        private async Task processUserPrivileges()
+        {
+            GlobalPrivileges.globalPrivileges = await this.DAL.GetUserPrivileges(this.UserName.Trim());
+
+            this.IsBusy = false;
+        }
+
+        private async Task processMenuOptions()
+        {
+            GlobalPrivileges.globalMenuOptions = await this.DAL.GetMenuOptions(this.UserName.Trim());
+
+            this.IsBusy = false;
+        }
+
+        private async Task<string> processShopTypeSetting()
+        {
+            return await this.DAL.GetStringSystemSettingID("SHOPTYPE", "BRANCH");
+        }
+
+        private async Task<string> processWIFICountdownSetting()
+        {
+            return await this.DAL.GetWholesalerAddInfo("WINPDA COUNTDOWN IN SECONDS", string.Empty, string.Empty, "10");
+        }
+
+        private async Task<bool> processIsMultiSite()
+        {
+            return await this.DAL.IsMultiSite();
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}

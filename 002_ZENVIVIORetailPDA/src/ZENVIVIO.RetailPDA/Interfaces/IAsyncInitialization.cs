@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace ZENVIVIO.RetailPDA.Interfaces
+{
+    public interface IAsyncInitialization
+    {
+        Task Initialization { get; }
+    }
+}

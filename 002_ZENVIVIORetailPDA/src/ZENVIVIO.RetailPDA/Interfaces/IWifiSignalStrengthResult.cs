@@ -1,0 +1,7 @@
+namespace ZENVIVIO.RetailPDA.Interfaces
+{
+    public interface IWifiSignalStrengthResult
+    {
+        string GetWifiStrength();
+    }
+}

@@ -1,0 +1,21 @@
+using ZENVIVIO.RetailPDA.Interfaces;
+using ZENVIVIO.RetailPDA.Logger;
+using ZENVIVIO.RetailPDA.ViewModels;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.IO.Compression;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Newtonsoft.Json;
+
+namespace ZENVIVIO.RetailPDA.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DealCheckTestPage : ScanCapableView, IDisplayActionSheet
+    {
+        #region Declarations
+        int tempId;
+        #endregion
+    }
+}
