@@ -4,7 +4,6 @@ using System.Data;
 using System.Threading.Tasks;
 using ZENVIVIO.RetailPDA.Services.DataLayer;
 using ZENVIVIO.RetailPDA.Models;
-using ZENVIVIO.RetailPDA.Controls;
 using Microsoft.AppCenter.Analytics;
 using System.Collections;
 using Xamarin.Forms;
@@ -324,6 +323,29 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
                     bMulti = false;
             }
             return bMulti;
+        }
+
+        public async Task<decimal> GetMainCodeStock(string mainCode, string supplierID)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "MainCode", "SupplierID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, mainCode, supplierID };
+
+            DataSet dsStock;
+            try
+            {
+                dsStock = await WRCommunication.ExecuteStoredProcedure("PDAMAINSTKGET", alParameterNames, alParameterValues);
+                if (dsStock == null)
+                    return 0.0M;
+            }
+            catch (Exception)
+            {
+                return 0.0M;
+            }
+
+            if (dsStock.Tables.Count > 0 && dsStock.Tables[0].Rows.Count > 0)
+                return Convert.ToDecimal(dsStock.Tables[0].Rows[0]["UnitsInStock"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+            else
+                return 0.0M;
         }
 
         public async Task<bool> Connect()

@@ -409,6 +409,11 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
             }
         }
 
+        public static void AnalyticsLogException(Exception ex)
+        {
+            Analytics.TrackEvent(ex.GetType().Name + ": " + ex.Message);
+        }
+
         public static async Task<Tuple<string, string>> GetUnitIDAndName()
         {
             string strName = "";

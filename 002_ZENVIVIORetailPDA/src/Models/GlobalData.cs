@@ -5,7 +5,7 @@ using System.IO;
 
 namespace ZENVIVIO.RetailPDA.Models
 {
-    class GlobalData
+    public class GlobalData
     {
         public static Stream ApplicationWriteStream;
         public const int SERVER_PORT = 6767;
@@ -48,6 +48,9 @@ namespace ZENVIVIO.RetailPDA.Models
         public static int MAXSTKTAKEUNITS = 9999;
         public static bool USECAGEMANIFEST = false;
         public static IDataLayer DAL = null;
+        public static bool IsPhone = false;
+        public static bool usesDLScanner = false;
+        public static bool USE_MAINCODE = false;
     }
 
     // Making globals to avoid the model being created each time a page in navigation stack

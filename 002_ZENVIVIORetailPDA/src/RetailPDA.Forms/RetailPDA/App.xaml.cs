@@ -9,12 +9,12 @@ using AppCent = Microsoft.AppCenter;
 
 namespace ZENVIVIO.RetailPDA
 {
-    public class App : Application
+    public partial class App : Application
     {
         LoginViewModel loginViewModel;
         public App()
         {
-            DependencyService.Register<IBarcodeStringResult>();
+            InitializeComponent();
 
             LoadNetworkSettings();
 

@@ -21,6 +21,9 @@ namespace ZENVIVIO.RetailPDA.Models
         string LabelType { get; set; }
 
         string MainCode { get; set; }
+        string PLOFCode { get; set; }
+        string PLUOuterSizeID { get; set; }
+        decimal MinStockLevel { get; set; }
 
     }
 }

@@ -234,5 +234,11 @@ namespace ZENVIVIO.RetailPDA.Models
                 _mainCode = value;
             }
         }
+
+        public string PLOFCode { get; set; }
+
+        public string PLUOuterSizeID { get; set; }
+
+        public decimal MinStockLevel { get; set; }
     }
 }

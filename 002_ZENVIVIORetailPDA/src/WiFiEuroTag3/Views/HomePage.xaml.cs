@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZENVIVIO.RetailPDA.ViewModels;
-using static ZENVIVIO.RetailPDA.Constants;
 namespace ZENVIVIO.RetailPDA.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]

@@ -26,7 +26,7 @@ namespace ZENVIVIO.RetailPDA.Views
 
             if (vm == null)
             {
-                vm = new MenuPageViewModel(this);
+                vm = new MenuPageViewModel();
             }
 
 

@@ -27,5 +27,6 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         Task<string> GetWholesalerAddInfo(string flagID, string SupplierID, string Category, string settingDefault);
         Task<ILabelPrintBO> PrintPLULabel(string strScanCode);
         Task<bool> IsMultiSite();
+        Task<decimal> GetMainCodeStock(string mainCode, string supplierID);
     }
 }

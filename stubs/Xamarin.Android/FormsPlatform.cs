@@ -1,0 +1,28 @@
+// Stand-in for Xamarin.Forms.Platform.Android: Forms.Init and the activity that loads the Forms application.
+using Android.Content;
+using Android.OS;
+
+namespace Xamarin.Forms
+{
+    public static class Forms
+    {
+        public static bool IsInitialized { get; private set; }
+
+        public static void Init(Context activity, Bundle bundle)
+        {
+            IsInitialized = true;
+        }
+    }
+}
+
+namespace Xamarin.Forms.Platform.Android
+{
+    public class FormsAppCompatActivity : global::Android.App.Activity
+    {
+        // the application's pages are shown by the device from Application.Current
+        protected void LoadApplication(Application application)
+        {
+            application.SendStart();
+        }
+    }
+}
