@@ -21,8 +21,10 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         public DataLayer_WinRetail()
         {
             //use socketlite to communitcate
-            WRCommunication.ServerIP = "10.10.190.70";
-            WRCommunication.ServerPort = 6767;
+            ServerIP = Application.Current.Properties.ContainsKey("IPAddress") ? Application.Current.Properties["IPAddress"].ToString() : "10.10.190.70";
+            ServerPort = Application.Current.Properties.ContainsKey("IPPort") ? Convert.ToInt32(Application.Current.Properties["IPPort"]) : GlobalData.SERVER_PORT;
+            WRCommunication.ServerIP = ServerIP;
+            WRCommunication.ServerPort = ServerPort;
             
             WRCommunication.bytesToSend = new byte[256];
             
@@ -270,11 +272,11 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
             {
                 dsPasswordDetails = await WRCommunication.ExecuteStoredProcedure("USERGET", alParameterNames, alParameterValues);
                 if (dsPasswordDetails == null)
-                    return new User(userName, "NO RESULT.", "user", "one", true, true, "DEFST", "Def Store", false);
+                    return new User(userName, "NO RESULT.", "user", "one", false, true, "DEFST", "Def Store", false);
             }
             catch (Exception ex)
             {
-                return new User(userName, ex.Message, "user", "one", true, true, "DEFST", "Def Store", false);
+                return new User(userName, ex.Message, "user", "one", false, true, "DEFST", "Def Store", false);
             }
 
             if (dsPasswordDetails.Tables.Count > 0 && dsPasswordDetails.Tables[0].Rows.Count > 0)
@@ -288,10 +290,10 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
                 object siteID = dsPasswordDetails.Tables[0].Rows[0]["SiteID"];
                 object sitedescription = dsPasswordDetails.Tables[0].Rows[0]["SiteDescription"];
 
-                return new User(userName, dsPasswordDetails.Tables[0].Rows[0]["Password"].ToString(), "user", "one", true, true, "DEFST", "Def Store", false);
+                return new User(userName, dsPasswordDetails.Tables[0].Rows[0]["Password"].ToString(), firstname.ToString(), lastname.ToString(), Convert.ToBoolean(isSuperUser), Convert.ToBoolean(isActive), siteID.ToString().Trim(), sitedescription.ToString().Trim(), Convert.ToBoolean(withBO));
             }
             else
-                return new User("1", "1", "user", "one", true, true, "DEFST", "Def Store", false);
+                return new User("1", "1", "user", "one", false, true, "DEFST", "Def Store", false);
         }
 
         public async Task<bool> IsMultiSite()
@@ -346,6 +348,42 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
                 return Convert.ToDecimal(dsStock.Tables[0].Rows[0]["UnitsInStock"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
             else
                 return 0.0M;
+        }
+
+        public async Task<List<IPLULookupEntry>> GetPLUMatches(string strScanCode)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "PLUID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, strScanCode };
+
+            List<IPLULookupEntry> matches = new List<IPLULookupEntry>();
+            DataSet dsMatches;
+            try
+            {
+                dsMatches = await WRCommunication.ExecuteStoredProcedure("PDAPLUMATCH", alParameterNames, alParameterValues);
+                if (dsMatches == null)
+                    return matches;
+            }
+            catch (Exception)
+            {
+                return matches;
+            }
+
+            if (dsMatches.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsMatches.Tables[0].Rows)
+                    matches.Add(new PLULookupEntry(row["PLUID"].ToString().Trim(), row["Description"].ToString().Trim(), row["MatchType"].ToString().Trim()));
+            }
+            return matches;
+        }
+
+        public async Task ForceConnect()
+        {
+            await WRCommunication.EstablishConnection();
+        }
+
+        public bool IsConnectionLost()
+        {
+            return WRCommunication.sClient == null;
         }
 
         public async Task<bool> Connect()

@@ -51,6 +51,40 @@ namespace ZENVIVIO.RetailPDA.Models
         public static bool IsPhone = false;
         public static bool usesDLScanner = false;
         public static bool USE_MAINCODE = false;
+        public static string UNITID;
+
+        // settings of the handheld's modules
+        public static bool ALLOW_ORDER_IN_UNITS = false;
+        public static bool COST_HIDDEN = false;
+        public static bool EDN_SCAN_OUTERS_ALWAYS = false;
+        public static bool GAP_CHECK_LABEL = false;
+        public static bool GROUP_SELECTION_DEFAULT_DISABLE = false;
+        public static bool HH_ALLOW_DELIVERY_DELETE_LINE = false;
+        public static bool HH_ALLOW_DELIVERY_OTH_SUPPLIER = false;
+        public static bool HH_ALLOW_PRODUCT_SETUP = false;
+        public static bool HH_Outers_Units_Prompt = false;
+        public static bool RECORD_PRICE_EMBEDDED = false;
+        public static bool RETAIN_REDUCTION_PERCENTAGE = false;
+        public static bool RTC_LABELS_OMIT_ORIGINAL_PRICE = false;
+        public static bool SAVE_COUNTED_ITEMS_ONCLICK = false;
+        public static bool SHOP_USES_PRICE_EMBEDDED = false;
+        public static bool SHOP_USES_WEIGHT_EMBEDDED = false;
+        public static bool WIRELESS_PRINTER_ENABLED = false;
+        public static int ENTRY_FOCUS_DELAY = 0;
+        public static int HH_PROMPTUNITS_OUTERSCOUNT = 0;
+        public static int MINIMUM_SIGNAL_FOR_FORCE_CONNECTION = 0;
+        public static int MINIMUM_SIGNAL_FOR_NORMAL_CONNECTION = 0;
+        public static string DEFAULT_REDUCTION_REASON = "";
+        public static string INITIAL_QTY_FOCUS_DELIVERIES = "";
+        public static string INITIAL_QTY_FOCUS_RETURNS = "";
+        public static string INITIAL_QTY_FOCUS_STOCKTAKE = "";
+        public static string INITIAL_QTY_FOCUS_TRANSFERS = "";
+
+        public enum StoreSetupType
+        {
+            Scan,
+            ScanAndEnterPrice
+        }
     }
 
     // Making globals to avoid the model being created each time a page in navigation stack

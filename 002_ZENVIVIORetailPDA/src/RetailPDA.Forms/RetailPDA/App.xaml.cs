@@ -73,6 +73,7 @@ namespace ZENVIVIO.RetailPDA
             if (Application.Current.Properties.ContainsKey("IPAddress"))
             {
                 var ipAddress = (Application.Current.Properties["IPAddress"]);
+                Services.DataLayer.WRCommunication.ServerIP = ipAddress.ToString();
             }
 
 

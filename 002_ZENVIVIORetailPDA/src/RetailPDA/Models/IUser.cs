@@ -7,5 +7,8 @@ namespace ZENVIVIO.RetailPDA.Models
         //Properties
         String UserName { get; set; }
         String Password { get; set; }
+        bool IsSuperUser { get; set; }
+        String SiteID { get; set; }
+        String SiteDescription { get; set; }
     }
 }

@@ -17,7 +17,28 @@ namespace ZENVIVIO.RetailPDA.Models
         {
             this.UserName = username;
             this.Password = password;
+            this.FirstName = firtName;
+            this.LastName = lastName;
+            this.IsSuperUser = isSuperUser;
+            this.IsActive = isActive;
+            this.SiteID = siteID;
+            this.SiteDescription = siteDescription;
+            this.IsWithBO = isWithBO;
         }
+
+        public string FirstName { get; set; }
+
+        public string LastName { get; set; }
+
+        public bool IsSuperUser { get; set; }
+
+        public bool IsActive { get; set; }
+
+        public string SiteID { get; set; }
+
+        public string SiteDescription { get; set; }
+
+        public bool IsWithBO { get; set; }
        
         public string UserName
         {

@@ -135,6 +135,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
             Application.Current.Properties["UnitID"] = unitId;
             Application.Current.Properties["UnitName"] = unitName;
+            GlobalData.UNITID = WRCommunication.UnitID = unitId;
+            GlobalData.UNITNAME = unitName;
 
             Application.Current.Properties["SHOPTYPE"] = await this.processShopTypeSetting();
 
@@ -152,9 +154,14 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
         private async Task processUserLogin(string userName)
         {
-            if ((await this.DAL.GetUser(userName)).Password.Trim() == this.Password.Trim())
+            IUser user = await this.DAL.GetUser(userName);
+            if (user.Password.Trim() == this.Password.Trim())
             {
                 this.goodLogin = true;
+                GlobalData.USERID = GlobalData.USERNAME = WRCommunication.UserID = user.UserName.Trim();
+                GlobalData.ISSUPERUSER = user.IsSuperUser;
+                GlobalData.SITECODE = user.SiteID;
+                GlobalData.SITENAME = user.SiteDescription;
             }
             else
             {

@@ -43,5 +43,11 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         public Task<bool> IsMultiSite() => this.dataLayer.IsMultiSite();
 
         public Task<decimal> GetMainCodeStock(string mainCode, string supplierID) => this.dataLayer.GetMainCodeStock(mainCode, supplierID);
+
+        public Task ForceConnect() => this.dataLayer.ForceConnect();
+
+        public bool IsConnectionLost() => this.dataLayer.IsConnectionLost();
+
+        public Task<List<IPLULookupEntry>> GetPLUMatches(string strScanCode) => this.dataLayer.GetPLUMatches(strScanCode);
     }
 }

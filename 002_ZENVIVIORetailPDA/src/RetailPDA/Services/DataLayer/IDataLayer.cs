@@ -28,5 +28,8 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         Task<ILabelPrintBO> PrintPLULabel(string strScanCode);
         Task<bool> IsMultiSite();
         Task<decimal> GetMainCodeStock(string mainCode, string supplierID);
+        Task ForceConnect();
+        bool IsConnectionLost();
+        Task<List<IPLULookupEntry>> GetPLUMatches(string strScanCode);
     }
 }
