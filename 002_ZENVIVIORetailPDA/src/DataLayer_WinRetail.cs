@@ -199,8 +199,9 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
                 string LabelTypeID = dsPriceCheck.Tables[0].Rows[0]["LabelTypeID"].ToString();
                 string price = dsPriceCheck.Tables[0].Rows[0]["Price"].ToString();
                 string rrp = dsPriceCheck.Tables[0].Rows[0]["RRP"].ToString();
+                DataRow row = dsPriceCheck.Tables[0].Rows[0];
 
-                return new PriceCheck(
+                PriceCheck pc = new PriceCheck(
                 Barcode,
                 dsPriceCheck.Tables[0].Rows[0]["Description"].ToString(),
                 dsPriceCheck.Tables[0].Rows[0]["DepartmentDescription"].ToString(),
@@ -215,11 +216,126 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
                 Convert.ToDecimal(dsPriceCheck.Tables[0].Rows[0]["RRP"].ToString()),
                 0.0M,
                 dsPriceCheck.Tables[0].Rows[0]["LabelTypeID"].ToString(),
-                dsPriceCheck.Tables[0].Rows[0]["PLOFCode"].ToString()
+                row["MainCode"].ToString().Trim()
                 );
+                pc.PLUID = row["PLUID"].ToString().Trim();
+                pc.PLOFCode = row["PLOFCode"].ToString().Trim();
+                pc.PLUOuterSizeID = row["PLUOuterSizeID"].ToString().Trim();
+                pc.IsActiveProduct = Convert.ToBoolean(row["IsActiveProduct"].ToString());
+                pc.MinStockLevel = Convert.ToDecimal(row["MinStockLevel"].ToString());
+                pc.MainCodeUnitsInStock = Convert.ToDecimal(row["MainCodeUnitsInStock"].ToString());
+                pc.IsNonPLUBarcode = Convert.ToBoolean(row["IsNonPLUBarcode"].ToString());
+                pc.ScannedPLUCode = strScanCode;
+                return pc;
             }
             else
                 return new PriceCheck(Barcode, "NOT ON FILE!", "", "", 0.0M, 0.0M, 0.0M, 0.0M, "DEFAULT", DateTime.Now, 0.0M, 0.0M, 0.0M, "", "");
+        }
+
+        public async Task<IPriceCheck> GetExtraPLUDetails(IPriceCheck pc)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "PLUID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, pc.PLUID };
+
+            DataSet dsExtra;
+            try
+            {
+                dsExtra = await WRCommunication.ExecuteStoredProcedure("PDAPLUEXTGET", alParameterNames, alParameterValues);
+                if (dsExtra == null)
+                    return pc;
+            }
+            catch (Exception)
+            {
+                return pc;
+            }
+
+            if (dsExtra.Tables.Count == 0 || dsExtra.Tables[0].Rows.Count == 0)
+                return new PriceCheck(pc.PLUID, "NOT ON FILE!", "", "", 0.0M, 0.0M, 0.0M, 0.0M, "DEFAULT", DateTime.Now, 0.0M, 0.0M, 0.0M, "", "");
+
+            DataRow row = dsExtra.Tables[0].Rows[0];
+            PriceCheck extra = new PriceCheck(pc.PLUID, row["IsActiveProduct"].ToString() == "True", row["Description"].ToString().Trim(), pc.GroupDesc, pc.DepartmentDesc,
+                Convert.ToDecimal(row["Price"].ToString()), pc.Cost, pc.UnitsInStock, pc.VATRate, pc.SupplierID, pc.LastSold, pc.UnitsInOuter, pc.PLUOuterSizeID,
+                pc.RRP, pc.RRPMargin, pc.LabelType, pc.MainCode, pc.PLOFCode);
+            extra.UnitsOnOrder = Convert.ToDecimal(row["UnitsOnOrder"].ToString());
+            extra.Wk1Sales = Convert.ToDecimal(row["Wk1Sales"].ToString());
+            extra.Wk2Sales = Convert.ToDecimal(row["Wk2Sales"].ToString());
+            extra.Wk3Sales = Convert.ToDecimal(row["Wk3Sales"].ToString());
+            extra.Wk4Sales = Convert.ToDecimal(row["Wk4Sales"].ToString());
+            if (row["LastOrderDate"].ToString().Trim().Length > 0)
+                extra.LastOrderDate = Convert.ToDateTime(row["LastOrderDate"].ToString());
+            return extra;
+        }
+
+        public async Task<IPriceCheck> PLUAdd(IPriceCheck pc)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "PLUID", "Description", "ItemDesc", "TillDesc", "GroupID", "DepartmentID", "SupplierID", "Price", "Cost",
+                "VATScaleEntryID", "PLUOuterSizeID", "UnitsInOuter", "RRP", "LabelTypeID", "PLOFCode", "MainCode", "PLUType", "IncludeInStocktake", "MinStockLevel", "MaxStockLevel" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, pc.PLUID, pc.Description, pc.ItemDesc, pc.TillDesc, pc.GroupID, pc.DepartmentID, pc.SupplierID, pc.NewPrice, pc.Cost,
+                pc.VATScaleEntryID, pc.PLUOuterSizeID, pc.UnitsInOuter, pc.RRP, pc.LabelType, pc.PLOFCode, pc.MainCode, pc.PLUType, pc.IncludeInStocktake, pc.MinStockLevel, pc.MaxStockLevel };
+
+            DataSet dsPLU = await WRCommunication.ExecuteStoredProcedure("PDAPLUADD", alParameterNames, alParameterValues);
+            if (dsPLU != null && dsPLU.Tables.Count > 0 && dsPLU.Tables[0].Rows.Count > 0)
+                pc.PLUID = dsPLU.Tables[0].Rows[0]["PLUID"].ToString().Trim();
+            return pc;
+        }
+
+        public async Task<List<ISupplierLookup>> GetSuppliers(string supplierLookupID, string supplierType)
+        {
+            ArrayList alParameterNames = new ArrayList { "SupplierLookupID", "SupplierType" };
+            ArrayList alParameterValues = new ArrayList { supplierLookupID, supplierType };
+
+            List<ISupplierLookup> suppliers = new List<ISupplierLookup>();
+            DataSet dsSuppliers;
+            try
+            {
+                dsSuppliers = await WRCommunication.ExecuteStoredProcedure("PDASUPPLIST", alParameterNames, alParameterValues);
+                if (dsSuppliers == null)
+                    return suppliers;
+            }
+            catch (Exception)
+            {
+                return suppliers;
+            }
+
+            if (dsSuppliers.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsSuppliers.Tables[0].Rows)
+                    suppliers.Add(new SupplierLookup(row["SupplierID"].ToString().Trim(), row["Name"].ToString()));
+            }
+            return suppliers;
+        }
+
+        public async Task<List<IPLUPackSizeEntry>> GetAvailablePackSizes()
+        {
+            List<IPLUPackSizeEntry> packSizes = new List<IPLUPackSizeEntry>();
+            DataSet dsPackSizes;
+            try
+            {
+                dsPackSizes = await WRCommunication.ExecuteStoredProcedure("PDAPACKSIZES", new ArrayList(), new ArrayList());
+                if (dsPackSizes == null)
+                    return packSizes;
+            }
+            catch (Exception)
+            {
+                return packSizes;
+            }
+
+            if (dsPackSizes.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsPackSizes.Tables[0].Rows)
+                    packSizes.Add(new PLUPackSizeEntry(row["PLUOuterSizeID"].ToString().Trim(), row["Description"].ToString().Trim(),
+                        Convert.ToDecimal(row["UnitsInOuter"].ToString()), 0.0M));
+            }
+            return packSizes;
+        }
+
+        public async Task<bool> IsPLULinkedToSupplier(string siteID, string pluID, string supplierID)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "PLUID", "SupplierID" };
+            ArrayList alParameterValues = new ArrayList { siteID, pluID, supplierID };
+
+            DataSet dsLinked = await WRCommunication.ExecuteStoredProcedure("PDASUPPPLU", alParameterNames, alParameterValues);
+            return dsLinked != null && dsLinked.Tables.Count > 0 && dsLinked.Tables[0].Rows.Count > 0;
         }
 
         public async Task<ILabelPrintBO> PrintPLULabel(string strScanCode)

@@ -21,6 +21,16 @@ namespace WinRetailServer
             ["PDASITEGET"] = this.SiteGet,
             ["PDAUSRPRV"] = this.UserPrivileges,
             ["USERACCESS"] = this.UserAccess,
+            // Pricing.cs
+            ["PDAPLUGET"] = this.PLUGet,
+            ["PDAPLUMATCH"] = this.PLUMatch,
+            ["PDAPLUEXTGET"] = this.PLUExtraGet,
+            ["PDAMAINSTKGET"] = this.MainCodeStockGet,
+            ["PDAPLULBL"] = this.PLULabel,
+            ["PDAPLUADD"] = this.PLUAdd,
+            ["PDASUPPLIST"] = this.SupplierList,
+            ["PDAPACKSIZES"] = this.PackSizes,
+            ["PDASUPPPLU"] = this.SupplierPLU,
         };
 
         private Dictionary<string, Func<Request, DataTable>> _handlers;

@@ -37,6 +37,14 @@ namespace RetailPDA.Tests
             Do("tap btnSignIn");
         }
 
+        // a module's first page, pushed as its option menu pushes it (until the main menu is in the build)
+        public T Open<T>(Func<T> page) where T : Page
+        {
+            Device.Run(() => ((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).CurrentPage.Navigation.PushAsync(page()));
+            Device.Settle();
+            return WaitFor<T>();
+        }
+
         // one line of the user's input; the device must take it
         public void Do(string line)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 
 namespace ZENVIVIO.RetailPDA.Models
 {
@@ -24,6 +25,35 @@ namespace ZENVIVIO.RetailPDA.Models
         string PLOFCode { get; set; }
         string PLUOuterSizeID { get; set; }
         decimal MinStockLevel { get; set; }
+        bool IsActiveProduct { get; set; }
+        bool IsNonPLUBarcode { get; set; }
+        string ScannedPLUCode { get; set; }
+        decimal MainCodeUnitsInStock { get; set; }
+        string GroupID { get; set; }
+        string DepartmentID { get; set; }
+        string ItemDesc { get; set; }
+        string TillDesc { get; set; }
+        string CatalogDetails { get; set; }
+        string HelpMessage { get; set; }
+        string PLUType { get; set; }
+        string UnitVolumeID { get; set; }
+        string VATScaleEntryID { get; set; }
+        string DefLocationID { get; set; }
+        string DefBinLocationID { get; set; }
+        decimal NewPrice { get; set; }
+        decimal MaxStockLevel { get; set; }
+        decimal TargetGP { get; set; }
+        int IncludeInStocktake { get; set; }
+        int OutersToOrder { get; set; }
+        int LocalProduct { get; set; }
+        decimal UnitsOnOrder { get; set; }
+        decimal Wk1Sales { get; set; }
+        decimal Wk2Sales { get; set; }
+        decimal Wk3Sales { get; set; }
+        decimal Wk4Sales { get; set; }
+        DateTime? LastOrderDate { get; set; }
+
+        Task GetPLUExtraDetails();
 
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 
 namespace ZENVIVIO.RetailPDA.Models
 {
@@ -51,6 +52,31 @@ namespace ZENVIVIO.RetailPDA.Models
             this.RRPMargin = rrpMargin;
             this.LabelType = labelTypeID;
             MainCode = mainCode;
+        }
+
+        public PriceCheck(string pluid,
+            bool isActiveProduct,
+            string description,
+            string groupDescription,
+            string departmentDescription,
+            decimal retailPrice,
+            decimal unitCost,
+            decimal unitsInStock,
+            decimal vatRate,
+            string supplierID,
+            DateTime lastSold,
+            decimal unitsInOuter,
+            string pluOuterSizeID,
+            decimal rrp,
+            decimal rrpMargin,
+            string labelTypeID,
+            string mainCode,
+            string plofCode)
+            : this(pluid, description, groupDescription, departmentDescription, retailPrice, unitCost, unitsInStock, vatRate, supplierID, lastSold, unitsInOuter, rrp, rrpMargin, labelTypeID, mainCode)
+        {
+            this.IsActiveProduct = isActiveProduct;
+            this.PLUOuterSizeID = pluOuterSizeID;
+            this.PLOFCode = plofCode;
         }
 
        
@@ -240,5 +266,73 @@ namespace ZENVIVIO.RetailPDA.Models
         public string PLUOuterSizeID { get; set; }
 
         public decimal MinStockLevel { get; set; }
+
+        public bool IsActiveProduct { get; set; }
+
+        public bool IsNonPLUBarcode { get; set; }
+
+        public string ScannedPLUCode { get; set; }
+
+        public decimal MainCodeUnitsInStock { get; set; }
+
+        public string GroupID { get; set; }
+
+        public string DepartmentID { get; set; }
+
+        public string ItemDesc { get; set; }
+
+        public string TillDesc { get; set; }
+
+        public string CatalogDetails { get; set; }
+
+        public string HelpMessage { get; set; }
+
+        public string PLUType { get; set; }
+
+        public string UnitVolumeID { get; set; }
+
+        public string VATScaleEntryID { get; set; }
+
+        public string DefLocationID { get; set; }
+
+        public string DefBinLocationID { get; set; }
+
+        public decimal NewPrice { get; set; }
+
+        public decimal MaxStockLevel { get; set; }
+
+        public decimal TargetGP { get; set; }
+
+        public int IncludeInStocktake { get; set; }
+
+        public int OutersToOrder { get; set; }
+
+        public int LocalProduct { get; set; }
+
+        public decimal UnitsOnOrder { get; set; }
+
+        public decimal Wk1Sales { get; set; }
+
+        public decimal Wk2Sales { get; set; }
+
+        public decimal Wk3Sales { get; set; }
+
+        public decimal Wk4Sales { get; set; }
+
+        public DateTime? LastOrderDate { get; set; }
+
+        // the product's sales and ordering figures, from the back office
+        public async Task GetPLUExtraDetails()
+        {
+            IPriceCheck extra = await GlobalData.DAL.GetExtraPLUDetails(this);
+            if (extra == null || extra == this)
+                return;
+            this.UnitsOnOrder = extra.UnitsOnOrder;
+            this.Wk1Sales = extra.Wk1Sales;
+            this.Wk2Sales = extra.Wk2Sales;
+            this.Wk3Sales = extra.Wk3Sales;
+            this.Wk4Sales = extra.Wk4Sales;
+            this.LastOrderDate = extra.LastOrderDate;
+        }
     }
 }

@@ -12,6 +12,9 @@ namespace ZENVIVIO.RetailPDA.Views
     public abstract class ScanCapableView : ContentPage
     {
         public static IDataLayer DAL;
+
+        // the menu option whose control privileges apply to this page's controls
+        public string ControlName { get; set; }
         private ZXing.Mobile.MobileBarcodeScanningOptions scanPageOptions;
 
         public ScanCapableView()

@@ -49,5 +49,15 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         public bool IsConnectionLost() => this.dataLayer.IsConnectionLost();
 
         public Task<List<IPLULookupEntry>> GetPLUMatches(string strScanCode) => this.dataLayer.GetPLUMatches(strScanCode);
+
+        public Task<IPriceCheck> GetExtraPLUDetails(IPriceCheck pc) => this.dataLayer.GetExtraPLUDetails(pc);
+
+        public Task<IPriceCheck> PLUAdd(IPriceCheck pc) => this.dataLayer.PLUAdd(pc);
+
+        public Task<List<ISupplierLookup>> GetSuppliers(string supplierLookupID, string supplierType) => this.dataLayer.GetSuppliers(supplierLookupID, supplierType);
+
+        public Task<List<IPLUPackSizeEntry>> GetAvailablePackSizes() => this.dataLayer.GetAvailablePackSizes();
+
+        public Task<bool> IsPLULinkedToSupplier(string siteID, string pluID, string supplierID) => this.dataLayer.IsPLULinkedToSupplier(siteID, pluID, supplierID);
     }
 }

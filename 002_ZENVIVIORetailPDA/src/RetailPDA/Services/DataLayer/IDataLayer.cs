@@ -31,5 +31,10 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         Task ForceConnect();
         bool IsConnectionLost();
         Task<List<IPLULookupEntry>> GetPLUMatches(string strScanCode);
+        Task<IPriceCheck> GetExtraPLUDetails(IPriceCheck pc);
+        Task<IPriceCheck> PLUAdd(IPriceCheck pc);
+        Task<List<ISupplierLookup>> GetSuppliers(string supplierLookupID, string supplierType);
+        Task<List<IPLUPackSizeEntry>> GetAvailablePackSizes();
+        Task<bool> IsPLULinkedToSupplier(string siteID, string pluID, string supplierID);
     }
 }
