@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -31,8 +32,11 @@ namespace Device
         // Android starts the app: MainActivity.OnCreate on the main thread, with the app's saved properties in place
         public Handheld(IDictionary<string, string> properties = null)
         {
+            // the handheld's locale: a shop in Ireland (dates day first, as WinRetail sends them; euro)
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-IE");
             _activity = _loop.Run(() =>
             {
+                CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.DefaultThreadCurrentCulture;
                 Platform.Reset();
                 lock (PropertyStore.Saved)
                 {
@@ -249,9 +253,13 @@ namespace Device
             var frame = writer.Write(code);
             return _loop.Run(() =>
             {
-                if (!(Platform.VisiblePage is ZXingScannerPage scanner))
+                var page = Platform.VisiblePage;
+                var view = page == null ? null : Descendants(page).OfType<ZXingScannerView>().FirstOrDefault();
+                var result = page is ZXingScannerPage scanner ? scanner.ProcessFrame(frame.Pixels, frame.Width, frame.Height)
+                    : view?.ProcessFrame(frame.Pixels, frame.Width, frame.Height);
+                if (!(page is ZXingScannerPage) && view == null)
                     return "the camera page is not open";
-                return scanner.ProcessFrame(frame.Pixels, frame.Width, frame.Height) == null ? "no barcode seen" : "";
+                return result == null ? "no barcode seen" : "";
             });
         }
 
@@ -295,7 +303,7 @@ namespace Device
             if (page == null)
                 return "(no page)\n";
             sb.Append("== ").Append(page.Title ?? page.GetType().Name).Append(" (").Append(page.GetType().Name).Append(") ==\n");
-            if (page is ZXingScannerPage)
+            if (page is ZXingScannerPage || Descendants(page).OfType<ZXingScannerView>().Any())
                 sb.Append("  [camera: point it at a barcode with: camera <code>]\n");
             Walk(page, sb, "  ");
             foreach (var dialog in Xamarin.Forms.Internals.Dialogs.Pending)

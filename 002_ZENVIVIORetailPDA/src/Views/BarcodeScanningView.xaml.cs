@@ -25,7 +25,7 @@ namespace ZENVIVIO.RetailPDA.Views
                 {
                     UseFrontCameraIfAvailable = false,
                     PossibleFormats = new List<BarcodeFormat>(){
-                        ZXing.BarcodeFormat.ALL_1D
+                        ZXing.BarcodeFormat.All_1D
                     },
                     TryHarder = true,
                     UseNativeScanning = false,

@@ -38,7 +38,7 @@ namespace ZENVIVIO.RetailPDA.Views
             viewModel.ActionSheetDisplayer = this;
         }
 
-        private void Entry_Completed(object sender, TextChangedEventArgs e)
+        private void Entry_Completed(object sender, EventArgs e)
         {
             viewModel.CommitToList();
 

@@ -2,8 +2,6 @@ using ZENVIVIO.RetailPDA.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZXing.Mobile;
-using ZENVIVIO.RetailPDA.Controls;
-using ZENVIVIO.RetailPDA.CipherService;
 using Microsoft.AppCenter.Crashes;
 
 namespace ZENVIVIO.RetailPDA.Views

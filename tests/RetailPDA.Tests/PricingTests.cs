@@ -1,0 +1,48 @@
+using System.Linq;
+using Xamarin.Forms;
+using Xunit;
+using ZENVIVIO.RetailPDA.Models;
+using ZENVIVIO.RetailPDA.ViewModels;
+using ZENVIVIO.RetailPDA.Views;
+
+namespace RetailPDA.Tests
+{
+    public class PricingTests
+    {
+        [Fact]
+        public void PriceCheckShowsAScannedProductAndNotOnFileForAnUnknownCode()
+        {
+            using var app = new AppSession();
+            app.Do("tap cmdPriceCheck");
+            var page = app.WaitFor<PriceCheckProto>();
+            app.Do("scan 5449000054227");
+            app.WaitForScreen("COLA 2L");
+            Assert.Contains("2.49", app.Screen);
+            Assert.Contains("HARBOUR W", app.Screen);
+
+            app.Do("type 1 4242");
+            app.Do("tap K");
+            app.WaitForScreen("NOT ON FILE!");
+        }
+
+        [Fact]
+        public void ScanExportListsScannedProductsWithTheirQuantities()
+        {
+            using var app = new AppSession();
+            app.Do("tap cmdLabelling");
+            app.WaitFor<ProductScanPage>();
+            app.Do("scan 5000112345670");
+            app.WaitForScreen("MILK 1L");
+            app.Do("enter entQuantity 3");
+            app.Do("enter entPLUID 5449000000996");
+            app.WaitForScreen("COLA 330ML CAN");
+            app.Do("enter entQuantity 12");
+            app.Do("scan 4242");
+            app.WaitForScreen("NOT ON FILE!");
+            app.Do("complete entQuantity");
+
+            var lines = app.Device.Run(() => ((ProductScanViewModel)app.Page.BindingContext).PValues.Select(l => l.Description + "=" + l.ScanQuantity).ToList());
+            Assert.Equal(new[] { "MILK 1L=3", "COLA 330ML CAN=12" }, lines);
+        }
+    }
+}
