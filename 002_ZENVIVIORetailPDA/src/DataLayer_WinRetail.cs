@@ -519,5 +519,466 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         {            
             return  await WRCommunication.GetUnitIDAndName();       
         }       
+
+        // PDAORDLIST: the site's open (not yet authorised) orders with suppliers of the type (W, C, L)
+        public async Task<List<IOrder>> GetOrderList(string siteID, string supplierType)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "SupplierType" };
+            ArrayList alParameterValues = new ArrayList { siteID, supplierType };
+
+            List<IOrder> orders = new List<IOrder>();
+            DataSet dsOrders;
+            try
+            {
+                dsOrders = await WRCommunication.ExecuteStoredProcedure("PDAORDLIST", alParameterNames, alParameterValues);
+                if (dsOrders == null)
+                    return orders;
+            }
+            catch (Exception)
+            {
+                return orders;
+            }
+
+            if (dsOrders.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsOrders.Tables[0].Rows)
+                    orders.Add(new Order(dsOrders.Tables[0], row));
+            }
+            return orders;
+        }
+
+        // PDAORDLINES: the order's lines
+        public async Task<IOrder> GetOrderLines(IOrder order)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "OrderID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, order.OrderID };
+
+            order.Lines = new List<IOrderLine>();
+            DataSet dsLines;
+            try
+            {
+                dsLines = await WRCommunication.ExecuteStoredProcedure("PDAORDLINES", alParameterNames, alParameterValues);
+                if (dsLines == null)
+                    return order;
+            }
+            catch (Exception)
+            {
+                return order;
+            }
+
+            if (dsLines.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsLines.Tables[0].Rows)
+                    order.Lines.Add(new OrderLine(row));
+            }
+            order.LineCount = order.Lines.Count;
+            return order;
+        }
+
+        // PDAORDUPD: saves the order's one line (Lines[0]): Op "DELETE" removes it, RecordID 0 adds it, else it is updated;
+        // an OrderID not on file (a new order, "ORD???????") creates the order first. Reply: OrderID, RecordID of the line.
+        public async Task<IOrder> OrderUpdate(IOrder order)
+        {
+            IOrderLine line = order.Lines[0];
+            ArrayList alParameterNames = new ArrayList { "SiteID", "OrderID", "SupplierID", "OrderDate", "DueDate", "OrderRef",
+                "Op", "RecordID", "PLUID", "PLUOuterSizeID", "UnitsInOuter", "Outers", "Units", "Cost" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, order.OrderID, order.SupplierID,
+                order.OrderDate.ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture),
+                order.DueDate.ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), order.OrderRef ?? "",
+                line.Op ?? "", line.RecordID, line.PLUID, line.PLUOuterSizeID, line.UnitsInOuter, line.Outers, line.Units, line.OuterCost };
+
+            DataSet dsOrder = await WRCommunication.ExecuteStoredProcedure("PDAORDUPD", alParameterNames, alParameterValues);
+            if (dsOrder == null || dsOrder.Tables.Count == 0 || dsOrder.Tables[0].Rows.Count == 0)
+                throw new Exception("Order line not saved");
+
+            DataRow row = dsOrder.Tables[0].Rows[0];
+            order.OrderID = row["OrderID"].ToString().Trim();
+            line.OrderID = order.OrderID;
+            line.RecordID = Convert.ToInt32(row["RecordID"].ToString());
+            return order;
+        }
+
+        // PDAORDTOTALS: the order's totals
+        public async Task<IOrder> GetOrderTotals(IOrder order)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "OrderID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, order.OrderID };
+
+            DataSet dsTotals;
+            try
+            {
+                dsTotals = await WRCommunication.ExecuteStoredProcedure("PDAORDTOTALS", alParameterNames, alParameterValues);
+                if (dsTotals == null)
+                    return order;
+            }
+            catch (Exception)
+            {
+                return order;
+            }
+
+            if (dsTotals.Tables.Count > 0 && dsTotals.Tables[0].Rows.Count > 0)
+                order.SetOrderTotals(dsTotals.Tables[0].Rows[0]);
+            return order;
+        }
+
+        // PDAORDCOUNTS: the number of the site's open orders with suppliers of each type
+        public async Task<IOrder> GetOrderCounts(string siteID)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID" };
+            ArrayList alParameterValues = new ArrayList { siteID };
+
+            IOrder counts = new Order();
+            DataSet dsCounts;
+            try
+            {
+                dsCounts = await WRCommunication.ExecuteStoredProcedure("PDAORDCOUNTS", alParameterNames, alParameterValues);
+                if (dsCounts == null)
+                    return counts;
+            }
+            catch (Exception)
+            {
+                return counts;
+            }
+
+            if (dsCounts.Tables.Count > 0 && dsCounts.Tables[0].Rows.Count > 0)
+            {
+                DataRow row = dsCounts.Tables[0].Rows[0];
+                counts.WholesalerCount = Convert.ToInt32(row["WholesalerCount"].ToString());
+                counts.CentralBillingCount = Convert.ToInt32(row["CentralBillingCount"].ToString());
+                counts.LocalCount = Convert.ToInt32(row["LocalCount"].ToString());
+            }
+            return counts;
+        }
+
+        // PDAORDAUTH: authorises (closes) the order. Reply: its OrderID; no row = not authorised.
+        public async Task OrderAuthorise(IOrder order)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "OrderID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, order.OrderID };
+
+            DataSet dsOrder = await WRCommunication.ExecuteStoredProcedure("PDAORDAUTH", alParameterNames, alParameterValues);
+            if (dsOrder == null || dsOrder.Tables.Count == 0 || dsOrder.Tables[0].Rows.Count == 0)
+                throw new Exception("Order not authorised");
+        }
+
+        // PDAPLUSUPPPACKS: the packs each supplier supplies the product in (every supplier when SupplierID is "")
+        public async Task<List<IPLUPackSizeEntry>> GetPackSizesForSuppliedPLU(string siteID, string pluID, string supplierID)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "PLUID", "SupplierID" };
+            ArrayList alParameterValues = new ArrayList { siteID, pluID, supplierID };
+
+            List<IPLUPackSizeEntry> packSizes = new List<IPLUPackSizeEntry>();
+            DataSet dsPackSizes;
+            try
+            {
+                dsPackSizes = await WRCommunication.ExecuteStoredProcedure("PDAPLUSUPPPACKS", alParameterNames, alParameterValues);
+                if (dsPackSizes == null)
+                    return packSizes;
+            }
+            catch (Exception)
+            {
+                return packSizes;
+            }
+
+            if (dsPackSizes.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsPackSizes.Tables[0].Rows)
+                {
+                    PLUPackSizeEntry packSize = new PLUPackSizeEntry(row["PLUOuterSizeID"].ToString().Trim(), row["Description"].ToString().Trim(),
+                        Convert.ToDecimal(row["UnitsInOuter"].ToString()), Convert.ToDecimal(row["PackCost"].ToString()));
+                    packSize.SupplierID = row["SupplierID"].ToString().Trim();
+                    packSizes.Add(packSize);
+                }
+            }
+            return packSizes;
+        }
+
+        // PDADELLIST: the site's open (not yet authorised) deliveries not made against an order
+        public async Task<List<IDelivery>> GetDeliveryListNonOrder(string siteID)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID" };
+            ArrayList alParameterValues = new ArrayList { siteID };
+
+            List<IDelivery> deliveries = new List<IDelivery>();
+            DataSet dsDeliveries;
+            try
+            {
+                dsDeliveries = await WRCommunication.ExecuteStoredProcedure("PDADELLIST", alParameterNames, alParameterValues);
+                if (dsDeliveries == null)
+                    return deliveries;
+            }
+            catch (Exception)
+            {
+                return deliveries;
+            }
+
+            if (dsDeliveries.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsDeliveries.Tables[0].Rows)
+                    deliveries.Add(new Delivery(row));
+            }
+            return deliveries;
+        }
+
+        // PDADELLINES: the delivery's lines
+        public async Task<IDelivery> GetDeliveryLines(IDelivery delivery)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "DeliveryID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, delivery.DeliveryID };
+
+            delivery.Lines = new List<IDeliveryLine>();
+            DataSet dsLines;
+            try
+            {
+                dsLines = await WRCommunication.ExecuteStoredProcedure("PDADELLINES", alParameterNames, alParameterValues);
+                if (dsLines == null)
+                    return delivery;
+            }
+            catch (Exception)
+            {
+                return delivery;
+            }
+
+            if (dsLines.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsLines.Tables[0].Rows)
+                    delivery.Lines.Add(new DeliveryLine(row));
+            }
+            delivery.LineCount = delivery.Lines.Count;
+            return delivery;
+        }
+
+        // PDAORDDELLIST: the site's authorised orders with suppliers of the type (W, C, L) still to be delivered,
+        // each with the delivery started against it (DeliveryID "" when none)
+        public async Task<List<IOrder>> GetOrderListForDelivery(string siteID, string supplierType)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "SupplierType" };
+            ArrayList alParameterValues = new ArrayList { siteID, supplierType };
+
+            List<IOrder> orders = new List<IOrder>();
+            DataSet dsOrders;
+            try
+            {
+                dsOrders = await WRCommunication.ExecuteStoredProcedure("PDAORDDELLIST", alParameterNames, alParameterValues);
+                if (dsOrders == null)
+                    return orders;
+            }
+            catch (Exception)
+            {
+                return orders;
+            }
+
+            if (dsOrders.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsOrders.Tables[0].Rows)
+                    orders.Add(new Order(dsOrders.Tables[0], row));
+            }
+            return orders;
+        }
+
+        // PDADELORDMATCH: the delivery compared with its order, MatchType "O" ordered but not delivered,
+        // "N" delivered but not ordered, "D" delivered in another quantity
+        public async Task<List<IDeliveryLine>> GetDeliveryOrderMatch(IDelivery delivery, string matchType)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "DeliveryID", "OrderID", "MatchType" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, delivery.DeliveryID, delivery.OrderID, matchType };
+
+            List<IDeliveryLine> lines = new List<IDeliveryLine>();
+            DataSet dsLines;
+            try
+            {
+                dsLines = await WRCommunication.ExecuteStoredProcedure("PDADELORDMATCH", alParameterNames, alParameterValues);
+                if (dsLines == null)
+                    return lines;
+            }
+            catch (Exception)
+            {
+                return lines;
+            }
+
+            if (dsLines.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsLines.Tables[0].Rows)
+                    lines.Add(new DeliveryLine(row));
+            }
+            return lines;
+        }
+
+        // PDADELPLUGET: the delivery's line for the product; a blank line (no description) when it is not on the delivery yet
+        public async Task<IDeliveryLine> GetDeliveryLinePLU(IDelivery delivery, string pluID)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "DeliveryID", "PLUID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, delivery.DeliveryID, pluID };
+
+            DeliveryLine line = new DeliveryLine(delivery.DeliveryID);
+            line.PLUID = pluID;
+            DataSet dsLine;
+            try
+            {
+                dsLine = await WRCommunication.ExecuteStoredProcedure("PDADELPLUGET", alParameterNames, alParameterValues);
+                if (dsLine == null)
+                    return line;
+            }
+            catch (Exception)
+            {
+                return line;
+            }
+
+            if (dsLine.Tables.Count > 0 && dsLine.Tables[0].Rows.Count > 0)
+                line.LoadPLUDetails(dsLine.Tables[0].Rows[0]);
+            return line;
+        }
+
+        // PDAORDDELPLU: what the order asked for of the line's product, set on the line
+        public async Task<IDeliveryLine> GetOrderDeliveryPLU(IOrder order, IDeliveryLine line)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "OrderID", "PLUID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, order.OrderID, line.PLUID };
+
+            DataSet dsOrderLine;
+            try
+            {
+                dsOrderLine = await WRCommunication.ExecuteStoredProcedure("PDAORDDELPLU", alParameterNames, alParameterValues);
+                if (dsOrderLine == null)
+                    return line;
+            }
+            catch (Exception)
+            {
+                return line;
+            }
+
+            if (dsOrderLine.Tables.Count > 0 && dsOrderLine.Tables[0].Rows.Count > 0)
+            {
+                DataRow row = dsOrderLine.Tables[0].Rows[0];
+                line.OrderOuters = Convert.ToDecimal(row["OrderOuters"].ToString());
+                line.OrderUnits = Convert.ToDecimal(row["OrderUnits"].ToString());
+                line.OrderPLUOuterSizeID = row["OrderPLUOuterSizeID"].ToString().Trim();
+                line.OrderCost = Convert.ToDecimal(row["OrderCost"].ToString());
+                line.OnOrder = true;
+            }
+            return line;
+        }
+
+        // PDADELUPD: saves the delivery's one line (Lines[0]): Op "DELETE" removes it, RecordID 0 adds it, else it is updated;
+        // a DeliveryID not on file (a new delivery, "DEL???????") creates the delivery first. Reply: DeliveryID, RecordID of the line.
+        public async Task<IDelivery> DeliveryUpdate(IDelivery delivery)
+        {
+            IDeliveryLine line = delivery.Lines[0];
+            ArrayList alParameterNames = new ArrayList { "SiteID", "DeliveryID", "SupplierID", "DeliveryDate", "DeliveryRef", "OrderID",
+                "Op", "RecordID", "PLUID", "PLUOuterSizeID", "UnitsInOuter", "Outers", "Units", "Cost" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, delivery.DeliveryID, delivery.SupplierID,
+                delivery.DeliveryDate.ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), delivery.InvoiceRef, delivery.OrderID,
+                line.Op ?? "", line.RecordID, line.PLUID, line.PLUOuterSizeID, line.UnitsInOuter, line.Outers, line.Units, line.OuterCost };
+
+            DataSet dsDelivery = await WRCommunication.ExecuteStoredProcedure("PDADELUPD", alParameterNames, alParameterValues);
+            if (dsDelivery == null || dsDelivery.Tables.Count == 0 || dsDelivery.Tables[0].Rows.Count == 0)
+                throw new Exception("Delivery line not saved");
+
+            DataRow row = dsDelivery.Tables[0].Rows[0];
+            delivery.DeliveryID = row["DeliveryID"].ToString().Trim();
+            line.DeliveryID = delivery.DeliveryID;
+            line.RecordID = Convert.ToInt32(row["RecordID"].ToString());
+            return delivery;
+        }
+
+        // PDADELTOTALS: the delivery's totals
+        public async Task<IDelivery> GetDeliveryTotals(IDelivery delivery)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "DeliveryID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, delivery.DeliveryID };
+
+            DataSet dsTotals;
+            try
+            {
+                dsTotals = await WRCommunication.ExecuteStoredProcedure("PDADELTOTALS", alParameterNames, alParameterValues);
+                if (dsTotals == null)
+                    return delivery;
+            }
+            catch (Exception)
+            {
+                return delivery;
+            }
+
+            if (dsTotals.Tables.Count > 0 && dsTotals.Tables[0].Rows.Count > 0)
+                delivery.SetDeliveryTotals(dsTotals.Tables[0].Rows[0]);
+            return delivery;
+        }
+
+        // PDADELCOUNTS: the number of the site's orders still to be delivered, with suppliers of each type
+        public async Task<IDelivery> GetDeliveryCounts(string siteID)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID" };
+            ArrayList alParameterValues = new ArrayList { siteID };
+
+            IDelivery counts = new Delivery();
+            DataSet dsCounts;
+            try
+            {
+                dsCounts = await WRCommunication.ExecuteStoredProcedure("PDADELCOUNTS", alParameterNames, alParameterValues);
+                if (dsCounts == null)
+                    return counts;
+            }
+            catch (Exception)
+            {
+                return counts;
+            }
+
+            if (dsCounts.Tables.Count > 0 && dsCounts.Tables[0].Rows.Count > 0)
+            {
+                DataRow row = dsCounts.Tables[0].Rows[0];
+                counts.WholesalerCount = Convert.ToInt32(row["WholesalerCount"].ToString());
+                counts.CentralBillingCount = Convert.ToInt32(row["CentralBillingCount"].ToString());
+                counts.LocalCount = Convert.ToInt32(row["LocalCount"].ToString());
+            }
+            return counts;
+        }
+
+        // PDADELAUTH: authorises the delivery (books it in). Reply: its DeliveryID; no row = not authorised.
+        public async Task DeliveryAuthorise(IDelivery delivery)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "DeliveryID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, delivery.DeliveryID };
+
+            DataSet dsDelivery = await WRCommunication.ExecuteStoredProcedure("PDADELAUTH", alParameterNames, alParameterValues);
+            if (dsDelivery == null || dsDelivery.Tables.Count == 0 || dsDelivery.Tables[0].Rows.Count == 0)
+                throw new Exception("Delivery not authorised");
+        }
+
+        // PDARDNREASONS: the reasons a price can be reduced for
+        public async Task<List<IReason>> ReductionReasonsGet()
+        {
+            List<IReason> reasons = new List<IReason>();
+            DataSet dsReasons;
+            try
+            {
+                dsReasons = await WRCommunication.ExecuteStoredProcedure("PDARDNREASONS", new ArrayList(), new ArrayList());
+                if (dsReasons == null)
+                    return reasons;
+            }
+            catch (Exception)
+            {
+                return reasons;
+            }
+
+            if (dsReasons.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsReasons.Tables[0].Rows)
+                    reasons.Add(new Reason(row["ReasonName"].ToString().Trim(), Convert.ToBoolean(row["RequestsQuantity"].ToString())));
+            }
+            return reasons;
+        }
+
+        // PDARDNADD: records a price reduction (its labels). Reply: its ReductionID; no row = not recorded.
+        public async Task ReductionAdd(IReduction reduction)
+        {
+            ArrayList alParameterNames = new ArrayList { "Op", "SiteID", "PLUID", "OriginalPLUID", "PLUDescription", "ReducedSellPrice", "CurrentSellPrice",
+                "UnitCost", "Reason", "LabelsToPrint", "LabelBarcode", "Printed", "DiscountPercent" };
+            ArrayList alParameterValues = new ArrayList { reduction.Op, reduction.SiteID, reduction.PLUID, reduction.OriginalPLUID, reduction.PLUDescription, reduction.ReducedSellPrice, reduction.CurrentSellPrice,
+                reduction.UnitCost, reduction.Reason, reduction.LabelsToPrint, reduction.LabelBarcode, reduction.Printed, reduction.DiscountPercent };
+
+            DataSet dsReduction = await WRCommunication.ExecuteStoredProcedure("PDARDNADD", alParameterNames, alParameterValues);
+            if (dsReduction == null || dsReduction.Tables.Count == 0 || dsReduction.Tables[0].Rows.Count == 0)
+                throw new Exception("Reduction not recorded");
+        }
     }
 }

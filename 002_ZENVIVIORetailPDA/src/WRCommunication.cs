@@ -462,5 +462,19 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
             return Tuple.Create(strID, strName);
         }
 
+        // PDAWIFIPRINT: prints the reduction's label (labelType, e.g. "ReductionLabel") on the shop's wireless printer.
+        // Reply: Printed; no row or Printed False = not printed.
+        public static async Task WiFiPrint(string labelType, IReduction reduction)
+        {
+            ArrayList alParameterNames = new ArrayList { "LabelType", "SiteID", "PLUID", "OriginalPLUID", "PLUDescription", "ReducedSellPrice", "CurrentSellPrice",
+                "DiscountPercent", "Reason", "LabelBarcode", "LabelsToPrint" };
+            ArrayList alParameterValues = new ArrayList { labelType, reduction.SiteID, reduction.PLUID, reduction.OriginalPLUID, reduction.PLUDescription, reduction.ReducedSellPrice, reduction.CurrentSellPrice,
+                reduction.DiscountPercent, reduction.Reason, reduction.LabelBarcode, reduction.LabelsToPrint };
+
+            DataSet dsPrint = await ExecuteStoredProcedure("PDAWIFIPRINT", alParameterNames, alParameterValues);
+            if (dsPrint == null || dsPrint.Tables.Count == 0 || dsPrint.Tables[0].Rows.Count == 0 || !Convert.ToBoolean(dsPrint.Tables[0].Rows[0]["Printed"].ToString()))
+                throw new Exception("Label not printed");
+        }
+
     }
 }

@@ -4,7 +4,7 @@ namespace ZENVIVIO.RetailPDA.Interfaces
 {
     public interface IDisplayActionSheet
     {
-        Task<string> DisplayActionSheet(string title, string cancel, string destruction, string[] buttons);
+        Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons);
 
         Task DisplayAlert(string title, string message, string cancel);
 

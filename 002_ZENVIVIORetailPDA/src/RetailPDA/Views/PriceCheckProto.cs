@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using Xamarin.Forms;
 using ZENVIVIO.RetailPDA.ViewModels;
 
@@ -15,10 +16,15 @@ namespace ZENVIVIO.RetailPDA.Views
 		private Picker pckLabelType;
 		private Button btnBack, btnLabel, btnModify;
 		private ContentView overlay;
+		private PriceCheckViewModel _priceCheckVM;
 
 		public PriceCheckProto()
 		{
 			InitializeComponent();
+
+			_priceCheckVM = BindingContext as PriceCheckViewModel;
+			_priceCheckVM.PropertyChanged -= Vm_PropertyChanged;
+			_priceCheckVM.PropertyChanged += Vm_PropertyChanged;
 		}
 
 		public override ViewModel GetDefaultViewModel()
@@ -29,6 +35,17 @@ namespace ZENVIVIO.RetailPDA.Views
 		private async void OnBackClicked(object sender, EventArgs e)
 		{
 			await Navigation.PopAsync();
+		}
+
+		private async void Vm_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			if (e.PropertyName == "FoundMultipleMatchingProducts")
+			{
+				if (_priceCheckVM.FoundMultipleMatchingProducts)
+				{
+					await Navigation.PushModalAsync(new ProductSelectionListPage(_priceCheckVM));
+				}
+			}
 		}
 	}
 }

@@ -1202,7 +1202,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 IsBusy = false;
             }
         }
-        public async void execScanAcquiredCommand(object obj)
+        protected override async void execScanAcquiredCommand(object obj)
         {
             Result scanResult = obj as Result;
             ScanningStatus = "ScanningComplete";

@@ -859,7 +859,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
 
         //None Zebra Codes
-        public async void execScanAcquiredCommand(Object obj)
+        protected override async void execScanAcquiredCommand(Object obj)
         {
             ZXing.Result codeScanned = obj as ZXing.Result;
             ScanningStatus = "ScanningComplete";

@@ -59,5 +59,43 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         public Task<List<IPLUPackSizeEntry>> GetAvailablePackSizes() => this.dataLayer.GetAvailablePackSizes();
 
         public Task<bool> IsPLULinkedToSupplier(string siteID, string pluID, string supplierID) => this.dataLayer.IsPLULinkedToSupplier(siteID, pluID, supplierID);
+
+        public Task<List<IOrder>> GetOrderList(string siteID, string supplierType) => this.dataLayer.GetOrderList(siteID, supplierType);
+
+        public Task<IOrder> GetOrderLines(IOrder order) => this.dataLayer.GetOrderLines(order);
+
+        public Task<IOrder> OrderUpdate(IOrder order) => this.dataLayer.OrderUpdate(order);
+
+        public Task<IOrder> GetOrderTotals(IOrder order) => this.dataLayer.GetOrderTotals(order);
+
+        public Task<IOrder> GetOrderCounts(string siteID) => this.dataLayer.GetOrderCounts(siteID);
+
+        public Task OrderAuthorise(IOrder order) => this.dataLayer.OrderAuthorise(order);
+
+        public Task<List<IPLUPackSizeEntry>> GetPackSizesForSuppliedPLU(string siteID, string pluID, string supplierID) => this.dataLayer.GetPackSizesForSuppliedPLU(siteID, pluID, supplierID);
+
+        public Task<List<IDelivery>> GetDeliveryListNonOrder(string siteID) => this.dataLayer.GetDeliveryListNonOrder(siteID);
+
+        public Task<IDelivery> GetDeliveryLines(IDelivery delivery) => this.dataLayer.GetDeliveryLines(delivery);
+
+        public Task<List<IOrder>> GetOrderListForDelivery(string siteID, string supplierType) => this.dataLayer.GetOrderListForDelivery(siteID, supplierType);
+
+        public Task<List<IDeliveryLine>> GetDeliveryOrderMatch(IDelivery delivery, string matchType) => this.dataLayer.GetDeliveryOrderMatch(delivery, matchType);
+
+        public Task<IDeliveryLine> GetDeliveryLinePLU(IDelivery delivery, string pluID) => this.dataLayer.GetDeliveryLinePLU(delivery, pluID);
+
+        public Task<IDeliveryLine> GetOrderDeliveryPLU(IOrder order, IDeliveryLine line) => this.dataLayer.GetOrderDeliveryPLU(order, line);
+
+        public Task<IDelivery> DeliveryUpdate(IDelivery delivery) => this.dataLayer.DeliveryUpdate(delivery);
+
+        public Task<IDelivery> GetDeliveryTotals(IDelivery delivery) => this.dataLayer.GetDeliveryTotals(delivery);
+
+        public Task<IDelivery> GetDeliveryCounts(string siteID) => this.dataLayer.GetDeliveryCounts(siteID);
+
+        public Task DeliveryAuthorise(IDelivery delivery) => this.dataLayer.DeliveryAuthorise(delivery);
+
+        public Task<List<IReason>> ReductionReasonsGet() => this.dataLayer.ReductionReasonsGet();
+
+        public Task ReductionAdd(IReduction reduction) => this.dataLayer.ReductionAdd(reduction);
     }
 }

@@ -36,5 +36,27 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         Task<List<ISupplierLookup>> GetSuppliers(string supplierLookupID, string supplierType);
         Task<List<IPLUPackSizeEntry>> GetAvailablePackSizes();
         Task<bool> IsPLULinkedToSupplier(string siteID, string pluID, string supplierID);
+        // Orders
+        Task<List<IOrder>> GetOrderList(string siteID, string supplierType);
+        Task<IOrder> GetOrderLines(IOrder order);
+        Task<IOrder> OrderUpdate(IOrder order);
+        Task<IOrder> GetOrderTotals(IOrder order);
+        Task<IOrder> GetOrderCounts(string siteID);
+        Task OrderAuthorise(IOrder order);
+        Task<List<IPLUPackSizeEntry>> GetPackSizesForSuppliedPLU(string siteID, string pluID, string supplierID);
+        // Deliveries
+        Task<List<IDelivery>> GetDeliveryListNonOrder(string siteID);
+        Task<IDelivery> GetDeliveryLines(IDelivery delivery);
+        Task<List<IOrder>> GetOrderListForDelivery(string siteID, string supplierType);
+        Task<List<IDeliveryLine>> GetDeliveryOrderMatch(IDelivery delivery, string matchType);
+        Task<IDeliveryLine> GetDeliveryLinePLU(IDelivery delivery, string pluID);
+        Task<IDeliveryLine> GetOrderDeliveryPLU(IOrder order, IDeliveryLine line);
+        Task<IDelivery> DeliveryUpdate(IDelivery delivery);
+        Task<IDelivery> GetDeliveryTotals(IDelivery delivery);
+        Task<IDelivery> GetDeliveryCounts(string siteID);
+        Task DeliveryAuthorise(IDelivery delivery);
+        // Price reductions
+        Task<List<IReason>> ReductionReasonsGet();
+        Task ReductionAdd(IReduction reduction);
     }
 }

@@ -1055,7 +1055,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
         }
 
-        public async void execScanAcquiredCommand(object obj)
+        protected override async void execScanAcquiredCommand(object obj)
         {
             var codeScanned = obj as Result;
 
