@@ -26,6 +26,23 @@ namespace RetailPDA.Tests
         }
 
         [Fact]
+        public void PriceCheckOffersEveryProductACodeMatchesAndShowsTheChosenOne()
+        {
+            using var app = new AppSession();
+            app.Do("tap cmdPriceCheck");
+            app.WaitFor<PriceCheckProto>();
+            app.Do("scan 5099999000015");
+            app.WaitFor<ProductSelectionListPage>();
+            Assert.Contains("Matched by : Barcode", app.Screen);
+            Assert.Contains("COLA 330ML CAN", app.Screen);
+            app.Do("tap COLA 2L");
+            app.Do("tap btnProductSelectionConfirm");
+            app.WaitFor<PriceCheckProto>();
+            app.WaitForScreen("COLA 2L");
+            Assert.Contains("2.49", app.Screen);
+        }
+
+        [Fact]
         public void ScanExportListsScannedProductsWithTheirQuantities()
         {
             using var app = new AppSession();
