@@ -31,6 +31,10 @@ namespace WinRetailServer
             ["PDASUPPLIST"] = this.SupplierList,
             ["PDAPACKSIZES"] = this.PackSizes,
             ["PDASUPPPLU"] = this.SupplierPLU,
+            // Reductions.cs
+            ["PDARDNREASONS"] = this.ReductionReasonsGet,
+            ["PDARDNADD"] = this.ReductionAdd,
+            ["PDAWIFIPRINT"] = this.WiFiPrint,
         };
 
         private Dictionary<string, Func<Request, DataTable>> _handlers;

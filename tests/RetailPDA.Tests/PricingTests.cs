@@ -61,5 +61,30 @@ namespace RetailPDA.Tests
             var lines = app.Device.Run(() => ((ProductScanViewModel)app.Page.BindingContext).PValues.Select(l => l.Description + "=" + l.ScanQuantity).ToList());
             Assert.Equal(new[] { "MILK 1L=3", "COLA 330ML CAN=12" }, lines);
         }
+
+        [Fact]
+        public void ReductionRecordsTheReducedPriceAndItsLabelBarcode()
+        {
+            using var app = new AppSession();
+            app.Do("tap cmdPriceReduction");
+            app.WaitFor<PriceReductionPage>();
+            app.Do("pick pckScanType Damaged");
+            app.Do("scan 5000112345670");
+            app.WaitForScreen("MILK 1L");
+            app.Do("enter entNewPrice 1.50");
+            app.Do("tap btnReduce");
+            app.Do("answer " + app.WaitForAlert("new price is lower than old price").Buttons[0]);
+            Assert.Empty(app.Rows("Reductions"));
+
+            app.Do("enter entNewPrice 0.99");
+            app.Do("type entLabelsToPrint 2");
+            app.Do("tap btnReduce");
+            app.WaitForScreen("Reduction recorded");
+            var reduction = Assert.Single(app.Rows("Reductions"));
+            Assert.Equal("Damaged", reduction["Reason"]);
+            Assert.Equal("2", reduction["LabelsToPrint"]);
+            Assert.Equal("94000995000112345670", reduction["LabelBarcode"]);
+            Assert.Equal("0.99", reduction["ReducedSellPrice"]);
+        }
     }
 }

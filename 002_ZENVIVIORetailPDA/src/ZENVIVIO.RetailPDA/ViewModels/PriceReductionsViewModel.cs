@@ -37,6 +37,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         public PriceReductionsViewModel()
         {
             this.ProductDescription = "";
+            RetailPriceNew = "0.0";
             LabelsToPrint = "1";
             ScanTypes = new _ObservableCollection<IReason>();
             ReductionSuccess = false;
