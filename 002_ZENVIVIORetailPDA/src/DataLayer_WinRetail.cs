@@ -519,5 +519,123 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         {            
             return  await WRCommunication.GetUnitIDAndName();       
         }       
+
+        public async Task<List<IPLULookupEntry>> GetPluDetailsByDescription(string description)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "Description" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, description };
+
+            List<IPLULookupEntry> plus = new List<IPLULookupEntry>();
+            DataSet dsPLUs;
+            try
+            {
+                dsPLUs = await WRCommunication.ExecuteStoredProcedure("PDAPLUDESC", alParameterNames, alParameterValues);
+                if (dsPLUs == null)
+                    return plus;
+            }
+            catch (Exception)
+            {
+                return plus;
+            }
+
+            if (dsPLUs.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsPLUs.Tables[0].Rows)
+                    plus.Add(new PLULookupEntry(row["PLUID"].ToString().Trim(), row["Description"].ToString().Trim()));
+            }
+            return plus;
+        }
+
+        public async Task<IGapCheck> GetPluSLSDetails(string siteID, string pluID, string supplierID, string pluOuterSizeID)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "PLUID", "SupplierID", "PLUOuterSizeID" };
+            ArrayList alParameterValues = new ArrayList { siteID, pluID, supplierID, pluOuterSizeID };
+
+            DataSet dsSLS = await WRCommunication.ExecuteStoredProcedure("PDAPLUSLSGET", alParameterNames, alParameterValues);
+            if (dsSLS != null && dsSLS.Tables.Count > 0 && dsSLS.Tables[0].Rows.Count > 0)
+                return new GapCheck(dsSLS.Tables[0].Rows[0]);
+            return null;
+        }
+
+        public async Task GapCheckProcess(IGapCheck gc)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "PDAID", "PLUID", "PLUOuterSizeID", "GapCheckDate", "StkAtTimeOfCheck", "MinStock", "StockAdjustment", "UnitsInStock" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, GlobalData.UNITID, gc.PLUID, gc.PLUOuterSizeID, gc.GapCheckDate.ToString("dd/MM/yyyy HH:mm:ss"),
+                gc.StkAtTimeOfCheck, gc.MinStock, gc.StockAdjustment, gc.UnitsInStock };
+
+            await WRCommunication.ExecuteStoredProcedure("PDAGAPCHECK", alParameterNames, alParameterValues);
+        }
+
+        public async Task<List<IGroupDepartmentEntry>> GetPLUGroupsDepartments()
+        {
+            List<IGroupDepartmentEntry> groups = new List<IGroupDepartmentEntry>();
+            DataSet dsGroups;
+            try
+            {
+                dsGroups = await WRCommunication.ExecuteStoredProcedure("PDAGRPDEPTLIST", new ArrayList(), new ArrayList());
+                if (dsGroups == null)
+                    return groups;
+            }
+            catch (Exception)
+            {
+                return groups;
+            }
+
+            if (dsGroups.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsGroups.Tables[0].Rows)
+                    groups.Add(new GroupDeparmentEntry(row["DeptID"].ToString().Trim(), row["DeptName"].ToString().Trim(),
+                        row["GroupID"].ToString().Trim(), row["GroupName"].ToString().Trim()));
+            }
+            return groups;
+        }
+
+        public async Task<List<IVATScaleEntry>> GetVATScales()
+        {
+            List<IVATScaleEntry> vatScales = new List<IVATScaleEntry>();
+            DataSet dsVATScales;
+            try
+            {
+                dsVATScales = await WRCommunication.ExecuteStoredProcedure("PDAVATSCALES", new ArrayList(), new ArrayList());
+                if (dsVATScales == null)
+                    return vatScales;
+            }
+            catch (Exception)
+            {
+                return vatScales;
+            }
+
+            if (dsVATScales.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsVATScales.Tables[0].Rows)
+                    vatScales.Add(new VATScaleEntry(row["VATScaleEntryID"].ToString().Trim(), row["Description"].ToString().Trim(),
+                        Convert.ToDecimal(row["Percentage"].ToString())));
+            }
+            return vatScales;
+        }
+
+        public async Task<List<ILabelType>> GetPLULabelTypes()
+        {
+            List<ILabelType> labelTypes = new List<ILabelType>();
+            DataSet dsLabelTypes;
+            try
+            {
+                dsLabelTypes = await WRCommunication.ExecuteStoredProcedure("PDALBLTYPES", new ArrayList(), new ArrayList());
+                if (dsLabelTypes == null)
+                    return labelTypes;
+            }
+            catch (Exception)
+            {
+                return labelTypes;
+            }
+
+            if (dsLabelTypes.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsLabelTypes.Tables[0].Rows)
+                    labelTypes.Add(new LabelType(row["LabelTypeID"].ToString().Trim(), row["Description"].ToString().Trim(),
+                        Convert.ToInt32(row["LabelsOnPage"].ToString())));
+            }
+            return labelTypes;
+        }
     }
 }

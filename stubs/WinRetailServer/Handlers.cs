@@ -31,6 +31,13 @@ namespace WinRetailServer
             ["PDASUPPLIST"] = this.SupplierList,
             ["PDAPACKSIZES"] = this.PackSizes,
             ["PDASUPPPLU"] = this.SupplierPLU,
+            // GapCheck.cs
+            ["PDAPLUDESC"] = this.PLUDescriptionSearch,
+            ["PDAPLUSLSGET"] = this.PLUStockLevelGet,
+            ["PDAGAPCHECK"] = this.GapCheckAdd,
+            ["PDAGRPDEPTLIST"] = this.GroupDepartmentList,
+            ["PDAVATSCALES"] = this.VATScaleList,
+            ["PDALBLTYPES"] = this.LabelTypeList,
         };
 
         private Dictionary<string, Func<Request, DataTable>> _handlers;

@@ -1,7 +1,6 @@
 using ZENVIVIO.RetailPDA.Exceptions;
 using ZENVIVIO.RetailPDA.Helpers;
 using ZENVIVIO.RetailPDA.Models;
-using ZENVIVIO.RetailPDA.Pages;
 using ZENVIVIO.RetailPDA.Services.DataLayer;
 using System;
 using System.Collections.Generic;

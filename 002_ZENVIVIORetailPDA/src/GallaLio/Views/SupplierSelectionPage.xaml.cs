@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using ZENVIVIO.RetailPDA.Models;
 using ZENVIVIO.RetailPDA.ViewModels;
-using ZENVIVIO.RetailPDA.ExtensionMethods;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

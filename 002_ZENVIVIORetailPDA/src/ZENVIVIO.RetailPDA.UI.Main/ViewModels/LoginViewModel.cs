@@ -139,6 +139,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             GlobalData.UNITNAME = unitName;
 
             Application.Current.Properties["SHOPTYPE"] = await this.processShopTypeSetting();
+            GlobalData.HH_ALLOW_PRODUCT_SETUP = await this.processFlagSetting("HH_ALLOW_PRODUCT_SETUP");
+            GlobalData.GAP_CHECK_LABEL = await this.processFlagSetting("GAP_CHECK_LABEL");
 
             await this.processIsMultiSite();
 
@@ -212,6 +214,11 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        private async Task<bool> processFlagSetting(string settingID)
+        {
+            return (await this.DAL.GetStringSystemSettingID(settingID, "False")).Equals("True", StringComparison.OrdinalIgnoreCase);
         }
     }
 }

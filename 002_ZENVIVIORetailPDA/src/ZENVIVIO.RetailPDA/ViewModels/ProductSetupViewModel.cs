@@ -8,7 +8,6 @@ using ZENVIVIO.RetailPDA.Helpers;
 using ZENVIVIO.RetailPDA.Models;
 using ZENVIVIO.RetailPDA.Services.DataLayer;
 using Xamarin.Forms;
-using static ZENVIVIO.RetailPDA.Models.GlobalSettings;
 
 namespace ZENVIVIO.RetailPDA.ViewModels
 {
@@ -715,8 +714,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 string.Empty,
                 PLOFCode);
 
-            currentPLU.GroupID = SelectedGroupDept.DeptCode;
-            currentPLU.DepartmentID = SelectedGroupDept.GroupCode;
+            currentPLU.GroupID = SelectedGroupDept.GroupCode;
+            currentPLU.DepartmentID = SelectedGroupDept.DeptCode;
             currentPLU.CatalogDetails = "";
             currentPLU.DefBinLocationID = "BLOC1";
             currentPLU.DefLocationID = "LOC1";

@@ -206,13 +206,6 @@ namespace ZENVIVIO.RetailPDA.Views
             await Navigation.PopAsync();
         }
 
-        public async void OnStoreClicked(object sender, EventArgs args)
-        {
-            StoreSetupViewModel storeSetupViewModel = new StoreSetupViewModel();
-            await storeSetupViewModel.GetLastScannedLabelList("2");
-
-        }
-
         async void OnDescToolbarClicked(object sender, EventArgs args)
         {
             if (!isViewBusy)

@@ -59,5 +59,17 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         public Task<List<IPLUPackSizeEntry>> GetAvailablePackSizes() => this.dataLayer.GetAvailablePackSizes();
 
         public Task<bool> IsPLULinkedToSupplier(string siteID, string pluID, string supplierID) => this.dataLayer.IsPLULinkedToSupplier(siteID, pluID, supplierID);
+
+        public Task<List<IPLULookupEntry>> GetPluDetailsByDescription(string description) => this.dataLayer.GetPluDetailsByDescription(description);
+
+        public Task<IGapCheck> GetPluSLSDetails(string siteID, string pluID, string supplierID, string pluOuterSizeID) => this.dataLayer.GetPluSLSDetails(siteID, pluID, supplierID, pluOuterSizeID);
+
+        public Task GapCheckProcess(IGapCheck gc) => this.dataLayer.GapCheckProcess(gc);
+
+        public Task<List<IGroupDepartmentEntry>> GetPLUGroupsDepartments() => this.dataLayer.GetPLUGroupsDepartments();
+
+        public Task<List<IVATScaleEntry>> GetVATScales() => this.dataLayer.GetVATScales();
+
+        public Task<List<ILabelType>> GetPLULabelTypes() => this.dataLayer.GetPLULabelTypes();
     }
 }

@@ -36,5 +36,11 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         Task<List<ISupplierLookup>> GetSuppliers(string supplierLookupID, string supplierType);
         Task<List<IPLUPackSizeEntry>> GetAvailablePackSizes();
         Task<bool> IsPLULinkedToSupplier(string siteID, string pluID, string supplierID);
+        Task<List<IPLULookupEntry>> GetPluDetailsByDescription(string description);
+        Task<IGapCheck> GetPluSLSDetails(string siteID, string pluID, string supplierID, string pluOuterSizeID);
+        Task GapCheckProcess(IGapCheck gc);
+        Task<List<IGroupDepartmentEntry>> GetPLUGroupsDepartments();
+        Task<List<IVATScaleEntry>> GetVATScales();
+        Task<List<ILabelType>> GetPLULabelTypes();
     }
 }

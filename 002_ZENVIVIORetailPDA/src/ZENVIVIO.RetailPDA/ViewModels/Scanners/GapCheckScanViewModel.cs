@@ -5,7 +5,6 @@ using ZENVIVIO.RetailPDA.Helpers;
 using ZENVIVIO.RetailPDA.Models;
 using ZENVIVIO.RetailPDA.Services.DataLayer;
 using System.Linq;
-using ZENVIVIO.RetailPDA.Views.Popups;
 using ZENVIVIO.RetailPDA.Interfaces;
 using Xamarin.Forms;
 using ZXing.Net.Mobile.Forms;
@@ -417,6 +416,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 else
                     ScanningStatus = "ScanningProcessedK";
                 IsBusy = false;
+                return;
             }
             else if (pc != null)
             {
@@ -440,7 +440,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             IsBusy = false;
         }
 
-        public async void execScanAcquiredCommand(object obj)
+        protected override async void execScanAcquiredCommand(object obj)
         {
             Result scanResult = obj as Result;
 
