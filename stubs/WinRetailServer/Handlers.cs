@@ -35,6 +35,13 @@ namespace WinRetailServer
             ["PDARDNREASONS"] = this.ReductionReasonsGet,
             ["PDARDNADD"] = this.ReductionAdd,
             ["PDAWIFIPRINT"] = this.WiFiPrint,
+            // GapCheck.cs
+            ["PDAPLUDESC"] = this.PLUDescriptionSearch,
+            ["PDAPLUSLSGET"] = this.PLUStockLevelGet,
+            ["PDAGAPCHECK"] = this.GapCheckAdd,
+            ["PDAGRPDEPTLIST"] = this.GroupDepartmentList,
+            ["PDAVATSCALES"] = this.VATScaleList,
+            ["PDALBLTYPES"] = this.LabelTypeList,
         };
 
         private Dictionary<string, Func<Request, DataTable>> _handlers;

@@ -97,5 +97,16 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         public Task<List<IReason>> ReductionReasonsGet() => this.dataLayer.ReductionReasonsGet();
 
         public Task ReductionAdd(IReduction reduction) => this.dataLayer.ReductionAdd(reduction);
+        public Task<List<IPLULookupEntry>> GetPluDetailsByDescription(string description) => this.dataLayer.GetPluDetailsByDescription(description);
+
+        public Task<IGapCheck> GetPluSLSDetails(string siteID, string pluID, string supplierID, string pluOuterSizeID) => this.dataLayer.GetPluSLSDetails(siteID, pluID, supplierID, pluOuterSizeID);
+
+        public Task GapCheckProcess(IGapCheck gc) => this.dataLayer.GapCheckProcess(gc);
+
+        public Task<List<IGroupDepartmentEntry>> GetPLUGroupsDepartments() => this.dataLayer.GetPLUGroupsDepartments();
+
+        public Task<List<IVATScaleEntry>> GetVATScales() => this.dataLayer.GetVATScales();
+
+        public Task<List<ILabelType>> GetPLULabelTypes() => this.dataLayer.GetPLULabelTypes();
     }
 }

@@ -58,5 +58,11 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         // Price reductions
         Task<List<IReason>> ReductionReasonsGet();
         Task ReductionAdd(IReduction reduction);
+        Task<List<IPLULookupEntry>> GetPluDetailsByDescription(string description);
+        Task<IGapCheck> GetPluSLSDetails(string siteID, string pluID, string supplierID, string pluOuterSizeID);
+        Task GapCheckProcess(IGapCheck gc);
+        Task<List<IGroupDepartmentEntry>> GetPLUGroupsDepartments();
+        Task<List<IVATScaleEntry>> GetVATScales();
+        Task<List<ILabelType>> GetPLULabelTypes();
     }
 }
