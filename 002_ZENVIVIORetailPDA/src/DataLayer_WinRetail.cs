@@ -262,7 +262,7 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
             extra.Wk3Sales = Convert.ToDecimal(row["Wk3Sales"].ToString());
             extra.Wk4Sales = Convert.ToDecimal(row["Wk4Sales"].ToString());
             if (row["LastOrderDate"].ToString().Trim().Length > 0)
-                extra.LastOrderDate = Convert.ToDateTime(row["LastOrderDate"].ToString());
+                extra.LastOrderDate = DateTime.ParseExact(row["LastOrderDate"].ToString().Trim(), "dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
             return extra;
         }
 
@@ -519,5 +519,74 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         {            
             return  await WRCommunication.GetUnitIDAndName();       
         }       
+
+        public async Task<IPriceCheck> PLUUpdate(IPriceCheck pc)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "PLUID", "IsActiveProduct", "NewPrice" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, pc.PLUID, pc.IsActiveProduct, pc.NewPrice };
+
+            await WRCommunication.ExecuteStoredProcedure("PDAPLUUPD", alParameterNames, alParameterValues);
+            return pc;
+        }
+
+        public async Task<List<IStoreSetupLabelEntry>> GetStoreSetupLastScannedPLUs(string unitID, string shelfID)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "PDAID", "ShelfID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, unitID, shelfID };
+
+            List<IStoreSetupLabelEntry> labels = new List<IStoreSetupLabelEntry>();
+            DataSet dsLabels = await WRCommunication.ExecuteStoredProcedure("PDASTSETLBLGET", alParameterNames, alParameterValues);
+            if (dsLabels == null)
+                return labels;
+
+            if (dsLabels.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsLabels.Tables[0].Rows)
+                    labels.Add(new StoreSetupLabelEntry(row["ShelfID"].ToString().Trim(), row["PLUID"].ToString().Trim(), row["Description"].ToString().Trim(),
+                        row["LabelTypeID"].ToString().Trim(), Convert.ToBoolean(row["IsPrinted"].ToString()),
+                        row["DatePrinted"].ToString().Trim().Length > 0 ? DateTime.ParseExact(row["DatePrinted"].ToString().Trim(), "dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) : (DateTime?)null,
+                        row["PDAID"].ToString().Trim(), Convert.ToDecimal(row["NewPrice"].ToString())));
+            }
+            return labels;
+        }
+
+        public async Task StoreSetupAddShelfLabel(string unitID, string shelfID, string pluID)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "PDAID", "ShelfID", "PLUID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, unitID, shelfID, pluID };
+
+            await WRCommunication.ExecuteStoredProcedure("PDASTSETLBLADD", alParameterNames, alParameterValues);
+        }
+
+        public async Task<IPriceCheck> GetPLUFromStoreSetupMaster(string pluID)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "PLUID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, pluID };
+
+            DataSet dsMaster = await WRCommunication.ExecuteStoredProcedure("PDASTSETMSTGET", alParameterNames, alParameterValues);
+            if (dsMaster == null || dsMaster.Tables.Count == 0 || dsMaster.Tables[0].Rows.Count == 0)
+                return null;
+
+            DataRow row = dsMaster.Tables[0].Rows[0];
+            PriceCheck pc = new PriceCheck(row["PLUID"].ToString().Trim(), false, row["Description"].ToString().Trim(), row["GroupDescription"].ToString(),
+                row["DepartmentDescription"].ToString(), Convert.ToDecimal(row["Price"].ToString()), Convert.ToDecimal(row["Cost"].ToString()), 0.0M,
+                Convert.ToDecimal(row["VATPercentage"].ToString()), "", DateTime.Now, Convert.ToDecimal(row["UnitsInOuter"].ToString()), "",
+                Convert.ToDecimal(row["RRP"].ToString()), 0.0M, "", "", "");
+            pc.GroupID = row["GroupID"].ToString().Trim();
+            pc.DepartmentID = row["DepartmentID"].ToString().Trim();
+            pc.VATScaleEntryID = row["VATScaleEntryID"].ToString().Trim();
+            pc.NewPrice = pc.RetailPrice;
+            pc.IncludeInStocktake = 1;
+            return pc;
+        }
+
+        public async Task<bool> AddStoreSetupPLUNotFound(string unitID, string pluID, string shelfID, string description, string comment)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "PDAID", "PLUID", "ShelfID", "Description", "Comment" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, unitID, pluID, shelfID, description, comment };
+
+            DataSet dsNotFound = await WRCommunication.ExecuteStoredProcedure("PDASTSETNFADD", alParameterNames, alParameterValues);
+            return dsNotFound != null && dsNotFound.Tables.Count > 0 && dsNotFound.Tables[0].Rows.Count > 0;
+        }
     }
 }

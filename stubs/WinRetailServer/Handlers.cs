@@ -31,6 +31,12 @@ namespace WinRetailServer
             ["PDASUPPLIST"] = this.SupplierList,
             ["PDAPACKSIZES"] = this.PackSizes,
             ["PDASUPPPLU"] = this.SupplierPLU,
+            // StoreSetup.cs
+            ["PDAPLUUPD"] = this.PLUUpdate,
+            ["PDASTSETLBLGET"] = this.StoreSetupLabelsGet,
+            ["PDASTSETLBLADD"] = this.StoreSetupLabelAdd,
+            ["PDASTSETMSTGET"] = this.StoreSetupMasterGet,
+            ["PDASTSETNFADD"] = this.StoreSetupNotFoundAdd,
         };
 
         private Dictionary<string, Func<Request, DataTable>> _handlers;

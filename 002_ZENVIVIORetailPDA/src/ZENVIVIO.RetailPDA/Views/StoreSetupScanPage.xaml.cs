@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using ZENVIVIO.RetailPDA.Interfaces;
 using ZENVIVIO.RetailPDA.ViewModels;
 using ZENVIVIO.RetailPDA.Helpers;
-using ZENVIVIO.RetailPDA.DTO;
 
 namespace ZENVIVIO.RetailPDA.Views
 {
@@ -23,6 +22,7 @@ namespace ZENVIVIO.RetailPDA.Views
         {
             viewModel = BindingContext as StoreSetupViewModel;
             viewModel.PropertyChanged += Vm_PropertyChanged;
+            base.OnBindingContextChanged();
         }
 
         protected override async void OnAppearing()
@@ -70,6 +70,11 @@ namespace ZENVIVIO.RetailPDA.Views
                     await Navigation.PushModalAsync(new StoreSetupEnterPrice(viewModel));
                 }
             }
+        }
+
+        private void OnClickedScan(object sender, EventArgs e)
+        {
+            viewModel.ScanCommand.Execute(null);
         }
 
         private async void OnPLUIDEntryCompleted(Object sender, EventArgs e)

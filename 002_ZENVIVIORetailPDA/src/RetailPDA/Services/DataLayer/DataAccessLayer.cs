@@ -59,5 +59,15 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         public Task<List<IPLUPackSizeEntry>> GetAvailablePackSizes() => this.dataLayer.GetAvailablePackSizes();
 
         public Task<bool> IsPLULinkedToSupplier(string siteID, string pluID, string supplierID) => this.dataLayer.IsPLULinkedToSupplier(siteID, pluID, supplierID);
+
+        public Task<IPriceCheck> PLUUpdate(IPriceCheck pc) => this.dataLayer.PLUUpdate(pc);
+
+        public Task<List<IStoreSetupLabelEntry>> GetStoreSetupLastScannedPLUs(string unitID, string shelfID) => this.dataLayer.GetStoreSetupLastScannedPLUs(unitID, shelfID);
+
+        public Task StoreSetupAddShelfLabel(string unitID, string shelfID, string pluID) => this.dataLayer.StoreSetupAddShelfLabel(unitID, shelfID, pluID);
+
+        public Task<IPriceCheck> GetPLUFromStoreSetupMaster(string pluID) => this.dataLayer.GetPLUFromStoreSetupMaster(pluID);
+
+        public Task<bool> AddStoreSetupPLUNotFound(string unitID, string pluID, string shelfID, string description, string comment) => this.dataLayer.AddStoreSetupPLUNotFound(unitID, pluID, shelfID, description, comment);
     }
 }

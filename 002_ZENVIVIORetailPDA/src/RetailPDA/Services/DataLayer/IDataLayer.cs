@@ -36,5 +36,10 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         Task<List<ISupplierLookup>> GetSuppliers(string supplierLookupID, string supplierType);
         Task<List<IPLUPackSizeEntry>> GetAvailablePackSizes();
         Task<bool> IsPLULinkedToSupplier(string siteID, string pluID, string supplierID);
+        Task<IPriceCheck> PLUUpdate(IPriceCheck pc);
+        Task<List<IStoreSetupLabelEntry>> GetStoreSetupLastScannedPLUs(string unitID, string shelfID);
+        Task StoreSetupAddShelfLabel(string unitID, string shelfID, string pluID);
+        Task<IPriceCheck> GetPLUFromStoreSetupMaster(string pluID);
+        Task<bool> AddStoreSetupPLUNotFound(string unitID, string pluID, string shelfID, string description, string comment);
     }
 }

@@ -43,7 +43,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 return;
             }
         }
-        public async void execScanAcquiredCommand(object obj)
+        protected override async void execScanAcquiredCommand(object obj)
         {
             Result barcodeResult = obj as Result;
             ScanningStatus = "ScanningComplete";
@@ -668,10 +668,6 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         {
             var s = string.Format("{0:0.00}", myNumber);
 
-            if (s.EndsWith("00"))
-            {
-                return ((int)myNumber).ToString();
-            }
             return s;
         }
 
@@ -832,38 +828,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                         if (Utilities.isAlphaNumeric(PLUID))
                         {
                             await processScanCode(PLUID, true);
-
-
-                            if (ProductLookupGood)
-                            {
-                                if (SetupMode == GlobalData.StoreSetupType.ScanAndEnterPrice)
-                                {
-                                    RetailPrice = DoFormat(CurrentScannedProduct.RetailPrice);
-                                    ReadyForPriceEntry = true;
-                                }
-                                else
-                                {
-                                    await CompleteStoreProductSetup();
-                                }
-                            }
-                            else 
-                            {
-                                CurrentScannedProduct = await GetPLUFromStoreSetupMaster(PLUID);
-                                
-                                if (CurrentScannedProduct == null)
-                                {
-                                    var result = await AddStoreSetupPLUNotFound(PLUID);
-                                    await ActionSheetDisplayer.DisplayAlert("Product not on file", "Press OK to continue", "OK");
-                                    clearDataFields("");
-                                }
-                                else 
-                                {
-                                    ProductFoundInMasterList = true;
-                                    ProductLookupGood = true;
-                                }
-                                
-                            }
-                            
+                            await ValidateProduct();
                         }
                         else
                         {
@@ -876,6 +841,16 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
         private async Task ValidateProduct() 
         {
+            if (!ProductLookupGood)
+            {
+                CurrentScannedProduct = await GetPLUFromStoreSetupMaster(PLUID);
+
+                if (CurrentScannedProduct != null)
+                {
+                    ProductFoundInMasterList = true;
+                    ProductLookupGood = true;
+                }
+            }
 
             if (ProductLookupGood)
             {
@@ -891,6 +866,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
             else
             {
+                var result = await AddStoreSetupPLUNotFound(PLUID);
                 await ActionSheetDisplayer.DisplayAlert("Product not on file", "Press OK to continue", "OK");
                 clearDataFields("");
             }
