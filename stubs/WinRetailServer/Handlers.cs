@@ -42,6 +42,12 @@ namespace WinRetailServer
             ["PDAGRPDEPTLIST"] = this.GroupDepartmentList,
             ["PDAVATSCALES"] = this.VATScaleList,
             ["PDALBLTYPES"] = this.LabelTypeList,
+            // StoreSetup.cs
+            ["PDAPLUUPD"] = this.PLUUpdate,
+            ["PDASTSETLBLGET"] = this.StoreSetupLabelsGet,
+            ["PDASTSETLBLADD"] = this.StoreSetupLabelAdd,
+            ["PDASTSETMSTGET"] = this.StoreSetupMasterGet,
+            ["PDASTSETNFADD"] = this.StoreSetupNotFoundAdd,
         };
 
         private Dictionary<string, Func<Request, DataTable>> _handlers;

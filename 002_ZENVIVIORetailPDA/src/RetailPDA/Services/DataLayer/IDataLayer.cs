@@ -64,5 +64,10 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         Task<List<IGroupDepartmentEntry>> GetPLUGroupsDepartments();
         Task<List<IVATScaleEntry>> GetVATScales();
         Task<List<ILabelType>> GetPLULabelTypes();
+        Task<IPriceCheck> PLUUpdate(IPriceCheck pc);
+        Task<List<IStoreSetupLabelEntry>> GetStoreSetupLastScannedPLUs(string unitID, string shelfID);
+        Task StoreSetupAddShelfLabel(string unitID, string shelfID, string pluID);
+        Task<IPriceCheck> GetPLUFromStoreSetupMaster(string pluID);
+        Task<bool> AddStoreSetupPLUNotFound(string unitID, string pluID, string shelfID, string description, string comment);
     }
 }
