@@ -85,6 +85,8 @@ namespace RetailPDA.Tests
             Assert.Equal("2", reduction["LabelsToPrint"]);
             Assert.Equal("94000995000112345670", reduction["LabelBarcode"]);
             Assert.Equal("0.99", reduction["ReducedSellPrice"]);
+            Assert.Equal("True", reduction["Printed"]);
+            Assert.Equal("94000995000112345670", Assert.Single(app.Rows("PrintJobs"))["LabelBarcode"]);
         }
     }
 }
