@@ -519,5 +519,104 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         {            
             return  await WRCommunication.GetUnitIDAndName();       
         }       
+
+        public async Task<List<IReturn>> GetReturns(string siteID)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID" };
+            ArrayList alParameterValues = new ArrayList { siteID };
+
+            List<IReturn> returns = new List<IReturn>();
+            DataSet dsReturns;
+            try
+            {
+                dsReturns = await WRCommunication.ExecuteStoredProcedure("PDARTNLIST", alParameterNames, alParameterValues);
+                if (dsReturns == null)
+                    return returns;
+            }
+            catch (Exception)
+            {
+                return returns;
+            }
+
+            if (dsReturns.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsReturns.Tables[0].Rows)
+                    returns.Add(new Return(row));
+            }
+            return returns;
+        }
+
+        public async Task<IReturn> GetReturnLines(IReturn returnRecord)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "ReturnID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, returnRecord.ReturnID };
+
+            List<IReturnLine> lines = new List<IReturnLine>();
+            DataSet dsLines;
+            try
+            {
+                dsLines = await WRCommunication.ExecuteStoredProcedure("PDARTNLINES", alParameterNames, alParameterValues);
+                if (dsLines == null)
+                    return returnRecord;
+            }
+            catch (Exception)
+            {
+                return returnRecord;
+            }
+
+            if (dsLines.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsLines.Tables[0].Rows)
+                    lines.Add(new ReturnLine(row));
+            }
+            returnRecord.Lines = lines;
+            return returnRecord;
+        }
+
+        public async Task<IReturnLine> GetReturnLinePLU(IReturn returnRecord, string pluID)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "ReturnID", "SupplierID", "PLUID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, returnRecord.ReturnID, returnRecord.SupplierID, pluID };
+
+            ReturnLine line = new ReturnLine(returnRecord.ReturnID);
+            line.PLUID = pluID;
+            DataSet dsLine;
+            try
+            {
+                dsLine = await WRCommunication.ExecuteStoredProcedure("PDARTNPLUGET", alParameterNames, alParameterValues);
+                if (dsLine == null)
+                    return line;
+            }
+            catch (Exception)
+            {
+                return line;
+            }
+
+            if (dsLine.Tables.Count > 0 && dsLine.Tables[0].Rows.Count > 0)
+                line.LoadPLUDetails(dsLine.Tables[0].Rows[0]);
+            return line;
+        }
+
+        public async Task<IReturn> ReturnsUpdate(IReturn returnRecord)
+        {
+            IReturn returned = new Return(returnRecord.ReturnID, returnRecord.ReturnDate, returnRecord.SupplierID, returnRecord.SupplierName, returnRecord.ReturnRef, returnRecord.Note);
+            returned.Lines = new List<IReturnLine>();
+
+            foreach (IReturnLine line in returnRecord.Lines)
+            {
+                ArrayList alParameterNames = new ArrayList { "SiteID", "ReturnID", "SupplierID", "ReturnRef", "Note", "Op", "RecordID", "PLUID",
+                    "PLUOuterSizeID", "Units", "Outers", "UnitsInOuter", "Cost" };
+                ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, returned.ReturnID, returnRecord.SupplierID, returnRecord.ReturnRef, returnRecord.Note, line.Op ?? "", line.RecordID, line.PLUID,
+                    line.PLUOuterSizeID ?? "", line.Units, line.Outers, line.UnitsInOuter, line.OuterCost };
+
+                DataSet dsLine = await WRCommunication.ExecuteStoredProcedure("PDARTNUPD", alParameterNames, alParameterValues);
+                if (dsLine != null && dsLine.Tables.Count > 0 && dsLine.Tables[0].Rows.Count > 0)
+                {
+                    returned.ReturnID = dsLine.Tables[0].Rows[0]["ReturnID"].ToString().Trim();
+                    returned.Lines.Add(new ReturnLine(dsLine.Tables[0].Rows[0]));
+                }
+            }
+            return returned;
+        }
     }
 }

@@ -25,7 +25,12 @@ namespace Device
 
         public long IdleMilliseconds => IsIdle ? Environment.TickCount64 - Interlocked.Read(ref _lastWork) : 0;
 
-        public override void Post(SendOrPostCallback d, object state) => _queue.Add((d, state));
+        // once the device is off, work still coming (a timer's continuation) is dropped
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            try { _queue.Add((d, state)); }
+            catch (InvalidOperationException) when (_queue.IsAddingCompleted) { }
+        }
 
         public override void Send(SendOrPostCallback d, object state) => Run(() => d(state));
 

@@ -31,6 +31,11 @@ namespace WinRetailServer
             ["PDASUPPLIST"] = this.SupplierList,
             ["PDAPACKSIZES"] = this.PackSizes,
             ["PDASUPPPLU"] = this.SupplierPLU,
+            // Returns.cs
+            ["PDARTNLIST"] = this.ReturnList,
+            ["PDARTNLINES"] = this.ReturnLines,
+            ["PDARTNPLUGET"] = this.ReturnPLUGet,
+            ["PDARTNUPD"] = this.ReturnUpdate,
         };
 
         private Dictionary<string, Func<Request, DataTable>> _handlers;

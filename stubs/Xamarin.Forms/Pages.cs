@@ -40,6 +40,16 @@ namespace Xamarin.Forms
             }
         }
 
+        bool Detached
+        {
+            get
+            {
+                Element e = _owner;
+                while (e.Parent != null) e = e.Parent;
+                return !(e is Application);
+            }
+        }
+
         NavigationPage RequireNav(string op) => Nav ?? throw new InvalidOperationException(
             $"{op} is not supported globally on Android, please use a NavigationPage.");
 
@@ -50,7 +60,8 @@ namespace Xamarin.Forms
         public Task PushAsync(Page page) => PushAsync(page, true);
         public Task PushAsync(Page page, bool animated) { RequireNav("PushAsync").Push(page); return Task.CompletedTask; }
         public Task<Page> PopAsync() => PopAsync(true);
-        public Task<Page> PopAsync(bool animated) => Task.FromResult(RequireNav("PopAsync").Pop());
+        // a page no longer on any stack (popped or removed) has nothing to pop, as in Forms
+        public Task<Page> PopAsync(bool animated) => Task.FromResult(Detached ? null : RequireNav("PopAsync").Pop());
         public Task PushModalAsync(Page page) => PushModalAsync(page, true);
         public Task PushModalAsync(Page page, bool animated) { App.PushModal(page); return Task.CompletedTask; }
         public Task<Page> PopModalAsync() => PopModalAsync(true);

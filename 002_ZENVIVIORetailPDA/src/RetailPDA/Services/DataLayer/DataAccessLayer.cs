@@ -59,5 +59,13 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         public Task<List<IPLUPackSizeEntry>> GetAvailablePackSizes() => this.dataLayer.GetAvailablePackSizes();
 
         public Task<bool> IsPLULinkedToSupplier(string siteID, string pluID, string supplierID) => this.dataLayer.IsPLULinkedToSupplier(siteID, pluID, supplierID);
+
+        public Task<List<IReturn>> GetReturns(string siteID) => this.dataLayer.GetReturns(siteID);
+
+        public Task<IReturn> GetReturnLines(IReturn returnRecord) => this.dataLayer.GetReturnLines(returnRecord);
+
+        public Task<IReturnLine> GetReturnLinePLU(IReturn returnRecord, string pluID) => this.dataLayer.GetReturnLinePLU(returnRecord, pluID);
+
+        public Task<IReturn> ReturnsUpdate(IReturn returnRecord) => this.dataLayer.ReturnsUpdate(returnRecord);
     }
 }

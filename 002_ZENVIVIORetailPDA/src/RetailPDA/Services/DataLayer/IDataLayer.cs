@@ -36,5 +36,9 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         Task<List<ISupplierLookup>> GetSuppliers(string supplierLookupID, string supplierType);
         Task<List<IPLUPackSizeEntry>> GetAvailablePackSizes();
         Task<bool> IsPLULinkedToSupplier(string siteID, string pluID, string supplierID);
+        Task<List<IReturn>> GetReturns(string siteID);
+        Task<IReturn> GetReturnLines(IReturn returnRecord);
+        Task<IReturnLine> GetReturnLinePLU(IReturn returnRecord, string pluID);
+        Task<IReturn> ReturnsUpdate(IReturn returnRecord);
     }
 }

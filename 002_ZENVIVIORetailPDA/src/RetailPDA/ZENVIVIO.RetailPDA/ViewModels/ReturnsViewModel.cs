@@ -533,7 +533,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         return lineSaveCmd ?? (lineSaveCmd = new Command(async () =>
         {
           await execReturnsRecordUpdate();
-        }, () => { return CanExecuteMyCommand(); }));
+        }));
         }
       }
 
@@ -735,7 +735,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         }
       }
 
-    public async void execScanAcquiredCommand(object obj)
+    protected override async void execScanAcquiredCommand(object obj)
       {
       Result result = obj as Result;
       ScanningStatus = "ScanningComplete";
@@ -822,6 +822,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
       SelectedReturnLine.GroupName = pc.GroupDesc;
       SelectedReturnLine.PLUOuterSizeID = pc.PLUOuterSizeID;
       SelectedReturnLine.OuterCost = pc.Cost * pc.UnitsInOuter;
+      OnPropertyChanged("SelectedReturnLine");
 
       }
 
@@ -941,9 +942,9 @@ namespace ZENVIVIO.RetailPDA.ViewModels
           }
         }
 
-      PageCommand = "ADDEDRETURN";
       CurrentReturnsRecord = new Return("RTN???????", DateTime.Now, supplier.SupplierID, supplier.SupplierName, returnRef, "");
       CurrentReturnsRecord.Lines = new List<IReturnLine>();
+      PageCommand = "ADDEDRETURN";
 
       ReturnsRef = "";
       }

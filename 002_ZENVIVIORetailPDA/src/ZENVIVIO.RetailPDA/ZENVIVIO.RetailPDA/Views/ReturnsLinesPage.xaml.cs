@@ -14,6 +14,7 @@ namespace ZENVIVIO.RetailPDA.Views
         public ReturnsLinesPage(ReturnsViewModel returnsVM)
         {
             InitializeComponent();
+            _returnsVM = returnsVM;
             BindingContext = returnsVM;
         }
 

@@ -1,9 +1,6 @@
-using ZENVIVIO.RetailPDA.Common;
 using ZENVIVIO.RetailPDA.CustomControls;
 using ZENVIVIO.RetailPDA.Interfaces;
-using ZENVIVIO.RetailPDA.Listener;
 using ZENVIVIO.RetailPDA.Models;
-using ZENVIVIO.RetailPDA.Registrar;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
@@ -12,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ZENVIVIO.RetailPDA.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ScanEditReturnItemPage : ScanCapableView, IDisplayActionSheet
     {
         Task<string> IDisplayActionSheet.DisplayActionSheet(string title, string cancel, string destruction, string[] buttons)
