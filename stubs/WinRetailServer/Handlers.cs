@@ -48,6 +48,11 @@ namespace WinRetailServer
             ["PDASTSETLBLADD"] = this.StoreSetupLabelAdd,
             ["PDASTSETMSTGET"] = this.StoreSetupMasterGet,
             ["PDASTSETNFADD"] = this.StoreSetupNotFoundAdd,
+            // Returns.cs
+            ["PDARTNLIST"] = this.ReturnList,
+            ["PDARTNLINES"] = this.ReturnLines,
+            ["PDARTNPLUGET"] = this.ReturnPLUGet,
+            ["PDARTNUPD"] = this.ReturnUpdate,
         };
 
         private Dictionary<string, Func<Request, DataTable>> _handlers;

@@ -118,5 +118,13 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         public Task<IPriceCheck> GetPLUFromStoreSetupMaster(string pluID) => this.dataLayer.GetPLUFromStoreSetupMaster(pluID);
 
         public Task<bool> AddStoreSetupPLUNotFound(string unitID, string pluID, string shelfID, string description, string comment) => this.dataLayer.AddStoreSetupPLUNotFound(unitID, pluID, shelfID, description, comment);
+
+        public Task<List<IReturn>> GetReturns(string siteID) => this.dataLayer.GetReturns(siteID);
+
+        public Task<IReturn> GetReturnLines(IReturn returnRecord) => this.dataLayer.GetReturnLines(returnRecord);
+
+        public Task<IReturnLine> GetReturnLinePLU(IReturn returnRecord, string pluID) => this.dataLayer.GetReturnLinePLU(returnRecord, pluID);
+
+        public Task<IReturn> ReturnsUpdate(IReturn returnRecord) => this.dataLayer.ReturnsUpdate(returnRecord);
     }
 }

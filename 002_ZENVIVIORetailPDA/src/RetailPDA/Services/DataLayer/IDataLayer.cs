@@ -69,5 +69,9 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         Task StoreSetupAddShelfLabel(string unitID, string shelfID, string pluID);
         Task<IPriceCheck> GetPLUFromStoreSetupMaster(string pluID);
         Task<bool> AddStoreSetupPLUNotFound(string unitID, string pluID, string shelfID, string description, string comment);
+        Task<List<IReturn>> GetReturns(string siteID);
+        Task<IReturn> GetReturnLines(IReturn returnRecord);
+        Task<IReturnLine> GetReturnLinePLU(IReturn returnRecord, string pluID);
+        Task<IReturn> ReturnsUpdate(IReturn returnRecord);
     }
 }
