@@ -48,6 +48,13 @@ namespace WinRetailServer
             ["PDASTSETLBLADD"] = this.StoreSetupLabelAdd,
             ["PDASTSETMSTGET"] = this.StoreSetupMasterGet,
             ["PDASTSETNFADD"] = this.StoreSetupNotFoundAdd,
+            // Deliveries.cs
+            ["PDADELLIST"] = this.DeliveryListNonOrder,
+            ["PDADELLINES"] = this.DeliveryLinesGet,
+            ["PDADELPLUGET"] = this.DeliveryLinePLUGet,
+            ["PDADELUPD"] = this.DeliveryUpdate,
+            ["PDADELTOTALS"] = this.DeliveryTotals,
+            ["PDADELAUTH"] = this.DeliveryAuthorise,
         };
 
         private Dictionary<string, Func<Request, DataTable>> _handlers;

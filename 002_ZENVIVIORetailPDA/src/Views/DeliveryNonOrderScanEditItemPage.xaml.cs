@@ -2,9 +2,6 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
-using ZENVIVIO.RetailPDA.DataEntryMediums;
-using ZENVIVIO.RetailPDA.Events;
-using ZENVIVIO.RetailPDA.Helper;
 using ZENVIVIO.RetailPDA.Interfaces;
 using ZENVIVIO.RetailPDA.ViewModels;
 using ZENVIVIO.RetailPDA.CustomControls;

@@ -141,6 +141,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             Application.Current.Properties["SHOPTYPE"] = await this.processShopTypeSetting();
             GlobalData.HH_ALLOW_PRODUCT_SETUP = await this.processFlagSetting("HH_ALLOW_PRODUCT_SETUP");
             GlobalData.GAP_CHECK_LABEL = await this.processFlagSetting("GAP_CHECK_LABEL");
+            GlobalData.HH_ALLOW_DELIVERY_DELETE_LINE = await this.processFlagSetting("HH_ALLOW_DELIVERY_DELETE_LINE");
 
             await this.processIsMultiSite();
 

@@ -4,7 +4,6 @@ using ZENVIVIO.RetailPDA.Models;
 using ZENVIVIO.RetailPDA.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Texts = ZENVIVIO.RetailPDA.Resources.Languages.Texts;
 
 namespace ZENVIVIO.RetailPDA.Views
 {

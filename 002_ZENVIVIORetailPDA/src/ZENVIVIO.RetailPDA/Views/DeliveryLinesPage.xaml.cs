@@ -96,6 +96,7 @@ namespace ZENVIVIO.RetailPDA.Views
         // Handle selected delivery line remove action
         public async void OnTapTrashRemove(object sender, EventArgs args)
         {
+            _deliveryVM.SelectedDeliveryLine = (sender as View).BindingContext as IDeliveryLine;
             foreach (IDeliveryLine li in _deliveryVM.CurrentDeliveryLines)
             {
                 if(_deliveryVM.SelectedDeliveryLine.RecordID == li.RecordID)

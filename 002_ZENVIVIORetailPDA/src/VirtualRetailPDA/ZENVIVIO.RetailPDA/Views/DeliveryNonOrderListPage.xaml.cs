@@ -1,5 +1,4 @@
 using ZENVIVIO.RetailPDA.Models;
-using ZENVIVIO.RetailPDA.PosdoeWs;
 using ZENVIVIO.RetailPDA.ViewModels;
 using System;
 using Xamarin.Forms;

@@ -306,6 +306,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             try {
                 await DAL.DeliveryAuthorise(CurrentDeliveryRecord);
                 IsBusy = false;
+                AuthorizeSuccess = true;
                 
             } catch (Exception) {
                 AuthorizeSuccess = false;
@@ -322,7 +323,6 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 await GetOrdersForDeliveries(SupplierType);
             }
             CurrentDeliveryRecord = null;
-            AuthorizeSuccess = true;
         }
 
         async Task<List<IPLUPackSizeEntry>> GetPackSizes()
@@ -1042,13 +1042,14 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             try
             {
                 var vatrate = Convert.ToDecimal(SelectedDeliveryLine.VATPercentDescription);
+                var vat = SelectedDeliveryLine.SellPrice * vatrate / (100 + vatrate);
                 var unitcost = (SelectedDeliveryLine.OuterCost/SelectedDeliveryLine.UnitsInOuter);
                 if (SelectedDeliveryLine.SellPrice > 0)
                     Margin =
-                        ((SelectedDeliveryLine.SellPrice - VATRate - unitcost)/
-                         (SelectedDeliveryLine.SellPrice - vatrate))*100;
+                        ((SelectedDeliveryLine.SellPrice - vat - unitcost)/
+                         (SelectedDeliveryLine.SellPrice - vat))*100;
             }
-            catch (FormatException e)
+            catch (Exception e)
             {
                 WRCommunication.AnalyticsLogException(e);
             }
@@ -1298,6 +1299,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     if (productOK && (priceCheck != null) && (priceCheck.Description.StartsWith("NOT ON FILE")))
                     {
                         productOK = false;
+                        SelectedDeliveryLine.PLUID = priceCheck.PLUID;
                         ProductDescription = priceCheck.Description;
                         var ds = SelectedDeliveryLine;
                         SelectedDeliveryLine = ds;
@@ -1547,6 +1549,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     }
                 }
             }
+            if (deliverySheet == null) return;
             IsBusy = true;
             DeliveryItemSaveSuccess = true;
 
@@ -1659,7 +1662,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 AlreadyScanned = false;
                 if (CurrentDeliveryRecord.InvoiceRef == null)
                 {
-                    CurrentDeliveryRecord.InvoiceRef = CurrentOrderForDelivery.InvoiceRef;
+                    CurrentDeliveryRecord.InvoiceRef = CurrentOrderForDelivery?.InvoiceRef;
                     CurrentDeliveryRecord.InvoiceRef = DeliveryRef;
                 }
                 if (SupplierType != "NONORDER")
@@ -1997,7 +2000,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             get
             {
                 return lineSaveCmd ??
-                       (lineSaveCmd = new Command(async () => await execDeliveryRecordUpdate(), () => CanExecuteMyCommand()));
+                       (lineSaveCmd = new Command(async () => await execDeliveryRecordUpdate()));
             }
         }
 

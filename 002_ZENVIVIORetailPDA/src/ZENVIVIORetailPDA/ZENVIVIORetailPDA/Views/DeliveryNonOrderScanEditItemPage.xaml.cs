@@ -321,7 +321,6 @@ namespace ZENVIVIO.RetailPDA.Views
 
         async void Vm_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            base.Vm_PropertyChanged(sender, e);
 
             if (e.PropertyName.StartsWith("ProductDescription"))
             {
