@@ -142,6 +142,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             GlobalData.HH_ALLOW_PRODUCT_SETUP = await this.processFlagSetting("HH_ALLOW_PRODUCT_SETUP");
             GlobalData.GAP_CHECK_LABEL = await this.processFlagSetting("GAP_CHECK_LABEL");
             GlobalData.WIRELESS_PRINTER_ENABLED = await this.processFlagSetting("WIRELESS_PRINTER_ENABLED");
+            GlobalData.HH_ALLOW_DELIVERY_DELETE_LINE = await this.processFlagSetting("HH_ALLOW_DELIVERY_DELETE_LINE");
 
             await this.processIsMultiSite();
 
