@@ -519,5 +519,120 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         {            
             return  await WRCommunication.GetUnitIDAndName();       
         }       
+
+        public async Task<List<ITransferSite>> GetTransferSiteList()
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE };
+
+            List<ITransferSite> sites = new List<ITransferSite>();
+            DataSet dsSites;
+            try
+            {
+                dsSites = await WRCommunication.ExecuteStoredProcedure("PDAXFERSITES", alParameterNames, alParameterValues);
+                if (dsSites == null)
+                    return sites;
+            }
+            catch (Exception)
+            {
+                return sites;
+            }
+
+            if (dsSites.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsSites.Tables[0].Rows)
+                    sites.Add(new TransferSite(row));
+            }
+            return sites;
+        }
+
+        public async Task<List<ITransfer>> GetTransferList(string siteID, string transferType)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "TransferType" };
+            ArrayList alParameterValues = new ArrayList { siteID, transferType };
+
+            List<ITransfer> transfers = new List<ITransfer>();
+            DataSet dsTransfers;
+            try
+            {
+                dsTransfers = await WRCommunication.ExecuteStoredProcedure("PDAXFERLIST", alParameterNames, alParameterValues);
+                if (dsTransfers == null)
+                    return transfers;
+            }
+            catch (Exception)
+            {
+                return transfers;
+            }
+
+            if (dsTransfers.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsTransfers.Tables[0].Rows)
+                    transfers.Add(new Transfer(row));
+            }
+            return transfers;
+        }
+
+        public async Task<ITransfer> GetTransferLines(ITransfer transfer)
+        {
+            ArrayList alParameterNames = new ArrayList { "TransferID" };
+            ArrayList alParameterValues = new ArrayList { transfer.TransferID };
+
+            DataSet dsLines = await WRCommunication.ExecuteStoredProcedure("PDAXFERLINES", alParameterNames, alParameterValues);
+
+            transfer.Lines = new List<ITransferLine>();
+            if (dsLines != null && dsLines.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsLines.Tables[0].Rows)
+                    transfer.Lines.Add(new TransferLine(row));
+            }
+            return transfer;
+        }
+
+        public async Task<ITransferLine> GetTransferPLU(ITransfer transfer, string pluID)
+        {
+            ArrayList alParameterNames = new ArrayList { "TransferID", "PLUID" };
+            ArrayList alParameterValues = new ArrayList { transfer.TransferID, pluID };
+
+            DataSet dsLine = await WRCommunication.ExecuteStoredProcedure("PDAXFERPLU", alParameterNames, alParameterValues);
+            if (dsLine != null && dsLine.Tables.Count > 0 && dsLine.Tables[0].Rows.Count > 0)
+                return new TransferLine(dsLine.Tables[0].Rows[0]);
+
+            TransferLine line = new TransferLine(transfer.TransferID);
+            line.PLUID = pluID;
+            return line;
+        }
+
+        public async Task<ITransfer> TransferUpdate(ITransfer transfer)
+        {
+            ArrayList alParameterNames = new ArrayList { "TransferID", "FromSiteID", "ToSiteID", "Note" };
+            ArrayList alParameterValues = new ArrayList { transfer.TransferID, transfer.FromSiteID, transfer.ToSiteID, transfer.Note };
+            if (transfer.Lines.Count > 0)
+            {
+                ITransferLine line = transfer.Lines[0];
+                alParameterNames.AddRange(new string[] { "Op", "RecordID", "PLUID", "Units", "Outers", "DeliveredUnits", "DeliveredOuters" });
+                alParameterValues.AddRange(new object[] { line.Op ?? "", line.RecordID, line.PLUID, line.Units, line.Outers, line.DeliveredUnits, line.DeliveredOuters });
+            }
+
+            DataSet dsTransfer = await WRCommunication.ExecuteStoredProcedure("PDAXFERUPDATE", alParameterNames, alParameterValues);
+            if (dsTransfer == null || dsTransfer.Tables.Count == 0 || dsTransfer.Tables[0].Rows.Count == 0)
+                return null;
+
+            DataRow row = dsTransfer.Tables[0].Rows[0];
+            ITransfer updated = new Transfer(row);
+            updated.TransferType = transfer.TransferType;
+            if (transfer.Lines.Count > 0)
+                updated.Lines.Add(new TransferLine(row));
+            return updated;
+        }
+
+        public async Task<bool> TransferCommit(string transferID, string operation)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "TransferID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, transferID };
+
+            DataSet dsCommit = await WRCommunication.ExecuteStoredProcedure(operation, alParameterNames, alParameterValues);
+            return dsCommit != null && dsCommit.Tables.Count > 0 && dsCommit.Tables[0].Rows.Count > 0
+                && Convert.ToBoolean(dsCommit.Tables[0].Rows[0]["Committed"].ToString());
+        }
     }
 }

@@ -25,7 +25,12 @@ namespace Device
 
         public long IdleMilliseconds => IsIdle ? Environment.TickCount64 - Interlocked.Read(ref _lastWork) : 0;
 
-        public override void Post(SendOrPostCallback d, object state) => _queue.Add((d, state));
+        // once the device is off, what the app still had going (a timer, a delay) has nowhere to run: it is dropped
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            try { _queue.Add((d, state)); }
+            catch (InvalidOperationException) when (_queue.IsAddingCompleted) { }
+        }
 
         public override void Send(SendOrPostCallback d, object state) => Run(() => d(state));
 
@@ -38,12 +43,12 @@ namespace Device
             T result = default;
             Exception error = null;
             using var done = new ManualResetEventSlim();
-            Post(_ =>
+            _queue.Add((_ =>
             {
                 try { result = func(); }
                 catch (Exception e) { error = e; }
                 done.Set();
-            }, null);
+            }, null));
             done.Wait();
             if (error != null)
                 throw new InvalidOperationException(error.Message, error);

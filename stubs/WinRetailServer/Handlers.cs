@@ -31,6 +31,14 @@ namespace WinRetailServer
             ["PDASUPPLIST"] = this.SupplierList,
             ["PDAPACKSIZES"] = this.PackSizes,
             ["PDASUPPPLU"] = this.SupplierPLU,
+            // Transfers.cs
+            ["PDAXFERSITES"] = this.TransferSites,
+            ["PDAXFERLIST"] = this.TransferList,
+            ["PDAXFERLINES"] = this.TransferLines,
+            ["PDAXFERPLU"] = this.TransferPLU,
+            ["PDAXFERUPDATE"] = this.TransferUpdate,
+            ["PDAXFEROUT"] = this.TransferSend,
+            ["PDAXFERIN"] = this.TransferReceive,
         };
 
         private Dictionary<string, Func<Request, DataTable>> _handlers;

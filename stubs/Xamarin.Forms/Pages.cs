@@ -43,6 +43,16 @@ namespace Xamarin.Forms
         NavigationPage RequireNav(string op) => Nav ?? throw new InvalidOperationException(
             $"{op} is not supported globally on Android, please use a NavigationPage.");
 
+        bool Shown
+        {
+            get
+            {
+                Element e = _owner;
+                while (e.Parent != null) e = e.Parent;
+                return e is Application;
+            }
+        }
+
         static Application App => Application.Current ?? throw new InvalidOperationException("There is no Application.");
 
         public IReadOnlyList<Page> NavigationStack => Nav?.Stack.ToList() ?? new List<Page>();
@@ -50,7 +60,8 @@ namespace Xamarin.Forms
         public Task PushAsync(Page page) => PushAsync(page, true);
         public Task PushAsync(Page page, bool animated) { RequireNav("PushAsync").Push(page); return Task.CompletedTask; }
         public Task<Page> PopAsync() => PopAsync(true);
-        public Task<Page> PopAsync(bool animated) => Task.FromResult(RequireNav("PopAsync").Pop());
+        // a page shown nowhere (never pushed, or popped already) has nothing to pop, as in Forms
+        public Task<Page> PopAsync(bool animated) => Task.FromResult(Nav == null && !Shown ? null : RequireNav("PopAsync").Pop());
         public Task PushModalAsync(Page page) => PushModalAsync(page, true);
         public Task PushModalAsync(Page page, bool animated) { App.PushModal(page); return Task.CompletedTask; }
         public Task<Page> PopModalAsync() => PopModalAsync(true);

@@ -1,4 +1,3 @@
-using ZENVIVIO.RetailPDA.AppContext;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZENVIVIO.RetailPDA.Models;

@@ -126,6 +126,15 @@ namespace ZENVIVIO.RetailPDA.Models
                 Outers = Decimal.Zero;
             }
 
+            if (Decimal.TryParse(row["DeliveredUnits"].ToString(), out d))
+            {
+                DeliveredUnits = d;
+            }
+            if (Decimal.TryParse(row["DeliveredOuters"].ToString(), out d))
+            {
+                DeliveredOuters = d;
+            }
+
             if (row["UnitsInOuter"] == null || row["UnitsInOuter"].ToString().Trim().Length == 0)
             {
                 UnitsInOuter = 0.0m;

@@ -59,5 +59,17 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         public Task<List<IPLUPackSizeEntry>> GetAvailablePackSizes() => this.dataLayer.GetAvailablePackSizes();
 
         public Task<bool> IsPLULinkedToSupplier(string siteID, string pluID, string supplierID) => this.dataLayer.IsPLULinkedToSupplier(siteID, pluID, supplierID);
+
+        public Task<List<ITransferSite>> GetTransferSiteList() => this.dataLayer.GetTransferSiteList();
+
+        public Task<List<ITransfer>> GetTransferList(string siteID, string transferType) => this.dataLayer.GetTransferList(siteID, transferType);
+
+        public Task<ITransfer> GetTransferLines(ITransfer transfer) => this.dataLayer.GetTransferLines(transfer);
+
+        public Task<ITransferLine> GetTransferPLU(ITransfer transfer, string pluID) => this.dataLayer.GetTransferPLU(transfer, pluID);
+
+        public Task<ITransfer> TransferUpdate(ITransfer transfer) => this.dataLayer.TransferUpdate(transfer);
+
+        public Task<bool> TransferCommit(string transferID, string operation) => this.dataLayer.TransferCommit(transferID, operation);
     }
 }

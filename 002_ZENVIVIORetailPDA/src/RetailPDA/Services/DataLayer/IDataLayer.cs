@@ -36,5 +36,11 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         Task<List<ISupplierLookup>> GetSuppliers(string supplierLookupID, string supplierType);
         Task<List<IPLUPackSizeEntry>> GetAvailablePackSizes();
         Task<bool> IsPLULinkedToSupplier(string siteID, string pluID, string supplierID);
+        Task<List<ITransferSite>> GetTransferSiteList();
+        Task<List<ITransfer>> GetTransferList(string siteID, string transferType);
+        Task<ITransfer> GetTransferLines(ITransfer transfer);
+        Task<ITransferLine> GetTransferPLU(ITransfer transfer, string pluID);
+        Task<ITransfer> TransferUpdate(ITransfer transfer);
+        Task<bool> TransferCommit(string transferID, string operation);
     }
 }

@@ -699,7 +699,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         /// Executes the scan acquired command.
         /// </summary>
         /// <param name="obj">The object.</param>
-        public async void execScanAcquiredCommand(object obj)
+        protected override async void execScanAcquiredCommand(object obj)
         {
             ZXing.Result result = obj as ZXing.Result;
             this.ScanningStatus = "ScanningComplete";
@@ -804,6 +804,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             this.SelectedTransferLine.DepartmentName = pc.DepartmentDesc;
             this.SelectedTransferLine.GroupName = pc.GroupDesc;
             this.SelectedTransferLine.PLUOuterSizeID = pc.PLUOuterSizeID;
+            OnPropertyChanged("SelectedTransferLine");
         }
         /// <summary>
         /// Processes the scan code.
@@ -1148,6 +1149,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         public async Task<bool> commitTransfer(string operation)
         {
             Exception anyDALException = null;
+            bool committed = false;
             await GetCurrentTranfersLines();
 
             if (operation == "PDAXFEROUT")
@@ -1181,6 +1183,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                         // Start a timer to allow reset on timeout (if web server not running this will be the case as VPN disconnects immediately)
                         this.StartBusyTimer(); 
                         var returnCode = await DAL.TransferCommit(CurrentTransfersRecord.TransferID, operation);
+                        committed = returnCode;
                         if (returnCode == false)
                         {
                             await ActionSheetDisplayer.DisplayAlert("Already Processed", "This transfer HAS BEEN UPDATED already. ACTION NOT ALLOWED!", "OK");
@@ -1223,7 +1226,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     }
                 }
             }
-            return true;
+            return committed;
         }
 
         /// <summary>
@@ -1362,6 +1365,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     //initialise instance of Transfer class to hold the operation and the single line for updating, using the CurrentTransfersRecord's TransferID
                     line.Op = "DELETE";
                     ITransfer updateRecord = new Transfer(CurrentTransfersRecord.TransferID, DateTime.Now, CurrentTransfersRecord.FromSiteID, CurrentTransfersRecord.ToSiteID, CurrentTransfersRecord.Note);
+                    updateRecord.TransferType = CurrentTransfersRecord.TransferType;
                     updateRecord.Lines = new List<ITransferLine>();
                     updateRecord.Lines.Add(line);
                     //fire off the updater
@@ -1448,8 +1452,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 {
                     if (!this.IsBusy && (this.OpenTransfers == null || this.OpenTransfers.ToList<ITransfer>().Count > 0))
                     {
-                        this.PageCommand = "EditTransfer";
                         this.CurrentTransferLines.Clear();
+                        this.PageCommand = "EditTransfer";
                     }
                 }));
             }
@@ -1592,7 +1596,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 return lineSaveCmd ?? (lineSaveCmd = new Command(async () =>
                 {
                     await execTransfersRecordUpdate();
-                }, () => { return CanExecuteMyCommand(); }));
+                }));
             }
         }
 
