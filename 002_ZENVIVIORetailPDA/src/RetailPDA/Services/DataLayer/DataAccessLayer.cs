@@ -126,5 +126,17 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         public Task<IReturnLine> GetReturnLinePLU(IReturn returnRecord, string pluID) => this.dataLayer.GetReturnLinePLU(returnRecord, pluID);
 
         public Task<IReturn> ReturnsUpdate(IReturn returnRecord) => this.dataLayer.ReturnsUpdate(returnRecord);
+
+        public Task<List<ITransferSite>> GetTransferSiteList() => this.dataLayer.GetTransferSiteList();
+
+        public Task<List<ITransfer>> GetTransferList(string siteID, string transferType) => this.dataLayer.GetTransferList(siteID, transferType);
+
+        public Task<ITransfer> GetTransferLines(ITransfer transfer) => this.dataLayer.GetTransferLines(transfer);
+
+        public Task<ITransferLine> GetTransferPLU(ITransfer transfer, string pluID) => this.dataLayer.GetTransferPLU(transfer, pluID);
+
+        public Task<ITransfer> TransferUpdate(ITransfer transfer) => this.dataLayer.TransferUpdate(transfer);
+
+        public Task<bool> TransferCommit(string transferID, string operation) => this.dataLayer.TransferCommit(transferID, operation);
     }
 }

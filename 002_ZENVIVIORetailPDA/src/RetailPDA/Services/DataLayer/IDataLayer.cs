@@ -73,5 +73,11 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         Task<IReturn> GetReturnLines(IReturn returnRecord);
         Task<IReturnLine> GetReturnLinePLU(IReturn returnRecord, string pluID);
         Task<IReturn> ReturnsUpdate(IReturn returnRecord);
+        Task<List<ITransferSite>> GetTransferSiteList();
+        Task<List<ITransfer>> GetTransferList(string siteID, string transferType);
+        Task<ITransfer> GetTransferLines(ITransfer transfer);
+        Task<ITransferLine> GetTransferPLU(ITransfer transfer, string pluID);
+        Task<ITransfer> TransferUpdate(ITransfer transfer);
+        Task<bool> TransferCommit(string transferID, string operation);
     }
 }
