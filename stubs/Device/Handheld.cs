@@ -388,6 +388,8 @@ namespace Device
             sb.Append(indent).Append(_items.Count).Append(" row: ").Append(text).Append(selected ? "  [selected]" : "").Append('\n');
             foreach (var button in Descendants(row).OfType<Button>().Where(b => b.IsVisible))
                 Add(sb, indent + "  ", button, "button", button.Text);
+            foreach (var view in Descendants(row).OfType<View>().Where(v => !(v is Button) && Tappable(v)))
+                Add(sb, indent + "  ", view, "tile", view is Image image ? "[" + image.Source + "]" : string.Join(" | ", Texts(view)));
         }
 
         private void Add(StringBuilder sb, string indent, Element element, string kind, string text, string placeholder = null, string extra = "")

@@ -48,6 +48,14 @@ namespace WinRetailServer
             ["PDASTSETLBLADD"] = this.StoreSetupLabelAdd,
             ["PDASTSETMSTGET"] = this.StoreSetupMasterGet,
             ["PDASTSETNFADD"] = this.StoreSetupNotFoundAdd,
+            // Orders.cs
+            ["PDAORDLIST"] = this.OrderList,
+            ["PDAORDLINES"] = this.OrderLinesGet,
+            ["PDAORDUPD"] = this.OrderUpdate,
+            ["PDAORDTOTALS"] = this.OrderTotals,
+            ["PDAORDCOUNTS"] = this.OrderCounts,
+            ["PDAORDAUTH"] = this.OrderAuthorise,
+            ["PDAPLUSUPPPACKS"] = this.PLUSupplierPacks,
         };
 
         private Dictionary<string, Func<Request, DataTable>> _handlers;

@@ -476,7 +476,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         }));
 
         private ICommand lineSaveCmd;
-        public ICommand LineSaveCmd => lineSaveCmd ?? (lineSaveCmd = new Command(async obj => { await execOrderRecordUpdate(); }, obj => CanExecuteMyCommand()));
+        public ICommand LineSaveCmd => lineSaveCmd ?? (lineSaveCmd = new Command(async obj => { await execOrderRecordUpdate(); }));
         private ICommand removeLineCmd;
         public ICommand RemoveLineCmd => removeLineCmd ?? (removeLineCmd = new Command(obj => execRemoveOrderLine()));
 
@@ -779,6 +779,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     }
                 }
             }
+            if (orderSheet == null)
+                return;
             IsBusy = true;
 
             OrderItemSaveSuccess = true;
@@ -1058,7 +1060,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             if (SelectedOrderLine.OuterCost > 0.0M && SelectedOrderLine.SellPrice > 0.0M && SelectedOrderLine.UnitsInOuter > 0)
             {
                 // margin ((sellprice - Actualcost)/sellprice)*100
-                SelectedOrderLine.Margin = Math.Round(100 * (SelectedOrderLine.SellPrice - SelectedOrderLine.OuterCost) / SelectedOrderLine.SellPrice);
+                SelectedOrderLine.Margin = Math.Round(100 * (SelectedOrderLine.SellPrice - SelectedOrderLine.OuterCost / SelectedOrderLine.UnitsInOuter) / SelectedOrderLine.SellPrice);
             }
             if (SelectedOrderLine.UnitsInOuter != 0)
             {

@@ -7,7 +7,6 @@ using ZXing.Net.Mobile.Forms;
 
 namespace ZENVIVIO.RetailPDA.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OrderScanItemPage : ScanCapableView, IDisplayActionSheet
     {
         Task<string> IDisplayActionSheet.DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons) => base.DisplayActionSheet(title, cancel, destruction, buttons);

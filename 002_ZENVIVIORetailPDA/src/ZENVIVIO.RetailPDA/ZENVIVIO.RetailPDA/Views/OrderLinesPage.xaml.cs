@@ -92,6 +92,7 @@ namespace ZENVIVIO.RetailPDA.Views
 
         public async void OnTapTrashRemove(object sender, EventArgs args)
         {
+            if ((sender as View)?.BindingContext is IOrderLine tappedLine) _ordersVM.SelectedOrderLine = tappedLine;
             foreach (var olLine in _ordersVM.CurrentOrderLines)
             {
                 if (_ordersVM.SelectedOrderLine.RecordID == olLine.RecordID)

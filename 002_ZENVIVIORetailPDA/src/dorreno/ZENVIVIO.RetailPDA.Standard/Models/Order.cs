@@ -40,6 +40,7 @@ namespace ZENVIVIO.RetailPDA.Models
             this.DueDate = dueDate;
             this.SupplierID = supplierID;
             this.SupplierName = supplierName;
+            this.OrderRef = orderRef;
             this.Note = note;
             this.SiteID = GlobalData.SITECODE;
             this.LineCount = 0;
