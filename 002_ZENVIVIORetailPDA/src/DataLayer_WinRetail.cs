@@ -1167,5 +1167,290 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
             DataSet dsNotFound = await WRCommunication.ExecuteStoredProcedure("PDASTSETNFADD", alParameterNames, alParameterValues);
             return dsNotFound != null && dsNotFound.Tables.Count > 0 && dsNotFound.Tables[0].Rows.Count > 0;
         }
+
+        // PDASTKSHTLIST: the site's open stock sheets, a row for each sheet and group it counts
+        public async Task<List<IStockSheet>> GetStockSheetList(string siteID)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID" };
+            ArrayList alParameterValues = new ArrayList { siteID };
+
+            List<IStockSheet> sheets = new List<IStockSheet>();
+            DataSet dsSheets;
+            try
+            {
+                dsSheets = await WRCommunication.ExecuteStoredProcedure("PDASTKSHTLIST", alParameterNames, alParameterValues);
+                if (dsSheets == null)
+                    return sheets;
+            }
+            catch (Exception)
+            {
+                return sheets;
+            }
+
+            if (dsSheets.Tables.Count > 0)
+            {
+                Dictionary<string, List<IGroupDepartmentEntry>> sheetGroups = new Dictionary<string, List<IGroupDepartmentEntry>>();
+                foreach (DataRow row in dsSheets.Tables[0].Rows)
+                {
+                    string sheetID = row["StocktakeSheetID"].ToString().Trim();
+                    if (!sheetGroups.ContainsKey(sheetID))
+                    {
+                        sheetGroups[sheetID] = new List<IGroupDepartmentEntry>();
+                        sheets.Add(new StockSheet(row, sheetGroups[sheetID]));
+                    }
+                    sheetGroups[sheetID].Add(new GroupDeparmentEntry("", "", row["GroupID"].ToString().Trim(), row["GroupName"].ToString().Trim()));
+                }
+            }
+            return sheets;
+        }
+
+        // PDASTKSHTLINES: the sheet's counts, of one handheld (PDAID) or of all ("ALL")
+        public async Task<IStockSheet> GetStockSheetLines(IStockSheet sheet, string unitID)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "StocktakeSheetID", "PDAID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, sheet.StockSheetID, unitID };
+
+            sheet.Lines = new List<IStockSheetLine>();
+            DataSet dsLines;
+            try
+            {
+                dsLines = await WRCommunication.ExecuteStoredProcedure("PDASTKSHTLINES", alParameterNames, alParameterValues);
+                if (dsLines == null)
+                    return sheet;
+            }
+            catch (Exception)
+            {
+                return sheet;
+            }
+
+            if (dsLines.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsLines.Tables[0].Rows)
+                    sheet.Lines.Add(new StockSheetLine(row));
+            }
+            return sheet;
+        }
+
+        // the groups a stock sheet can count (PDAGRPDEPTLIST)
+        public async Task<List<IGroupDepartmentEntry>> GetGroupList()
+        {
+            return await this.GetPLUGroupsDepartments();
+        }
+
+        // PDASTKSHTPLU: the product a code names, with its count on the sheet so far (RecordID 0: not counted); null when not on file
+        public async Task<IStockSheetLine> GetStockSheetPLU(IStockSheet sheet, string scanCode)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "StocktakeSheetID", "PLUID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, sheet.StockSheetID, scanCode };
+
+            DataSet dsLine;
+            try
+            {
+                dsLine = await WRCommunication.ExecuteStoredProcedure("PDASTKSHTPLU", alParameterNames, alParameterValues);
+                if (dsLine == null || dsLine.Tables.Count == 0 || dsLine.Tables[0].Rows.Count == 0)
+                    return null;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+
+            DataRow row = dsLine.Tables[0].Rows[0];
+            StockSheetLine line = new StockSheetLine(sheet.StockSheetID);
+            line.LoadPLUDetails(row);
+            line.IncludeInStockTake = Convert.ToInt32(row["IncludeInStocktake"].ToString());
+            line.SellPrice = Convert.ToDecimal(row["Price"].ToString());
+            line.RRP = Convert.ToDecimal(row["RRP"].ToString());
+            line.OuterCost = Convert.ToDecimal(row["OuterCost"].ToString());
+            return line;
+        }
+
+        // PDASTKSHTADD: opens a stock sheet counting the groups (codes comma separated, "ALL" for every group). Reply: the new sheet.
+        public async Task<IStockSheet> StockSheetAdd(string note, IEnumerable<object> groups)
+        {
+            List<IGroupDepartmentEntry> sheetGroups = new List<IGroupDepartmentEntry>();
+            string groupCodes = "";
+            foreach (object grp in groups)
+            {
+                IGroupDepartmentEntry entry = grp as IGroupDepartmentEntry;
+                sheetGroups.Add(entry);
+                groupCodes += (groupCodes.Length > 0 ? "," : "") + entry.GroupCode.Trim();
+            }
+            ArrayList alParameterNames = new ArrayList { "SiteID", "PDAID", "UserID", "Note", "Groups" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, GlobalData.UNITID, GlobalData.USERID, note, groupCodes };
+
+            DataSet dsSheet = await WRCommunication.ExecuteStoredProcedure("PDASTKSHTADD", alParameterNames, alParameterValues);
+            if (dsSheet == null || dsSheet.Tables.Count == 0 || dsSheet.Tables[0].Rows.Count == 0)
+                throw new Exception("Stock sheet not added");
+            return new StockSheet(dsSheet.Tables[0].Rows[0], sheetGroups);
+        }
+
+        // PDASTKSHTUPD: saves the sheet's one line (Lines[0]): RecordID 0 adds a count, else the count is replaced. Reply: StocktakeSheetID, RecordID.
+        public async Task<IStockSheet> StockSheetUpdate(IStockSheet sheet)
+        {
+            IStockSheetLine line = sheet.Lines[0];
+            ArrayList alParameterNames = new ArrayList { "SiteID", "StocktakeSheetID", "RecordID", "PDAID", "UserID", "PLUID", "PLUBarcode",
+                "PLUOuterSizeID", "BinLocationID", "Outers", "Units", "RRP" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, sheet.StockSheetID, line.RecordID, line.UnitID, line.UserID, line.PLUID, line.PLUBarcode,
+                line.PLUOuterSizeID, line.BinLocationID, line.Outers, line.Units, line.RRP };
+
+            DataSet dsSheet = await WRCommunication.ExecuteStoredProcedure("PDASTKSHTUPD", alParameterNames, alParameterValues);
+            if (dsSheet == null || dsSheet.Tables.Count == 0 || dsSheet.Tables[0].Rows.Count == 0)
+                throw new Exception("Stock count not saved");
+            line.RecordID = Convert.ToInt32(dsSheet.Tables[0].Rows[0]["RecordID"].ToString());
+            return sheet;
+        }
+
+        // PDAZREADGET: when the site's last end of day (Z read) ran, "dd/MM/yyyy HH:mm:ss"; "" when never
+        public async Task<string> GetMostRecentZReadDate(string siteID)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID" };
+            ArrayList alParameterValues = new ArrayList { siteID };
+
+            DataSet dsZRead = await WRCommunication.ExecuteStoredProcedure("PDAZREADGET", alParameterNames, alParameterValues);
+            if (dsZRead == null || dsZRead.Tables.Count == 0 || dsZRead.Tables[0].Rows.Count == 0)
+                return "";
+            return dsZRead.Tables[0].Rows[0]["ZReadDate"].ToString().Trim();
+        }
+
+        // PDASTKADJGET: the site's stock adjustments of today
+        public async Task<List<IStockAdjustment>> StockAdjustmentGet(string siteID)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID" };
+            ArrayList alParameterValues = new ArrayList { siteID };
+
+            List<IStockAdjustment> adjustments = new List<IStockAdjustment>();
+            DataSet dsAdjustments;
+            try
+            {
+                dsAdjustments = await WRCommunication.ExecuteStoredProcedure("PDASTKADJGET", alParameterNames, alParameterValues);
+                if (dsAdjustments == null)
+                    return adjustments;
+            }
+            catch (Exception)
+            {
+                return adjustments;
+            }
+
+            if (dsAdjustments.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsAdjustments.Tables[0].Rows)
+                    adjustments.Add(new StockAdjustment(row));
+            }
+            return adjustments;
+        }
+
+        // PDASTKADJADD: adjusts the product's stock by AdjustUnits (with a reason) and sets its minimum stock. Reply: its AdjustmentID; no row = not adjusted.
+        public async Task StockAdjustmentAdd(IStockAdjustment adjustment)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "PDAID", "PLUID", "PLUBarcode", "LocationID", "BinLocationID", "AdjustUnits",
+                "AdjustReason", "MinStockLevel", "UserName" };
+            ArrayList alParameterValues = new ArrayList { adjustment.SiteID, GlobalData.UNITID, adjustment.PLUID, adjustment.PLUBarcode, adjustment.LocationID,
+                adjustment.BinLocationID, adjustment.AdjustUnits, adjustment.AdjustReason ?? "", adjustment.MinStockLevel, adjustment.UserName };
+
+            DataSet dsAdjustment = await WRCommunication.ExecuteStoredProcedure("PDASTKADJADD", alParameterNames, alParameterValues);
+            if (dsAdjustment == null || dsAdjustment.Tables.Count == 0 || dsAdjustment.Tables[0].Rows.Count == 0)
+                throw new Exception("Stock adjustment not recorded");
+        }
+
+        // PDASTKADJREASONS: the reasons a stock adjustment can have
+        public async Task<List<IReason>> StockAdjustmentReasonsGet()
+        {
+            List<IReason> reasons = new List<IReason>();
+            DataSet dsReasons;
+            try
+            {
+                dsReasons = await WRCommunication.ExecuteStoredProcedure("PDASTKADJREASONS", new ArrayList(), new ArrayList());
+                if (dsReasons == null)
+                    return reasons;
+            }
+            catch (Exception)
+            {
+                return reasons;
+            }
+
+            if (dsReasons.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsReasons.Tables[0].Rows)
+                    reasons.Add(new Reason(row["ReasonName"].ToString().Trim(), Convert.ToBoolean(row["RequestsQuantity"].ToString())));
+            }
+            return reasons;
+        }
+
+        // PDAWSTGET: the site's wastage of today
+        public async Task<List<IWastage>> WastageGet(string siteID)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID" };
+            ArrayList alParameterValues = new ArrayList { siteID };
+
+            List<IWastage> wastage = new List<IWastage>();
+            DataSet dsWastage;
+            try
+            {
+                dsWastage = await WRCommunication.ExecuteStoredProcedure("PDAWSTGET", alParameterNames, alParameterValues);
+                if (dsWastage == null)
+                    return wastage;
+            }
+            catch (Exception)
+            {
+                return wastage;
+            }
+
+            if (dsWastage.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsWastage.Tables[0].Rows)
+                    wastage.Add(new Wastage(row));
+            }
+            return wastage;
+        }
+
+        // PDAWSTADD: records wasted units of a product (with a reason), taken off its stock. Reply: its WastageID; no row = not recorded.
+        public async Task WastageAdd(IWastage wastage)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "PDAID", "PLUID", "PLUBarcode", "LocationID", "BinLocationID", "WastageUnits",
+                "WastageReason", "LabelBarcode", "UserName" };
+            ArrayList alParameterValues = new ArrayList { wastage.SiteID, wastage.UnitID, wastage.PLUID, wastage.PLUBarcode, wastage.LocationID,
+                wastage.BinLocationID, wastage.WastageUnits, wastage.WastageReason ?? "", wastage.LabelBarcode ?? "", wastage.Username };
+
+            DataSet dsWastage = await WRCommunication.ExecuteStoredProcedure("PDAWSTADD", alParameterNames, alParameterValues);
+            if (dsWastage == null || dsWastage.Tables.Count == 0 || dsWastage.Tables[0].Rows.Count == 0)
+                throw new Exception("Wastage not recorded");
+        }
+
+        // PDAWSTREASONS: the reasons wastage can have
+        public async Task<List<IReason>> WastageReasonsGet()
+        {
+            List<IReason> reasons = new List<IReason>();
+            DataSet dsReasons;
+            try
+            {
+                dsReasons = await WRCommunication.ExecuteStoredProcedure("PDAWSTREASONS", new ArrayList(), new ArrayList());
+                if (dsReasons == null)
+                    return reasons;
+            }
+            catch (Exception)
+            {
+                return reasons;
+            }
+
+            if (dsReasons.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsReasons.Tables[0].Rows)
+                    reasons.Add(new Reason(row["ReasonName"].ToString().Trim(), Convert.ToBoolean(row["RequestsQuantity"].ToString())));
+            }
+            return reasons;
+        }
+
+        // PDANONPLUPRICE: the price a price-embedded (non-PLU) barcode carries
+        public async Task<decimal> GetNonPLUBarcodePrice(string barcode)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "Barcode" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, barcode };
+
+            DataSet dsPrice = await WRCommunication.ExecuteStoredProcedure("PDANONPLUPRICE", alParameterNames, alParameterValues);
+            if (dsPrice == null || dsPrice.Tables.Count == 0 || dsPrice.Tables[0].Rows.Count == 0)
+                return 0.0M;
+            return Convert.ToDecimal(dsPrice.Tables[0].Rows[0]["Price"].ToString());
+        }
     }
 }

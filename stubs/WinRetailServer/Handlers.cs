@@ -48,6 +48,20 @@ namespace WinRetailServer
             ["PDASTSETLBLADD"] = this.StoreSetupLabelAdd,
             ["PDASTSETMSTGET"] = this.StoreSetupMasterGet,
             ["PDASTSETNFADD"] = this.StoreSetupNotFoundAdd,
+            // Stock.cs
+            ["PDASTKSHTLIST"] = this.StockSheetList,
+            ["PDASTKSHTLINES"] = this.StockSheetLines,
+            ["PDASTKSHTPLU"] = this.StockSheetPLU,
+            ["PDASTKSHTADD"] = this.StockSheetAdd,
+            ["PDASTKSHTUPD"] = this.StockSheetUpdate,
+            ["PDAZREADGET"] = this.ZReadGet,
+            ["PDASTKADJREASONS"] = this.StockAdjustmentReasons,
+            ["PDASTKADJGET"] = this.StockAdjustmentGet,
+            ["PDASTKADJADD"] = this.StockAdjustmentAdd,
+            ["PDAWSTREASONS"] = this.WastageReasons,
+            ["PDAWSTGET"] = this.WastageGet,
+            ["PDAWSTADD"] = this.WastageAdd,
+            ["PDANONPLUPRICE"] = this.NonPLUBarcodePrice,
         };
 
         private Dictionary<string, Func<Request, DataTable>> _handlers;

@@ -170,6 +170,8 @@ namespace Xamarin.Forms
                 return;
             }
             value = ToTarget(_binding, value, _property.ReturnType);
+            // as Forms: a null is not given to a property of a value type (it keeps its value)
+            if (value == null && _property.ReturnType.IsValueType && Nullable.GetUnderlyingType(_property.ReturnType) == null) return;
             if (ValueConverter.TryConvert(value, _property.ReturnType, out object converted))
                 _target.SetValueFromBinding(_property, converted);
         }

@@ -74,9 +74,17 @@ namespace Xamarin.Forms
         void OnChanged(object sender, NotifyCollectionChangedEventArgs e) => _changed();
     }
 
-    public class ListView : View
+    // ListView's base: pages built in code bind ItemsView<Cell>.ItemsSourceProperty
+    public abstract class ItemsView<TVisual> : View where TVisual : BindableObject
     {
-        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ListView), null, propertyChanged: Rebuild);
+        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ItemsView<TVisual>), null,
+            propertyChanged: (b, o, n) => ((ItemsView<TVisual>)b).ItemsSourceChanged());
+        public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        internal abstract void ItemsSourceChanged();
+    }
+
+    public class ListView : ItemsView<Cell>
+    {
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(ListView), null, propertyChanged: Rebuild);
         public static readonly BindableProperty HeaderProperty = BindableProperty.Create(nameof(Header), typeof(object), typeof(ListView), null, propertyChanged: (b, o, n) => ((ListView)b).Reframe(true));
         public static readonly BindableProperty HeaderTemplateProperty = BindableProperty.Create(nameof(HeaderTemplate), typeof(DataTemplate), typeof(ListView), null, propertyChanged: (b, o, n) => ((ListView)b).Reframe(true));
@@ -100,7 +108,6 @@ namespace Xamarin.Forms
 
         public ListView() { _watcher = new ItemsWatcher(Realize); }
 
-        public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public DataTemplate HeaderTemplate { get => (DataTemplate)GetValue(HeaderTemplateProperty); set => SetValue(HeaderTemplateProperty, value); }
@@ -120,6 +127,7 @@ namespace Xamarin.Forms
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
 
         static void Rebuild(BindableObject b, object o, object n) => ((ListView)b).Realize();
+        internal override void ItemsSourceChanged() => Realize();
 
         void Reframe(bool header)
         {

@@ -209,6 +209,10 @@ namespace Xamarin.Forms.Xaml
             {
                 if (!f.Scope.Register(name, obj)) Report(el, $"x:Name {name} is used twice");
                 if (obj is Element named && named.StyleId == null) named.StyleId = name;
+                // as compiled XAML: the page's x:Name field is set before the element's properties (handlers that run while the page is built see it)
+                if (f.Scope == (_root as Element)?.NameScope && _root.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic) is FieldInfo field
+                    && field.FieldType.IsInstanceOfType(obj))
+                    field.SetValue(_root, obj);
             }
             if (obj is Setter setter) { PopulateSetter(el, setter, f); return; }
 

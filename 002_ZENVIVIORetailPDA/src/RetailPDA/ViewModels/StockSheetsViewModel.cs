@@ -742,7 +742,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
         #region ScanningForPLU, Functions
 
-        public async void execScanAcquiredCommand(object obj)
+        protected override async void execScanAcquiredCommand(object obj)
         {
             ZXing.Result result = obj as ZXing.Result;
             ScanningStatus = "ScanningComplete";
@@ -1335,7 +1335,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     await execStockCountRecord();
                     IsBusy = false;
 
-                }, () => { return CanExecuteMyCommand(); }));
+                }));
             }
         }
 

@@ -153,10 +153,10 @@ namespace ZENVIVIO.RetailPDA.Models
             }
             UserID = row["UserID"].ToString();
             Username = row["UserName"].ToString();
-            GroupID = row["DepartmentID"].ToString();
-            GroupName = row["DepartmentDescription"].ToString();
-            DepartmentID = row["GroupID"].ToString();
-            DepartmentName = row["GroupDescription"].ToString();
+            GroupID = row["GroupID"].ToString();
+            GroupName = row["GroupDescription"].ToString();
+            DepartmentID = row["DepartmentID"].ToString();
+            DepartmentName = row["DepartmentDescription"].ToString();
             PLUTypeID = row["PLUTypeID"].ToString();
             if (row["InsertDate"] == null || row["InsertDate"].ToString().Length == 0)
             {

@@ -141,6 +141,9 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             Application.Current.Properties["SHOPTYPE"] = await this.processShopTypeSetting();
             GlobalData.HH_ALLOW_PRODUCT_SETUP = await this.processFlagSetting("HH_ALLOW_PRODUCT_SETUP");
             GlobalData.GAP_CHECK_LABEL = await this.processFlagSetting("GAP_CHECK_LABEL");
+            GlobalData.RECORD_PRICE_EMBEDDED = await this.processFlagSetting("RECORD_PRICE_EMBEDDED");
+            GlobalData.HH_Outers_Units_Prompt = await this.processFlagSetting("HH_Outers_Units_Prompt");
+            GlobalData.HH_PROMPTUNITS_OUTERSCOUNT = System.Convert.ToInt32(await this.DAL.GetStringSystemSettingID("HH_PROMPTUNITS_OUTERSCOUNT", "0"));
 
             await this.processIsMultiSite();
 

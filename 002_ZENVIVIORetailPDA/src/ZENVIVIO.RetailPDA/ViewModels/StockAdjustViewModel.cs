@@ -378,7 +378,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             MinStockLevel = 0.0M;
         }
 
-        public async void execScanAcquiredCommand(object obj)
+        protected override async void execScanAcquiredCommand(object obj)
         {
             Result res = obj as Result;
             ScanningStatus = "ScanningComplete";

@@ -46,7 +46,7 @@ namespace ZENVIVIO.RetailPDA.Views
             base.OnBindingContextChanged();
         }
 
-        private async void Vm_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        protected async void Vm_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             var BaseType = this.GetType().ToString();
 
@@ -76,6 +76,37 @@ namespace ZENVIVIO.RetailPDA.Views
 
         private void LoadScanSettings()
         {
+        }
+
+        // the module whose privileges apply to this page
+        public string ModuleOptionName { get; set; }
+
+        // the SCAN button (phones): the camera page's code goes into the entry, as if keyed and completed
+        protected async void ScanBarcode(Entry entry)
+        {
+            ZXingScannerPage scanPage = new ZXingScannerPage(null, null);
+            scanPage.OnScanResult += (result) => Device.BeginInvokeOnMainThread(async () =>
+            {
+                await this.Navigation.PopAsync();
+                entry.Text = result.Text;
+                entry.SendCompleted();
+            });
+            await this.Navigation.PushAsync(scanPage);
+        }
+
+        // a view model asks for the camera (CameraScanner "enableCamera"): the camera page's code goes to its SetCameraBarcode
+        protected async void HandleZXing(ScanCapableView page, ViewModel vm, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != "CameraScanner" || vm.CameraScanner != "enableCamera")
+                return;
+            vm.CameraScanner = "";
+            ZXingScannerPage scanPage = new ZXingScannerPage(null, null);
+            scanPage.OnScanResult += (result) => Device.BeginInvokeOnMainThread(async () =>
+            {
+                await page.Navigation.PopAsync();
+                await vm.SetCameraBarcode(result.Text);
+            });
+            await page.Navigation.PushAsync(scanPage);
         }
     }
 }

@@ -9,7 +9,6 @@ using ZENVIVIO.RetailPDA.Interfaces;
 
 namespace ZENVIVIO.RetailPDA.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ScanEditStockItemPage : ScanCapableView, IDisplayActionSheet
     {
         Task<string> IDisplayActionSheet.DisplayActionSheet (string title, string cancel, string destruction, string[] buttons) 

@@ -1,10 +1,7 @@
 using ZENVIVIO.RetailPDA.Behaviours;
 using ZENVIVIO.RetailPDA.Converters;
 using ZENVIVIO.RetailPDA.CustomControls;
-using ZENVIVIO.RetailPDA.Data.Models;
-using ZENVIVIO.RetailPDA.Data.Models.DTO;
 using ZENVIVIO.RetailPDA.Interfaces;
-using ZENVIVIO.RetailPDA.UI;
 using ZENVIVIO.RetailPDA.ViewModels;
 using System;
 using Xamarin.Forms;
@@ -36,13 +33,6 @@ namespace ZENVIVIO.RetailPDA.Views
         private Button btnBack;
         private ContentView overlay;
         #endregion Properties
-
-        #region Constructor
-        public StockWastagePage()
-        {
-            InitializeComponent();
-        }
-        #endregion Constructor
 
         #region Layout
         private void InitializeComponent()
@@ -411,5 +401,37 @@ namespace ZENVIVIO.RetailPDA.Views
             ScanBarcode(entPLUID);
         }
         #endregion Event Handlers
+
+        #region Templates
+        private object LoadHeaderTemplateL1()
+        {
+            return CreateHeaderTemplate();
+        }
+
+        private object LoadFooterTemplateL1()
+        {
+            return CreateFooterTemplate();
+        }
+
+        private object LoadItemTemplateL1()
+        {
+            return CreateWastageItemTemplate().CreateContent();
+        }
+
+        private object LoadHeaderTemplateL2()
+        {
+            return CreateWastageHeaderTemplate().CreateContent();
+        }
+
+        private object LoadFooterTemplateL2()
+        {
+            return CreateFooterTemplate();
+        }
+
+        private object LoadItemTemplateL2()
+        {
+            return CreateWastageItemCell();
+        }
+        #endregion Templates
     }
 }

@@ -1,8 +1,6 @@
-using ZENVIVIO.RetailPDA.Data;
 using ZENVIVIO.RetailPDA.Interfaces;
 using ZENVIVIO.RetailPDA.Models;
 using ZENVIVIO.RetailPDA.Services;
-using ZENVIVIO.RetailPDA.Utils;
 using ZENVIVIO.RetailPDA.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -9,7 +9,6 @@ using ZENVIVIO.RetailPDA.Models;
 using ZENVIVIO.RetailPDA.ViewModels;
 using ZENVIVIO.RetailPDA.CustomControls;
 using ZENVIVIO.RetailPDA.Interfaces;
-using ZENVIVIO.RetailPDA.Utils;
 
 namespace ZENVIVIO.RetailPDA.Views
 {
@@ -50,8 +49,6 @@ namespace ZENVIVIO.RetailPDA.Views
 		public void OnWasteQtyChanged(object sender, TextChangedEventArgs e)
 		{
 			this.viewModel = base.BindingContext as StockWastageViewModel;
-			Entry entNewStockVal = FindByName("entNewStockVal") as Entry;
-			Entry entCurrentStockVal = FindByName("entCurrentStockVal") as Entry;
 
 			decimal wqty;
 			decimal.TryParse((sender as Entry).Text, out wqty);
@@ -123,7 +120,7 @@ namespace ZENVIVIO.RetailPDA.Views
 
 		private async Task handleCompletedScan(string qtyMsg)
 		{
-			Entry qtyEntry = FindByName("entQuantity") as Entry;
+			Entry qtyEntry = entQuantity;
 			decimal qtyValue;
 			decimal.TryParse(qtyEntry.Text, out qtyValue);
 			if(qtyValue > 9999)
@@ -211,19 +208,19 @@ namespace ZENVIVIO.RetailPDA.Views
 		private void OnTapGestureRecognizerTappedL1(object sender, EventArgs args)
 		{
 			(sender as ListView).IsVisible = false;
-			(FindByName("MainListView2") as ListView).IsVisible = true; // This is the second listview - which should be visible by default on a first tap
+			MainListView2.IsVisible = true; // This is the second listview - which should be visible by default on a first tap
 		}
 
 		private void OnTapGestureRecognizerTappedL2(object sender, EventArgs args)
 		{
 			(sender as ListView).IsVisible = false;
-			(FindByName("MainListView") as ListView).IsVisible = true;
+			MainListView.IsVisible = true;
 		}
 
 		public void OnItemSelectedL1(object sender, EventArgs e)
 		{
-			ListView l1 = FindByName("MainListView") as ListView;
-			ListView l2 = FindByName("MainListView2") as ListView;
+			ListView l1 = MainListView;
+			ListView l2 = MainListView2;
 			l1.IsVisible = false; // The first one cannot be interacted with, so this Tap-event is ignored, and the second one becomes visible
 			l2.IsVisible = true;
 			l1.SelectedItem = null;
@@ -232,8 +229,8 @@ namespace ZENVIVIO.RetailPDA.Views
 
 		public void OnItemSelectedL2(object sender, EventArgs e)
 		{
-			ListView l1 = FindByName("MainListView2") as ListView;
-			ListView l2 = FindByName("MainListView") as ListView;
+			ListView l1 = MainListView2;
+			ListView l2 = MainListView;
 			l1.IsVisible = false; // The first one cannot be interacted with, so this Tap-event is ignored, and the second one becomes visible
 			l2.IsVisible = true;
 			l1.SelectedItem = null;
@@ -264,12 +261,11 @@ namespace ZENVIVIO.RetailPDA.Views
 						{
 							await DisplayAlert("Product Not on file", "This product isn't on file and so cannot be added to wasted items.\n", "OK");
 							viewModel.clearDataFields("");
-							Entry qtyEntry = (FindByName("entQuantity") as Entry);
+							Entry qtyEntry = entQuantity;
 							qtyEntry.IsEnabled = false;
 						return;
 						}
 
-						Picker pckScanType = FindByName("pckScanType") as Picker;
 						if (pckScanType.SelectedIndex == -1)
 						{   // Make selection of the Scan Type combo mandatory
 							return;
@@ -278,7 +274,6 @@ namespace ZENVIVIO.RetailPDA.Views
 						Device.BeginInvokeOnMainThread(async () =>
 						{
 							await Task.Delay(GlobalData.ENTRY_FOCUS_DELAY);
-							var entQuantity = (FindByName("entQuantity") as Entry);
 							entQuantity.IsEnabled = true;
 							entQuantity.Unfocus();
 							entQuantity.Focus();

@@ -118,5 +118,33 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         public Task<IPriceCheck> GetPLUFromStoreSetupMaster(string pluID) => this.dataLayer.GetPLUFromStoreSetupMaster(pluID);
 
         public Task<bool> AddStoreSetupPLUNotFound(string unitID, string pluID, string shelfID, string description, string comment) => this.dataLayer.AddStoreSetupPLUNotFound(unitID, pluID, shelfID, description, comment);
+
+        public Task<List<IStockSheet>> GetStockSheetList(string siteID) => this.dataLayer.GetStockSheetList(siteID);
+
+        public Task<IStockSheet> GetStockSheetLines(IStockSheet sheet, string unitID) => this.dataLayer.GetStockSheetLines(sheet, unitID);
+
+        public Task<List<IGroupDepartmentEntry>> GetGroupList() => this.dataLayer.GetGroupList();
+
+        public Task<IStockSheetLine> GetStockSheetPLU(IStockSheet sheet, string scanCode) => this.dataLayer.GetStockSheetPLU(sheet, scanCode);
+
+        public Task<IStockSheet> StockSheetAdd(string note, IEnumerable<object> groups) => this.dataLayer.StockSheetAdd(note, groups);
+
+        public Task<IStockSheet> StockSheetUpdate(IStockSheet sheet) => this.dataLayer.StockSheetUpdate(sheet);
+
+        public Task<string> GetMostRecentZReadDate(string siteID) => this.dataLayer.GetMostRecentZReadDate(siteID);
+
+        public Task<List<IStockAdjustment>> StockAdjustmentGet(string siteID) => this.dataLayer.StockAdjustmentGet(siteID);
+
+        public Task StockAdjustmentAdd(IStockAdjustment adjustment) => this.dataLayer.StockAdjustmentAdd(adjustment);
+
+        public Task<List<IReason>> StockAdjustmentReasonsGet() => this.dataLayer.StockAdjustmentReasonsGet();
+
+        public Task<List<IWastage>> WastageGet(string siteID) => this.dataLayer.WastageGet(siteID);
+
+        public Task WastageAdd(IWastage wastage) => this.dataLayer.WastageAdd(wastage);
+
+        public Task<List<IReason>> WastageReasonsGet() => this.dataLayer.WastageReasonsGet();
+
+        public Task<decimal> GetNonPLUBarcodePrice(string barcode) => this.dataLayer.GetNonPLUBarcodePrice(barcode);
     }
 }

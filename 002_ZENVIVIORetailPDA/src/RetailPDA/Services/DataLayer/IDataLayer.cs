@@ -69,5 +69,20 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         Task StoreSetupAddShelfLabel(string unitID, string shelfID, string pluID);
         Task<IPriceCheck> GetPLUFromStoreSetupMaster(string pluID);
         Task<bool> AddStoreSetupPLUNotFound(string unitID, string pluID, string shelfID, string description, string comment);
+        // Stock sheets, adjustments, wastage
+        Task<List<IStockSheet>> GetStockSheetList(string siteID);
+        Task<IStockSheet> GetStockSheetLines(IStockSheet sheet, string unitID);
+        Task<List<IGroupDepartmentEntry>> GetGroupList();
+        Task<IStockSheetLine> GetStockSheetPLU(IStockSheet sheet, string scanCode);
+        Task<IStockSheet> StockSheetAdd(string note, IEnumerable<object> groups);
+        Task<IStockSheet> StockSheetUpdate(IStockSheet sheet);
+        Task<string> GetMostRecentZReadDate(string siteID);
+        Task<List<IStockAdjustment>> StockAdjustmentGet(string siteID);
+        Task StockAdjustmentAdd(IStockAdjustment adjustment);
+        Task<List<IReason>> StockAdjustmentReasonsGet();
+        Task<List<IWastage>> WastageGet(string siteID);
+        Task WastageAdd(IWastage wastage);
+        Task<List<IReason>> WastageReasonsGet();
+        Task<decimal> GetNonPLUBarcodePrice(string barcode);
     }
 }

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ZENVIVIO.RetailPDA.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StockAdjustmentPage : ScanCapableView, IDisplayActionSheet
     {
         private static ViewCell CreateStockAdjustAlternativeCell()

@@ -1,14 +1,11 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ZENVIVIO.RetailPDA.Model;
 using Newtonsoft.Json;
 using ZENVIVIO.RetailPDA.CustomControls;
-using ZENVIVIO.RetailPDA.Utilities;
 using ZENVIVIO.RetailPDA.Interfaces;
 
 namespace ZENVIVIO.RetailPDA.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StockWastagePage : ScanCapableView, IDisplayActionSheet
     {
         private static ViewCell CreateWastageItemCell()

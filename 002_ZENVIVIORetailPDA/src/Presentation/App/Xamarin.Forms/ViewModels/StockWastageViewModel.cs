@@ -71,7 +71,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        async Task UpdateWastageTrans()
+        async Task<bool> UpdateWastageTrans()
         {
             string result = "";
             DAL = GlobalData.DAL;
@@ -93,15 +93,18 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     CurrentWastageRecord.LabelBarcode = CurrentScanCode;
                     await DAL.WastageAdd(CurrentWastageRecord);
                     CurrentScanCode = String.Empty;
+                    return true;
                 }
                 catch (Exception)
                 { /* swallow */ }
             }
+            return false;
         }
 
         public async Task commitToList()
         {
-            await UpdateWastageTrans();
+            if (!await UpdateWastageTrans())
+                return;
             WastageLines.Add(CurrentWastageRecord);
 
             WastageLines = new _ObservableCollection<IWastage>(
@@ -537,7 +540,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        public async void execScanAcquiredCommand(object obj)
+        protected override async void execScanAcquiredCommand(object obj)
         {
             Result scanResult = obj as Result;
             ScanningStatus = "ScanningComplete";
