@@ -143,6 +143,9 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             GlobalData.GAP_CHECK_LABEL = await this.processFlagSetting("GAP_CHECK_LABEL");
             GlobalData.WIRELESS_PRINTER_ENABLED = await this.processFlagSetting("WIRELESS_PRINTER_ENABLED");
             GlobalData.HH_ALLOW_DELIVERY_DELETE_LINE = await this.processFlagSetting("HH_ALLOW_DELIVERY_DELETE_LINE");
+            GlobalData.RECORD_PRICE_EMBEDDED = await this.processFlagSetting("RECORD_PRICE_EMBEDDED");
+            GlobalData.HH_Outers_Units_Prompt = await this.processFlagSetting("HH_Outers_Units_Prompt");
+            GlobalData.HH_PROMPTUNITS_OUTERSCOUNT = System.Convert.ToInt32(await this.DAL.GetStringSystemSettingID("HH_PROMPTUNITS_OUTERSCOUNT", "0"));
 
             await this.processIsMultiSite();
 

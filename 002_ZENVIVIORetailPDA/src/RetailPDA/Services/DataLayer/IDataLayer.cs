@@ -79,5 +79,20 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         Task<ITransferLine> GetTransferPLU(ITransfer transfer, string pluID);
         Task<ITransfer> TransferUpdate(ITransfer transfer);
         Task<bool> TransferCommit(string transferID, string operation);
+        // Stock sheets, adjustments, wastage
+        Task<List<IStockSheet>> GetStockSheetList(string siteID);
+        Task<IStockSheet> GetStockSheetLines(IStockSheet sheet, string unitID);
+        Task<List<IGroupDepartmentEntry>> GetGroupList();
+        Task<IStockSheetLine> GetStockSheetPLU(IStockSheet sheet, string scanCode);
+        Task<IStockSheet> StockSheetAdd(string note, IEnumerable<object> groups);
+        Task<IStockSheet> StockSheetUpdate(IStockSheet sheet);
+        Task<string> GetMostRecentZReadDate(string siteID);
+        Task<List<IStockAdjustment>> StockAdjustmentGet(string siteID);
+        Task StockAdjustmentAdd(IStockAdjustment adjustment);
+        Task<List<IReason>> StockAdjustmentReasonsGet();
+        Task<List<IWastage>> WastageGet(string siteID);
+        Task WastageAdd(IWastage wastage);
+        Task<List<IReason>> WastageReasonsGet();
+        Task<decimal> GetNonPLUBarcodePrice(string barcode);
     }
 }
