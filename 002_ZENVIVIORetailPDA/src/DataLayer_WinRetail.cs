@@ -1167,5 +1167,70 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
             DataSet dsNotFound = await WRCommunication.ExecuteStoredProcedure("PDASTSETNFADD", alParameterNames, alParameterValues);
             return dsNotFound != null && dsNotFound.Tables.Count > 0 && dsNotFound.Tables[0].Rows.Count > 0;
         }
+    
+
+        // PDADEALPLUGET: the site's deals on the product, of one kind (ALL, ACTIVE, INACTIVE, FUTURE, EXPIRED)
+        public async Task<List<IDealCheck>> getDealDetailsByPLU(string siteID, string pluID, string filter)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "PLUID", "Filter" };
+            ArrayList alParameterValues = new ArrayList { siteID, pluID, filter };
+
+            List<IDealCheck> deals = new List<IDealCheck>();
+            DataSet dsDeals = await WRCommunication.ExecuteStoredProcedure("PDADEALPLUGET", alParameterNames, alParameterValues);
+            if (dsDeals == null)
+                return deals;
+
+            if (dsDeals.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsDeals.Tables[0].Rows)
+                {
+                    DealCheck deal = new DealCheck(row["InternalPromotionID"].ToString().Trim(), row["PLUID"].ToString().Trim(), row["Description"].ToString().Trim(),
+                        row["StartDate"].ToString().Trim(), row["EndDate"].ToString().Trim(), row["Price"].ToString().Trim(), row["DealType"].ToString().Trim(),
+                        row["MatchType"].ToString().Trim(), row["Quantity"].ToString().Trim());
+                    deal.PromotionId = row["PromotionID"].ToString().Trim();
+                    deals.Add(deal);
+                }
+            }
+            return deals;
+        }
+
+        // PDADEALPLUS: the products on the deal
+        public async Task<IDealCheck> getPLUsOnPromotion(IDealCheck deal)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "InternalPromotionID" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, deal.InternalPromotionId };
+
+            deal.AllLines = new List<DealTestLine>();
+            DataSet dsLines = await WRCommunication.ExecuteStoredProcedure("PDADEALPLUS", alParameterNames, alParameterValues);
+            if (dsLines == null)
+                return deal;
+
+            if (dsLines.Tables.Count > 0)
+            {
+                foreach (DataRow row in dsLines.Tables[0].Rows)
+                    deal.AllLines.Add(new DealTestLine(row) { RecordID = Convert.ToInt32(row["RecordID"].ToString()) });
+            }
+            deal.LineCount = deal.AllLines.Count;
+            return deal;
+        }
+
+        // PDADEALCHECK: whether the test lines (PLUIDn, Quantityn) trigger the deal. Reply: Triggered "1" or "0".
+        public async Task<string> DealCheckProcess(DealCheck deal)
+        {
+            ArrayList alParameterNames = new ArrayList { "SiteID", "InternalPromotionID", "Description", "LineCount" };
+            ArrayList alParameterValues = new ArrayList { GlobalData.SITECODE, deal.InternalPromotionId, deal.Description, deal.TestLines.Count };
+            for (int i = 0; i < deal.TestLines.Count; i++)
+            {
+                alParameterNames.Add("PLUID" + (i + 1));
+                alParameterValues.Add(deal.TestLines[i].TestPLUID);
+                alParameterNames.Add("Quantity" + (i + 1));
+                alParameterValues.Add(deal.TestLines[i].Quantity);
+            }
+
+            DataSet dsCheck = await WRCommunication.ExecuteStoredProcedure("PDADEALCHECK", alParameterNames, alParameterValues);
+            if (dsCheck == null || dsCheck.Tables.Count == 0 || dsCheck.Tables[0].Rows.Count == 0)
+                return "0";
+            return dsCheck.Tables[0].Rows[0]["Triggered"].ToString().Trim();
+        }
     }
 }

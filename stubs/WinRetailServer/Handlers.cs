@@ -48,6 +48,10 @@ namespace WinRetailServer
             ["PDASTSETLBLADD"] = this.StoreSetupLabelAdd,
             ["PDASTSETMSTGET"] = this.StoreSetupMasterGet,
             ["PDASTSETNFADD"] = this.StoreSetupNotFoundAdd,
+            // Deals.cs
+            ["PDADEALPLUGET"] = this.DealsOfPLUGet,
+            ["PDADEALPLUS"] = this.DealPLUsGet,
+            ["PDADEALCHECK"] = this.DealCheck,
         };
 
         private Dictionary<string, Func<Request, DataTable>> _handlers;

@@ -6,6 +6,12 @@ namespace ZENVIVIO.RetailPDA.Views
 {
 	public partial class DealCheckList : ScanCapableView, IDisplayActionSheet
 	{
+		private ListView DealListView;
+		private Button btnBack;
+		private Button btnDealSelectConfirm;
+		private ContentView overlay;
+		private ContentView overlayPrint;
+
 		private void InitializeComponent ()
 		{
 			var darkerLabel = new Style (typeof (Label))
@@ -138,20 +144,7 @@ namespace ZENVIVIO.RetailPDA.Views
 			};
 			DealListView.SetBinding (ListView.ItemsSourceProperty, "MatchingDeals");
 
-			var headerLoader = new HeaderTemplateLoader { root = this };
-			var headerTemplate = new DataTemplate (headerLoader.LoadDataTemplate);
-			headerLoader.parentValues = new object [] { headerTemplate, DealListView, mainLayout, rootLayout, this };
-			DealListView.HeaderTemplate = headerTemplate;
-
-			var footerLoader = new FooterTemplateLoader { root = this };
-			var footerTemplate = new DataTemplate (footerLoader.LoadDataTemplate);
-			footerLoader.parentValues = new object [] { footerTemplate, DealListView, mainLayout, rootLayout, this };
-			DealListView.FooterTemplate = footerTemplate;
-
-			var itemLoader = new ItemTemplateLoader { root = this };
-			var itemTemplate = new DataTemplate (itemLoader.LoadDataTemplate);
-			itemLoader.parentValues = new object [] { itemTemplate, DealListView, mainLayout, rootLayout, this };
-			DealListView.ItemTemplate = itemTemplate;
+			DealListView.ItemTemplate = new DataTemplate (CreateDealCell);
 
 			mainLayout.Children.Add (DealListView);
 

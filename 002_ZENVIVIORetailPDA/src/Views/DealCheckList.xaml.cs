@@ -169,10 +169,11 @@ namespace ZENVIVIO.RetailPDA.Views
 
         private async void OnSelectDealConfirm(object sender, EventArgs args)
         {
-            ListView lstView = this.FindByName<View>("DealListView") as ListView;
+            ListView lstView = this.DealListView;
             if (this.viewModel != null && lstView.SelectedItem != null && viewModel.SelectedDealEntry != null)
             {
                 isViewBusy = true;
+                viewModel.SelectedDealEntry = lstView.SelectedItem as IDealCheck;
                 viewModel.Mode = "TestMode";
                 if (viewModel.CurrentTestLines != null)
                 {

@@ -1,5 +1,4 @@
 using System;
-using ZENVIVIO.RetailPDA.Entities;
 using ZENVIVIO.RetailPDA.Interfaces;
 using ZENVIVIO.RetailPDA.Models;
 using Xamarin.Forms;
@@ -7,23 +6,8 @@ using Xamarin.Forms.Xaml;
 
 namespace ZENVIVIO.RetailPDA.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DealCheckList : ScanCapableView, IDisplayActionSheet
     {
-        public DealCheckList()
-        {
-
-            InitializeComponent();
-
-            if (!Device.RuntimePlatform.Equals(Device.UWP))
-            {
-                messagingCenterSubscription<MessagingCenterPayLoad>("ScanResult");
-            }
-
-            LoadDataTemplate();
-
-        }
-
         private static ViewCell CreateDealCell()
         {
             var grid = new Grid();

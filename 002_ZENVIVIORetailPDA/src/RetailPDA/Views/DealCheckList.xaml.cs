@@ -1,10 +1,5 @@
 using System.Threading.Tasks;
 using ZENVIVIO.RetailPDA.Converters;
-using ZENVIVIO.RetailPDA.Framework;
-using ZENVIVIO.RetailPDA.Framework.Agent;
-using ZENVIVIO.RetailPDA.Framework.Agent.JSON;
-using ZENVIVIO.RetailPDA.Framework.JSON;
-using ZENVIVIO.RetailPDA.Framework.JSON.Messages;
 using ZENVIVIO.RetailPDA.Interfaces;
 using Newtonsoft.Json;
 using Xamarin.Forms;
@@ -12,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ZENVIVIO.RetailPDA.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DealCheckList : ScanCapableView, IDisplayActionSheet
     {
         Task<string> IDisplayActionSheet.DisplayActionSheet(string title, string cancel, string destruction, string[] buttons) => base.DisplayActionSheet(title, cancel, destruction, buttons);

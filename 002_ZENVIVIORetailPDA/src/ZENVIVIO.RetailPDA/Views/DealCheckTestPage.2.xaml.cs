@@ -1,5 +1,4 @@
 using ZENVIVIO.RetailPDA.Interfaces;
-using ZENVIVIO.RetailPDA.Logger;
 using ZENVIVIO.RetailPDA.ViewModels;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -11,7 +10,6 @@ using Newtonsoft.Json;
 
 namespace ZENVIVIO.RetailPDA.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DealCheckTestPage : ScanCapableView, IDisplayActionSheet
     {
         #region Declarations

@@ -1,6 +1,5 @@
 using ZENVIVIO.RetailPDA.Helpers;
 using ZENVIVIO.RetailPDA.Interfaces;
-using ZENVIVIO.RetailPDA.ServiceModels;
 using ZENVIVIO.RetailPDA.ViewModels;
 using Newtonsoft.Json;
 using System;
@@ -42,12 +41,20 @@ namespace ZENVIVIO.RetailPDA.Views
         protected async override void OnAppearing()
         {
             viewModel.ActionSheetDisplayer = this;
+            viewModel.PropertyChanged -= Vm_PropertyChanged;
+            viewModel.PropertyChanged += Vm_PropertyChanged;
             entPLUID.Focus();
         }
         public async void OnBackClicked(object sender, EventArgs args)
         {
             viewModel.Mode = "";
             await Navigation.PopAsync();
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            viewModel.Mode = "";
+            return base.OnBackButtonPressed();
         }
 
 
@@ -72,6 +79,11 @@ namespace ZENVIVIO.RetailPDA.Views
                 return;
             }
 
+        }
+
+        private void OnClickedScan(object sender, EventArgs e)
+        {
+            viewModel.CamScanCmd.Execute(null);
         }
 
         public async void OnScanClicked(object sender, EventArgs args)
@@ -141,9 +153,15 @@ namespace ZENVIVIO.RetailPDA.Views
                         await DisplayAlert("Product Not on file", "This product isn't on file.", "OK");
 
                         viewModel.TestPLUID = "";
+                        viewModel.ProductDescription = "";
 
                         return;
                     }
+                }
+
+                if (viewModel.ScanningStatus.StartsWith("ScanningProcessed"))
+                {
+                    btnTest.IsEnabled = true;
                 }
             }
 

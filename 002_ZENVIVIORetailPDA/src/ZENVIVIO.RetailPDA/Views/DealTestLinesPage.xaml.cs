@@ -94,10 +94,6 @@ namespace ZENVIVIO.RetailPDA.Views
         {
             if (dealVM != null && !dealVM.IsBusy)
             {
-                if (this.dealVM.CurrentTestL != null && this.dealVM.CurrentTestL.Count > 0)
-                {
-                    this.dealVM.CurrentTestL.Clear();
-                }
                 await Navigation.PopAsync();
             }
         }

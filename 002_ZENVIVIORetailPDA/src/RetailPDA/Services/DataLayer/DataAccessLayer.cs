@@ -118,5 +118,12 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         public Task<IPriceCheck> GetPLUFromStoreSetupMaster(string pluID) => this.dataLayer.GetPLUFromStoreSetupMaster(pluID);
 
         public Task<bool> AddStoreSetupPLUNotFound(string unitID, string pluID, string shelfID, string description, string comment) => this.dataLayer.AddStoreSetupPLUNotFound(unitID, pluID, shelfID, description, comment);
+    
+
+        public Task<List<IDealCheck>> getDealDetailsByPLU(string siteID, string pluID, string filter) => this.dataLayer.getDealDetailsByPLU(siteID, pluID, filter);
+
+        public Task<IDealCheck> getPLUsOnPromotion(IDealCheck deal) => this.dataLayer.getPLUsOnPromotion(deal);
+
+        public Task<string> DealCheckProcess(DealCheck deal) => this.dataLayer.DealCheckProcess(deal);
     }
 }

@@ -69,5 +69,10 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         Task StoreSetupAddShelfLabel(string unitID, string shelfID, string pluID);
         Task<IPriceCheck> GetPLUFromStoreSetupMaster(string pluID);
         Task<bool> AddStoreSetupPLUNotFound(string unitID, string pluID, string shelfID, string description, string comment);
+    
+        // Deal check
+        Task<List<IDealCheck>> getDealDetailsByPLU(string siteID, string pluID, string filter);
+        Task<IDealCheck> getPLUsOnPromotion(IDealCheck deal);
+        Task<string> DealCheckProcess(DealCheck deal);
     }
 }

@@ -262,6 +262,17 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
+        private bool _printingRequested { get; set; }
+        public bool PrintingRequested
+        {
+            get { return _printingRequested; }
+            set
+            {
+                _printingRequested = value;
+                OnPropertyChanged("PrintingRequested");
+            }
+        }
+
 
         public bool DismissScanner
         {
@@ -496,7 +507,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         /// details upon acquisition of a scan code
         /// </summary>
         /// <param name="obj">The scanned barcode</param>
-        public async void execScanAcquiredCommand(object obj)
+        protected override async void execScanAcquiredCommand(object obj)
         {
             var action = obj as ZXing.Result;
 

@@ -1,13 +1,6 @@
-using ZENVIVIO.RetailPDA.Channels;
-using ZENVIVIO.RetailPDA.EventMessages;
-using ZENVIVIO.RetailPDA.EventMessages.Reporting;
 using ZENVIVIO.RetailPDA.Interfaces;
 using ZENVIVIO.RetailPDA.Models;
-using ZENVIVIO.RetailPDA.Styles;
-using ZENVIVIO.RetailPDA.States;
 using ZENVIVIO.RetailPDA.ViewModels;
-using ZENVIVIO.RetailPDA.XMLDataAccess;
-using ISocketLite.PCL;
 using Microsoft.AppCenter.Analytics;
 using SocketLite.Services;
 using System;
@@ -63,6 +56,7 @@ namespace ZENVIVIO.RetailPDA.Views
 
             viewModel.PropertyChanged -= Vm_PropertyChanged;
             viewModel.PropertyChanged += Vm_PropertyChanged;
+            this.FindByName<Button>("btnPLUDesc").IsEnabled = true;
 
             foreach (ControlPrivileges item in controlAuthList)
             {
