@@ -56,6 +56,10 @@ namespace WinRetailServer
             ["PDASTSETLBLADD"] = this.StoreSetupLabelAdd,
             ["PDASTSETMSTGET"] = this.StoreSetupMasterGet,
             ["PDASTSETNFADD"] = this.StoreSetupNotFoundAdd,
+            // Deals.cs
+            ["PDADEALPLUGET"] = this.DealsOfPLUGet,
+            ["PDADEALPLUS"] = this.DealPLUsGet,
+            ["PDADEALCHECK"] = this.DealCheck,
             // Stock.cs
             ["PDASTKSHTLIST"] = this.StockSheetList,
             ["PDASTKSHTLINES"] = this.StockSheetLines,

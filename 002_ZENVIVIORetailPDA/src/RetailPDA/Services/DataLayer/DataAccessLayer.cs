@@ -166,5 +166,12 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         public Task<List<IReason>> WastageReasonsGet() => this.dataLayer.WastageReasonsGet();
 
         public Task<decimal> GetNonPLUBarcodePrice(string barcode) => this.dataLayer.GetNonPLUBarcodePrice(barcode);
+    
+
+        public Task<List<IDealCheck>> getDealDetailsByPLU(string siteID, string pluID, string filter) => this.dataLayer.getDealDetailsByPLU(siteID, pluID, filter);
+
+        public Task<IDealCheck> getPLUsOnPromotion(IDealCheck deal) => this.dataLayer.getPLUsOnPromotion(deal);
+
+        public Task<string> DealCheckProcess(DealCheck deal) => this.dataLayer.DealCheckProcess(deal);
     }
 }

@@ -94,5 +94,10 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
         Task WastageAdd(IWastage wastage);
         Task<List<IReason>> WastageReasonsGet();
         Task<decimal> GetNonPLUBarcodePrice(string barcode);
+    
+        // Deal check
+        Task<List<IDealCheck>> getDealDetailsByPLU(string siteID, string pluID, string filter);
+        Task<IDealCheck> getPLUsOnPromotion(IDealCheck deal);
+        Task<string> DealCheckProcess(DealCheck deal);
     }
 }
