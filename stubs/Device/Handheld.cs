@@ -194,6 +194,14 @@ namespace Device
                 if (!row.Collection.SelectedItems.Remove(value))
                     row.Collection.SelectedItems.Add(value);
             }
+            else if (row.Collection.SelectionMode == SelectionMode.None)
+            {
+                // nothing to select: the tap reaches the item's own tap gesture
+                var target = Descendants(row.Element).OfType<View>().FirstOrDefault(Tappable);
+                if (target == null)
+                    return "the row can't be tapped";
+                target.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(target);
+            }
             else
             {
                 row.Collection.SelectedItem = value;
