@@ -9,7 +9,8 @@ namespace WinRetailServer
 {
     /// <summary>
     /// Deliveries from suppliers: started by the first line the handheld saves, lines added, changed and removed, totals,
-    /// and authorised (booked in: the products' stock goes up by what was delivered).
+    /// and authorised (booked in: the products' stock goes up by what was delivered). A delivery against an authorised order
+    /// (Deliveries.OrderID) is compared with the order's lines; authorising it marks the order DELIVERED.
     /// Outers are packs of the line's UnitsInOuter; Units are single units; Cost is the cost of one outer.
     /// </summary>
     public partial class Server
@@ -39,25 +40,41 @@ namespace WinRetailServer
             return result;
         }
 
-        /// <summary>PDADELLINES {SiteID, DeliveryID}: the delivery's lines with their products' details.</summary>
+        private static readonly string[] DeliveryLineColumns = { "DeliveryID", "RecordID", "PLUID", "PLUBarcode", "PLUDescription", "PLOFCode",
+            "Outers", "Units", "FreeOuters", "FreeUnits", "Cost", "BinLocationID", "BinLocationDescription", "LocationID", "LocationDescription",
+            "PLUOuterSizeID", "PLUOuterSizeDescription", "VATScaleEntryID", "VATPercentage", "UnitsInOuter", "CaseCode", "GroupID", "GroupDescription",
+            "DepartmentID", "DepartmentDescription", "OrdOuters", "OrdUnits" };
+
+        /// <summary>The order line of the product on the delivery's order; null when the delivery is not against an order or the product is not on it.</summary>
+        private DataRow OrderLineOf(DataRow delivery, object pluID) =>
+            this.SelectOne("OrderLines", ("OrderID", Text(delivery["OrderID"])), ("PLUID", Text(pluID)));
+
+        /// <summary>
+        /// Adds a reply row of <see cref="DeliveryLineColumns"/> (then the extra values): the delivery's line, or the order line when the
+        /// product was not delivered (line null), with the ordered outers and units of the order line (0 when there is none).
+        /// </summary>
+        private void AddDeliveryLineRow(DataTable result, object deliveryID, DataRow line, DataRow orderLine, params object[] extra)
+        {
+            var source = line ?? orderLine;
+            var plu = this.FindPLU(Text(source["PLUID"]));
+            var group = plu == null ? null : this.SelectOne("Groups", ("GroupID", Text(plu["GroupID"])));
+            var size = this.SelectOne("PackSizes", ("PLUOuterSizeID", Text(source["PLUOuterSizeID"])));
+            AddRow(result, new object[] { deliveryID, line == null ? "0" : line["RecordID"], source["PLUID"], source["PLUID"],
+                plu?["Description"], plu?["PLOFCode"], Amount(Number(source["Outers"]), "0"), Amount(Number(source["Units"])), "0", "0",
+                Amount(Number(source["Cost"]), "0.00"), "BLOC1", "BLOC1", "LOC1", "LOC1", source["PLUOuterSizeID"], size?["Description"],
+                plu?["VATScaleEntryID"], plu?["VATPercentage"], source["UnitsInOuter"], "", group?["GroupID"], group?["GroupName"], group?["DeptID"],
+                group?["DeptName"], Amount(Number(orderLine?["Outers"]), "0"), Amount(Number(orderLine?["Units"])) }.Concat(extra).ToArray());
+        }
+
+        /// <summary>PDADELLINES {SiteID, DeliveryID}: the delivery's lines with their products' details (and what its order asked for).</summary>
         private DataTable DeliveryLinesGet(Request r)
         {
-            var result = Result("DeliveryID", "RecordID", "PLUID", "PLUBarcode", "PLUDescription", "PLOFCode", "Outers", "Units", "FreeOuters", "FreeUnits",
-                "Cost", "BinLocationID", "BinLocationDescription", "LocationID", "LocationDescription", "PLUOuterSizeID", "PLUOuterSizeDescription",
-                "VATScaleEntryID", "VATPercentage", "UnitsInOuter", "CaseCode", "GroupID", "GroupDescription", "DepartmentID", "DepartmentDescription",
-                "OrdOuters", "OrdUnits");
-            if (this.SelectOne("Deliveries", ("SiteID", r["SiteID"]), ("DeliveryID", r["DeliveryID"])) == null)
+            var result = Result(DeliveryLineColumns);
+            var delivery = this.SelectOne("Deliveries", ("SiteID", r["SiteID"]), ("DeliveryID", r["DeliveryID"]));
+            if (delivery == null)
                 return result;
             foreach (var line in this.DeliveryLines(r["DeliveryID"]))
-            {
-                var plu = this.FindPLU(Text(line["PLUID"]));
-                var group = plu == null ? null : this.SelectOne("Groups", ("GroupID", Text(plu["GroupID"])));
-                var size = this.SelectOne("PackSizes", ("PLUOuterSizeID", Text(line["PLUOuterSizeID"])));
-                AddRow(result, line["DeliveryID"], line["RecordID"], line["PLUID"], line["PLUID"], plu?["Description"], plu?["PLOFCode"],
-                    Amount(Number(line["Outers"]), "0"), Amount(Number(line["Units"])), "0", "0", Amount(Number(line["Cost"]), "0.00"),
-                    "BLOC1", "BLOC1", "LOC1", "LOC1", line["PLUOuterSizeID"], size?["Description"], plu?["VATScaleEntryID"], plu?["VATPercentage"],
-                    line["UnitsInOuter"], "", group?["GroupID"], group?["GroupName"], group?["DeptID"], group?["DeptName"], "0", "0");
-            }
+                this.AddDeliveryLineRow(result, delivery["DeliveryID"], line, this.OrderLineOf(delivery, line["PLUID"]));
             return result;
         }
 
@@ -159,8 +176,8 @@ namespace WinRetailServer
         }
 
         /// <summary>
-        /// PDADELAUTH {SiteID, DeliveryID}: books an open delivery in: it becomes AUTHORISED and each line's product gains the line's units
-        /// in stock. Reply: DeliveryID; no row when the delivery is not open.
+        /// PDADELAUTH {SiteID, DeliveryID}: books an open delivery in: it becomes AUTHORISED, each line's product gains the line's units
+        /// in stock, and the order it was made against becomes DELIVERED. Reply: DeliveryID; no row when the delivery is not open.
         /// </summary>
         private DataTable DeliveryAuthorise(Request r)
         {
@@ -174,9 +191,88 @@ namespace WinRetailServer
                 if (plu != null)
                     plu["UnitsInStock"] = Amount(Number(plu["UnitsInStock"]) + LineUnits(line));
             }
+            this.Update("Orders", new[] { ("OrderID", Text(delivery["OrderID"])), ("SiteID", r["SiteID"]) }, ("Status", "DELIVERED"));
             delivery["Status"] = "AUTHORISED";
             delivery["AuthorisedDate"] = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
             AddRow(result, delivery["DeliveryID"]);
+            return result;
+        }
+
+        /// <summary>The site's authorised orders (awaiting their delivery) with suppliers of the type.</summary>
+        private IEnumerable<DataRow> OrdersAwaitingDelivery(string siteID, string supplierType) =>
+            this.Select("Orders", ("SiteID", siteID), ("Status", OrderAuthorised)).Where(o => Same(this.SupplierType(o["SupplierID"]), supplierType));
+
+        /// <summary>
+        /// PDAORDDELLIST {SiteID, SupplierType}: the site's authorised orders with suppliers of the type awaiting delivery, with their outers and
+        /// lines, and the open delivery started against each (DeliveryID, DeliveryDate, DeliveryRef; blank when none).
+        /// </summary>
+        private DataTable OrderListForDelivery(Request r)
+        {
+            var result = Result("OrderID", "OrderDate", "DueDate", "SupplierID", "Name", "SiteID", "DeliveryID", "DeliveryDate", "DeliveryRef",
+                "TotalOuters", "TotalLines");
+            foreach (var order in this.OrdersAwaitingDelivery(r["SiteID"], r["SupplierType"]))
+            {
+                var lines = this.OrderLines(order);
+                var supplier = this.SelectOne("Suppliers", ("SupplierID", Text(order["SupplierID"])));
+                var delivery = this.SelectOne("Deliveries", ("SiteID", r["SiteID"]), ("OrderID", Text(order["OrderID"])), ("Status", "OPEN"));
+                AddRow(result, order["OrderID"], order["OrderDate"], order["DueDate"], order["SupplierID"], supplier?["Name"], order["SiteID"],
+                    delivery?["DeliveryID"], delivery?["DeliveryDate"], delivery?["DeliveryRef"], Whole(lines.Sum(l => Number(l["Outers"]))), lines.Count);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// PDADELORDMATCH {SiteID, DeliveryID, OrderID, MatchType}: the delivery compared with the order, as delivery lines with the ordered
+        /// quantities, pack and cost: MatchType O the order's lines not on the delivery (with the ordered quantities), N the delivery's lines
+        /// not on the order, D the delivery's lines on the order in another quantity (in units) than ordered.
+        /// </summary>
+        private DataTable DeliveryOrderMatch(Request r)
+        {
+            var result = Result(DeliveryLineColumns
+                .Concat(new[] { "OrderOuters", "OrderUnits", "OrderPLUOuterSizeID", "OrderCost", "OnOrder", "OnDelivery" }).ToArray());
+            var order = this.FindOrder(r);
+            if (order == null)
+                return result;
+            // a delivery not started yet (the handheld's "DEL???????") has no lines
+            var lines = this.SelectOne("Deliveries", ("SiteID", r["SiteID"]), ("DeliveryID", r["DeliveryID"])) == null
+                ? new List<DataRow>() : this.DeliveryLines(r["DeliveryID"]);
+            var orderLines = this.OrderLines(order);
+            var pairs = lines.Select(l => (Line: l, OrderLine: orderLines.FirstOrDefault(o => Same(o["PLUID"], l["PLUID"]))))
+                .Concat(orderLines.Where(o => !lines.Any(l => Same(l["PLUID"], o["PLUID"]))).Select(o => ((DataRow)null, o)));
+            foreach (var (line, orderLine) in pairs)
+            {
+                bool match = Same(r["MatchType"], "O") ? line == null
+                           : Same(r["MatchType"], "N") ? orderLine == null
+                           : Same(r["MatchType"], "D") && line != null && orderLine != null && LineUnits(line) != LineUnits(orderLine);
+                if (match)
+                    this.AddDeliveryLineRow(result, r["DeliveryID"], line, orderLine, Amount(Number(orderLine?["Outers"]), "0"),
+                        Amount(Number(orderLine?["Units"])), orderLine?["PLUOuterSizeID"], Amount(Number(orderLine?["Cost"]), "0.00"),
+                        orderLine != null, line != null);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// PDAORDDELPLU {SiteID, OrderID, PLUID}: what the order asked for of the product: OrderOuters, OrderUnits, OrderPLUOuterSizeID
+        /// and OrderCost (of one outer); no row when the product is not on the order.
+        /// </summary>
+        private DataTable OrderDeliveryPLU(Request r)
+        {
+            var result = Result("OrderOuters", "OrderUnits", "OrderPLUOuterSizeID", "OrderCost");
+            var order = this.FindOrder(r);
+            var plu = this.FindPLU(r["PLUID"]);
+            var line = order == null || plu == null ? null : this.OrderLines(order).FirstOrDefault(l => Same(l["PLUID"], plu["PLUID"]));
+            if (line != null)
+                AddRow(result, Amount(Number(line["Outers"]), "0"), Amount(Number(line["Units"])), line["PLUOuterSizeID"], Amount(Number(line["Cost"]), "0.00"));
+            return result;
+        }
+
+        /// <summary>PDADELCOUNTS {SiteID}: how many authorised orders the site awaits the delivery of from wholesalers (W), central billing (C) and local suppliers (L).</summary>
+        private DataTable DeliveryCounts(Request r)
+        {
+            var result = Result("WholesalerCount", "CentralBillingCount", "LocalCount");
+            AddRow(result, this.OrdersAwaitingDelivery(r["SiteID"], "W").Count(), this.OrdersAwaitingDelivery(r["SiteID"], "C").Count(),
+                this.OrdersAwaitingDelivery(r["SiteID"], "L").Count());
             return result;
         }
     }

@@ -90,6 +90,11 @@ namespace WinRetailServer
             ["PDARTNLINES"] = this.ReturnLines,
             ["PDARTNPLUGET"] = this.ReturnPLUGet,
             ["PDARTNUPD"] = this.ReturnUpdate,
+            // Deliveries.cs: deliveries against orders
+            ["PDAORDDELLIST"] = this.OrderListForDelivery,
+            ["PDADELORDMATCH"] = this.DeliveryOrderMatch,
+            ["PDAORDDELPLU"] = this.OrderDeliveryPLU,
+            ["PDADELCOUNTS"] = this.DeliveryCounts,
         };
 
         private Dictionary<string, Func<Request, DataTable>> _handlers;

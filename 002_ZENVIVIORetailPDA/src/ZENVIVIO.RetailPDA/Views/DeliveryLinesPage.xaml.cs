@@ -17,6 +17,7 @@ namespace ZENVIVIO.RetailPDA.Views
         public DeliveryLinesPage (DeliveryViewModel deliveryVM)
 		{
 			InitializeComponent ();
+            _deliveryVM = deliveryVM;
             BindingContext = deliveryVM;
 		}
 

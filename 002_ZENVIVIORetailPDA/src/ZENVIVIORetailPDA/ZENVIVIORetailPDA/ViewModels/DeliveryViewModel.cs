@@ -1835,7 +1835,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             if (order?.DeliveryID.Trim().Length > 0)
             {
                 CurrentDeliveryRecord = new Delivery(order.DeliveryID, order.DeliveryDate, order.SupplierID,
-                    order.SupplierName, "Ref", "");
+                    order.SupplierName, order.InvoiceRef, "");
                 CurrentDeliveryRecord.OrderID = order.OrderID;
                 CurrentDeliveryRecord.WholesalerCount = 0;
                 CurrentDeliveryRecord.LocalCount = 0;
