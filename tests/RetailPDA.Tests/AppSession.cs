@@ -37,11 +37,19 @@ namespace RetailPDA.Tests
             Do("tap btnSignIn");
         }
 
-        // a module's first page, pushed as its option menu pushes it (until the main menu is in the build)
+        // a page that nothing in the program opens, pushed onto the main page's navigation
         public T Open<T>(Func<T> page) where T : Page
         {
             Device.Run(() => ((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).CurrentPage.Navigation.PushAsync(page()));
             Device.Settle();
+            return WaitFor<T>();
+        }
+
+        // a module's first page, reached as the user reaches it: a main menu tile, then the option menus' buttons
+        public T Go<T>(params string[] taps) where T : class
+        {
+            foreach (var target in taps)
+                Do("tap " + target);
             return WaitFor<T>();
         }
 

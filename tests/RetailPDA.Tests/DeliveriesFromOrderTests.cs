@@ -9,7 +9,7 @@ namespace RetailPDA.Tests
         // the seeded authorised order ORD0000002 of HARBOUR W: 2 outers COLA 330ML CAN, 3 COLA 2L, 1 CHOC BAR 50G
         private static void StartDelivery(AppSession app)
         {
-            app.Open(() => new OrdersForDeliveriesListPage("W"));
+            app.Go<OrdersForDeliveriesListPage>("Deliveries", "cmdDelsAgainstOrder", "cmdDelsWholesaler");
             app.WaitForScreen("row: ORD0000002 | 02/12/26 | HARBOUR W | 3  [selected]");
             app.Do("tap SELECT");
             app.WaitFor<OrderDeliveryAddPage>();
@@ -106,7 +106,7 @@ namespace RetailPDA.Tests
         public void AnOrderWithoutADeliveryIsNotAuthorised()
         {
             using var app = new AppSession();
-            app.Open(() => new OrdersForDeliveriesListPage("W"));
+            app.Go<OrdersForDeliveriesListPage>("Deliveries", "cmdDelsAgainstOrder", "cmdDelsWholesaler");
             app.WaitForScreen("ORD0000002");
             app.Do("tap AUTH");
             app.Do("answer YES");

@@ -19,7 +19,7 @@ namespace RetailPDA.Tests
         public void ReceivedDeliveryOfTwoProductsIsAuthorisedAndTheStockFollows()
         {
             using var app = new AppSession();
-            app.Open(() => new DeliveryNonOrderListPage());
+            app.Go<DeliveryNonOrderListPage>("Deliveries", "cmdNonOrderDels");
             app.Do("tap NEW");
             app.Do("enter entSupplier NOSUCH");
             app.Do("answer " + app.WaitForAlert("No Supplier Found").Buttons[0]);
@@ -72,7 +72,7 @@ namespace RetailPDA.Tests
         public void ALineIsEditedWithTheNewQuantityAddedAndAnotherRemoved()
         {
             using var app = new AppSession();
-            app.Open(() => new DeliveryNonOrderListPage());
+            app.Go<DeliveryNonOrderListPage>("Deliveries", "cmdNonOrderDels");
             app.Do("tap LOCALFARM");
             app.Do("tap EDIT");
             app.WaitForScreen("LOOSE BANANAS | 12.00 | 0");
@@ -99,7 +99,7 @@ namespace RetailPDA.Tests
         public void AnUnknownCodeIsOfferedToProductSetupAndAnotherSuppliersProductIsRefused()
         {
             using var app = new AppSession();
-            app.Open(() => new DeliveryNonOrderListPage());
+            app.Go<DeliveryNonOrderListPage>("Deliveries", "cmdNonOrderDels");
             app.Do("tap LOCALFARM");
             app.Do("tap EDIT");
             app.Do("tap ADD");

@@ -9,7 +9,7 @@ namespace RetailPDA.Tests
         public void ScannedProductGetsALabelAndItsGapCheckIsRecorded()
         {
             using var app = new AppSession();
-            app.Open(() => new GapCheckScanPage());
+            app.Go<GapCheckScanPage>("Gap Check");
             app.Do("scan 5000112345670");
             app.WaitForScreen("MILK 1L");
             Assert.Contains("48 / 0", app.Screen);
@@ -33,7 +33,7 @@ namespace RetailPDA.Tests
         public void DescriptionSearchOfThreeLettersOrMoreListsMatchesAndTheChosenOneIsChecked()
         {
             using var app = new AppSession("200", "2222");
-            app.Open(() => new GapCheckScanPage());
+            app.Go<GapCheckScanPage>("Gap Check");
             app.Do("tap DESC");
             app.Do("enter entPLUDesc CO");
             app.WaitForAlert("Search too short");
@@ -54,7 +54,7 @@ namespace RetailPDA.Tests
         public void UnknownCodeIsSetUpAsANewProductAndThenFound()
         {
             using var app = new AppSession();
-            app.Open(() => new GapCheckScanPage());
+            app.Go<GapCheckScanPage>("Gap Check");
             app.Do("scan 5391234567892");
             app.WaitForAlert("Setup a new product?");
             app.Do("answer YES");

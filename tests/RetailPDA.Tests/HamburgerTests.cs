@@ -21,7 +21,7 @@ namespace RetailPDA.Tests
                 app.Do("type 3 127.0.0.1");
                 app.Do("type 5 " + port);
                 app.Do("tap Submit");
-                app.WaitFor<PriceCheckOptionsMenu>();
+                app.WaitFor<HHULaunchListMenu>();
 
                 app.Do("menu");
                 app.Do("tap LogOut");
@@ -29,7 +29,7 @@ namespace RetailPDA.Tests
                 app.Do("tap Logout User");
                 app.WaitFor<LoginPageT>();
                 app.Login("200", "2222");
-                app.WaitFor<PriceCheckOptionsMenu>();
+                app.WaitFor<HHULaunchListMenu>();
                 Assert.Contains("USERGET", other.Log.ToString());
                 Assert.Contains("UserName=\"200\"", other.Log.ToString());
             }
@@ -49,13 +49,13 @@ namespace RetailPDA.Tests
             Assert.Contains("Shop Floor PDA", app.Screen);
             Assert.Contains("027", app.Screen);
             app.Do("tap Return");
-            app.WaitFor<PriceCheckOptionsMenu>();
+            app.WaitFor<HHULaunchListMenu>();
 
             app.Do("menu");
             app.Do("tap LaunchTest");
             app.WaitFor<HomePage>();
             app.Do("tap Return");
-            app.WaitFor<PriceCheckOptionsMenu>();
+            app.WaitFor<HHULaunchListMenu>();
         }
     }
 }

@@ -12,7 +12,8 @@ namespace RetailPDA.Tests
         public void GoodLoginShowsThePricingMenuWithTheUsersOptions()
         {
             using var app = new AppSession("200", "2222");
-            var menu = app.WaitFor<PriceCheckOptionsMenu>();
+            app.WaitFor<HHULaunchListMenu>();
+            var menu = app.Go<PriceCheckOptionsMenu>("Pricing");
             Assert.True(app.Device.Run(() => menu.FindByName<Button>("cmdPriceCheck").IsEnabled));
             Assert.True(app.Device.Run(() => menu.FindByName<Button>("cmdLabelling").IsEnabled));
             Assert.False(app.Device.Run(() => menu.FindByName<Button>("cmdPriceReduction").IsEnabled));

@@ -23,7 +23,7 @@ namespace RetailPDA.Tests
         public void AnOrderIsCreatedWithTwoProductsTotalledAndAuthorised()
         {
             using var app = new AppSession();
-            app.Open(() => new OrderListPage("W"));
+            app.Go<OrderListPage>("Orders", "cmdOrdWholesaler");
             app.WaitForScreen("ORD0000001 | 08/12/26 | 2 | HARBOUR W");
             app.Do("tap btnAddOrder");
             app.WaitForScreen("HARBOUR W | Harbour Wholesale");
@@ -58,7 +58,7 @@ namespace RetailPDA.Tests
         public void AnUnknownSupplierCodeIsRefusedAndOneMatchIsTaken()
         {
             using var app = new AppSession();
-            app.Open(() => new OrderListPage("L"));
+            app.Go<OrderListPage>("Orders", "cmdOrdLocal");
             app.Do("tap btnAddOrder");
             app.Do("enter entSupplier XYZ");
             app.Do("answer " + app.WaitForAlert("No Supplier Found No matching suppliers").Buttons[0]);
@@ -73,7 +73,7 @@ namespace RetailPDA.Tests
         public void ALineIsAddedEditedAndRemovedAndAProductOfAnotherSupplierIsRefused()
         {
             using var app = new AppSession();
-            app.Open(() => new OrderListPage("L"));
+            app.Go<OrderListPage>("Orders", "cmdOrdLocal");
             app.Do("tap btnAddOrder");
             app.Do("complete entSupplier");
             app.Do("tap LOCALFARM");
@@ -111,7 +111,7 @@ namespace RetailPDA.Tests
         public void ALineTheServerRefusesLeavesThePageUsable()
         {
             using var app = new AppSession();
-            app.Open(() => new OrderListPage("W"));
+            app.Go<OrderListPage>("Orders", "cmdOrdWholesaler");
             app.Do("tap ORD0000001");
             app.Do("tap btnEditOrder");
             app.WaitForScreen("CHOC BAR 4 PACK | 0 | 2");

@@ -13,6 +13,7 @@ namespace RetailPDA.Tests
         public void PriceCheckShowsAScannedProductAndNotOnFileForAnUnknownCode()
         {
             using var app = new AppSession();
+            app.Do("tap Pricing");
             app.Do("tap cmdPriceCheck");
             var page = app.WaitFor<PriceCheckProto>();
             app.Do("scan 5449000054227");
@@ -29,6 +30,7 @@ namespace RetailPDA.Tests
         public void PriceCheckOffersEveryProductACodeMatchesAndShowsTheChosenOne()
         {
             using var app = new AppSession();
+            app.Do("tap Pricing");
             app.Do("tap cmdPriceCheck");
             app.WaitFor<PriceCheckProto>();
             app.Do("scan 5099999000015");
@@ -46,6 +48,7 @@ namespace RetailPDA.Tests
         public void ScanExportListsScannedProductsWithTheirQuantities()
         {
             using var app = new AppSession();
+            app.Do("tap Pricing");
             app.Do("tap cmdLabelling");
             app.WaitFor<ProductScanPage>();
             app.Do("scan 5000112345670");
@@ -66,6 +69,7 @@ namespace RetailPDA.Tests
         public void ReductionRecordsTheReducedPriceAndItsLabelBarcode()
         {
             using var app = new AppSession();
+            app.Do("tap Pricing");
             app.Do("tap cmdPriceReduction");
             app.WaitFor<PriceReductionPage>();
             app.Do("pick pckScanType Damaged");

@@ -10,7 +10,7 @@ namespace RetailPDA.Tests
         private static AppSession NewReturn(string supplier, string reference)
         {
             var app = new AppSession();
-            app.Open(() => new ReturnsListPage());
+            app.Go<ReturnsListPage>("Deliveries", "cmdReturns");
             app.Do("tap btnAddReturn");
             app.WaitFor<ReturnsAddPage>();
             app.Do("enter entSupplier " + supplier);
@@ -69,7 +69,7 @@ namespace RetailPDA.Tests
         public void EditingALineOfAnOpenReturnAddsToItsQuantity()
         {
             using var app = new AppSession();
-            app.Open(() => new ReturnsListPage());
+            app.Go<ReturnsListPage>("Deliveries", "cmdReturns");
             app.WaitForScreen("RTN0000001 | 1 |");
             app.Do("tap btnEditReturn");
             app.WaitForScreen("BUTTER 454G | 2.00");

@@ -24,7 +24,7 @@ namespace RetailPDA.Tests
         public void ANewSheetForAGroupCountsProductsAndAddsToACount()
         {
             using var app = new AppSession();
-            app.Open(() => new StockSheetListPage());
+            app.Go<StockSheetListPage>("Stock", "cmdStockSheet");
             app.Do("tap NEW");
             app.WaitForAlert("End of Day has not completed");
             app.Do("answer Continue");
@@ -62,7 +62,7 @@ namespace RetailPDA.Tests
         public void ASelectedCountIsReplacedAndAProductOutsideTheSheetsGroupIsRefused()
         {
             using var app = new AppSession();
-            app.Open(() => new StockSheetListPage());
+            app.Go<StockSheetListPage>("Stock", "cmdStockSheet");
             app.Do("tap EDIT");
             app.WaitForAlert("End of Day has not completed");
             app.Do("answer Continue");
@@ -92,7 +92,7 @@ namespace RetailPDA.Tests
         public void AnAdjustmentWithAReasonChangesTheStockAndIsListed()
         {
             using var app = new AppSession();
-            app.Open(() => new StockAdjustmentPage());
+            app.Go<StockAdjustmentPage>("Stock", "cmdStockAdjustment");
             app.Do("pick pckScanType Damaged");
             app.Do("scan 5000159461139");
             app.WaitForScreen("lblDescription: CHOC BAR 4 PACK");
@@ -111,7 +111,7 @@ namespace RetailPDA.Tests
         public void AnUnknownCodeIsNotAdjusted()
         {
             using var app = new AppSession();
-            app.Open(() => new StockAdjustmentPage());
+            app.Go<StockAdjustmentPage>("Stock", "cmdStockAdjustment");
             app.Do("pick pckScanType Damaged");
             app.Do("scan 5099999999990");
             app.WaitForAlert("Cannot commit");
@@ -127,7 +127,7 @@ namespace RetailPDA.Tests
         public void WastageOfTwoProductsIsRecordedWithReasonAndQuantity()
         {
             using var app = new AppSession();
-            app.Open(() => new StockWastagePage());
+            app.Go<StockWastagePage>("Stock", "cmdStockWastage");
             app.Do("pick Select Out of Date");
             app.Do("scan 5000112345687");
             app.WaitForScreen("label: BUTTER 454G");
@@ -155,7 +155,7 @@ namespace RetailPDA.Tests
         public void WastageNeedsAReasonAndACancelledEntryAddsNothing()
         {
             using var app = new AppSession();
-            app.Open(() => new StockWastagePage());
+            app.Go<StockWastagePage>("Stock", "cmdStockWastage");
             app.Do("scan 5000112345687");
             app.WaitForAlert("You must choose a scan type");
             app.Do("answer OK");

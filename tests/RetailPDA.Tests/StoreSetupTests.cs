@@ -9,7 +9,7 @@ namespace RetailPDA.Tests
         private static AppSession OnShelf(GlobalData.StoreSetupType mode, string shelf)
         {
             var app = new AppSession();
-            app.Open(() => new StoreSetupShelfEntryPage(mode));
+            app.Go<StoreSetupShelfEntryPage>("Store Setup", mode == GlobalData.StoreSetupType.Scan ? "cmdStoreSetupScanOnly" : "cmdStoreSetupScanAndPrice");
             app.Do("type entShelfID " + shelf);
             app.Do("tap btnStoreSetupNext");
             app.WaitForScreen("Store Setup -Shelf " + shelf);
@@ -68,7 +68,7 @@ namespace RetailPDA.Tests
         public void AShelfIsRequiredAndAnUnknownCodeIsRecordedAsNotFound()
         {
             using var app = new AppSession();
-            app.Open(() => new StoreSetupShelfEntryPage(GlobalData.StoreSetupType.Scan));
+            app.Go<StoreSetupShelfEntryPage>("Store Setup", "cmdStoreSetupScanOnly");
             app.Do("tap btnStoreSetupNext");
             app.Do("answer " + app.WaitForAlert("Missing Shelf ID").Buttons[0]);
             app.Do("type entShelfID 5");

@@ -25,7 +25,7 @@ namespace RetailPDA.Tests
         public void ATransferToAnotherSiteWithTwoProductsIsSentToTheServer()
         {
             using var app = new AppSession();
-            app.Open(() => new TransfersOutListPage());
+            app.Go<TransfersOutListPage>("Transfers", "cmdTransfersOut");
             app.Do("tap btnAddTransfer");
             app.WaitForScreen("ST002 | Second Store");
             app.Do("type entTransfersNote Stock for ST002");
@@ -63,7 +63,7 @@ namespace RetailPDA.Tests
         public void LinesOfAnOpenTransferAreEditedAndRemoved()
         {
             using var app = new AppSession();
-            app.Open(() => new TransfersOutListPage());
+            app.Go<TransfersOutListPage>("Transfers", "cmdTransfersOut");
             app.Do("tap TRN0000003");
             app.Do("tap btnEditTransfer");
             app.WaitForScreen("CHOC BAR 50G | 0 | 10.00");
@@ -90,7 +90,7 @@ namespace RetailPDA.Tests
         public void ScanningAProductAlreadyOnTheTransferAddsToItsQuantity()
         {
             using var app = new AppSession();
-            app.Open(() => new TransfersOutListPage());
+            app.Go<TransfersOutListPage>("Transfers", "cmdTransfersOut");
             app.Do("tap TRN0000003");
             app.Do("tap btnEditTransfer");
             app.WaitForScreen("CHOC BAR 50G | 0 | 10.00");
@@ -108,7 +108,7 @@ namespace RetailPDA.Tests
         public void SendingATransferWithoutLinesIsRefused()
         {
             using var app = new AppSession();
-            app.Open(() => new TransfersOutListPage());
+            app.Go<TransfersOutListPage>("Transfers", "cmdTransfersOut");
             app.Do("tap TRN0000002");
             app.Do("tap btnSendTransfer");
             app.Do("answer " + app.WaitForAlert("You must add items to a transfer before completing it").Buttons[0]);
@@ -120,7 +120,7 @@ namespace RetailPDA.Tests
         public void ATransferSentMeanwhileIsNotSentAgainAndStaysInTheList()
         {
             using var app = new AppSession();
-            app.Open(() => new TransfersOutListPage());
+            app.Go<TransfersOutListPage>("Transfers", "cmdTransfersOut");
             app.Do("tap TRN0000003");
             lock (app.Server)
                 app.Rows("Transfers", r => (string)r["TransferID"] == "TRN0000003").Single()["Status"] = "1";
@@ -134,7 +134,7 @@ namespace RetailPDA.Tests
         public void AnIncomingTransferIsReceivedWithTheCorrectedQuantity()
         {
             using var app = new AppSession();
-            app.Open(() => new TransfersInListPage());
+            app.Go<TransfersInListPage>("Transfers", "cmdTransfersIn");
             app.Do("tap TRN0000001");
             app.Do("tap btnEditTransfer");
             app.WaitForScreen("BUTTER 454G | 1 | 4.00");

@@ -2,6 +2,10 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 {
     using System.Windows.Input;
 
+    using ZENVIVIO.RetailPDA.Helpers;
+    using ZENVIVIO.RetailPDA.Interfaces;
+    using ZENVIVIO.RetailPDA.Models;
+
     using Xamarin.Forms;
 
     // the menus' view model: the option the user chose
@@ -21,6 +25,29 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 this._priceCheckOptionValue = value;
                 this.OnPropertyChanged("PriceCheckOptionValue");
             }
+        }
+
+        private _ObservableCollection<IMenuTileDetails> _menuTiles;
+
+        // the main menu's tiles; set after the page is bound, so it notifies
+        public _ObservableCollection<IMenuTileDetails> MenuTiles
+        {
+            get
+            {
+                return this._menuTiles;
+            }
+            set
+            {
+                this._menuTiles = value;
+                this.OnPropertyChanged("MenuTiles");
+            }
+        }
+
+        // the hardware scanner is left to the page that opens next: a listener a closed page left behind is dropped
+        public void EnableBarcodeScanner(bool enable)
+        {
+            if (enable && !GlobalData.IsPhone)
+                DependencyService.Get<IBarcodeStringResult>().RemoveListener();
         }
 
         ICommand selectPriceCheck;
