@@ -21,6 +21,9 @@ namespace Device
                 properties[pair[0]] = pair[1];
             }
 
+            // this handheld's saved server address is this machine unless one is given
+            if (!properties.ContainsKey("IPAddress"))
+                properties["IPAddress"] = "127.0.0.1";
             using var handheld = new Handheld(properties);
             Console.WriteLine(Handheld.Help);
             Console.Write(handheld.Screen());
