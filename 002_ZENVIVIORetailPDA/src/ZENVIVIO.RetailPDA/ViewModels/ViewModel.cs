@@ -194,12 +194,12 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
         private int busyTimer;
 
-        // counts down the Wi-Fi countdown setting while the view model stays busy
+        // counts down the Wi-Fi countdown setting (read at login) while the view model stays busy
         public async void StartBusyTimer()
         {
             int timer = ++this.busyTimer;
             this.IsSlow = false;
-            this.TimerTicks = GlobalData.WIFICOUNTDOWN;
+            this.TimerTicks = Application.Current.Properties.ContainsKey("WIFICOUNTDOWN") ? System.Convert.ToInt32(Application.Current.Properties["WIFICOUNTDOWN"]) : 0;
             await Task.Delay(1000);
             while (timer == this.busyTimer && this.IsBusy && this.TimerTicks > 0)
             {
