@@ -1,7 +1,6 @@
 // Part of the stand-in for the handheld (the host, not rebuilt): starts the app the way Android does, shows the
 // current page as text and carries out the user's input. The console program and the tests both use it.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -50,8 +49,6 @@ namespace Device
             });
             Settle();
         }
-
-        public MainLoop Loop => _loop;
 
         public Page Page => _loop.Run(() => Platform.VisiblePage);
 
@@ -217,7 +214,7 @@ namespace Device
             return _loop.Run(() =>
             {
                 var picker = (Picker)Find(parts[0], "picker").Element;
-                var items = PickerItems(picker);
+                var items = picker.Items.ToList();
                 int index = items.FindIndex(i => string.Equals(i, parts[1], StringComparison.OrdinalIgnoreCase));
                 if (index < 0 && int.TryParse(parts[1], out var n) && n >= 1 && n <= items.Count)
                     index = n - 1;
@@ -349,7 +346,7 @@ namespace Device
                         Add(sb, indent, child, "button", button.Text);
                         continue;
                     case Picker picker:
-                        var items = PickerItems(picker);
+                        var items = picker.Items.ToList();
                         Add(sb, indent, child, "picker", picker.SelectedIndex >= 0 && picker.SelectedIndex < items.Count ? items[picker.SelectedIndex] : null,
                             picker.Title, " of " + string.Join(" / ", items));
                         continue;
@@ -441,8 +438,6 @@ namespace Device
                     yield return "[" + image.Source + "]";
             }
         }
-
-        private static List<string> PickerItems(Picker picker) => picker.Items.ToList();
 
         public void Dispose()
         {

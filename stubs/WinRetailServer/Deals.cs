@@ -9,9 +9,6 @@ namespace WinRetailServer
     /// <summary>Deals (promotions): the deals a product is on, the products on a deal, and whether a basket triggers a deal.</summary>
     public partial class Server
     {
-        private static DateTime DealDate(object value) =>
-            DateTime.ParseExact(Text(value).Trim(), "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-
         /// <summary>
         /// A deal's kind now: INACTIVE when switched off, else FUTURE before its start, EXPIRED after its end, ACTIVE between.
         /// </summary>
@@ -19,9 +16,9 @@ namespace WinRetailServer
         {
             if (Flag(deal["IsActive"]) == "False")
                 return "INACTIVE";
-            if (DateTime.Now < DealDate(deal["StartDate"]))
+            if (DateTime.Now < Date(deal["StartDate"]))
                 return "FUTURE";
-            return DateTime.Now > DealDate(deal["EndDate"]) ? "EXPIRED" : "ACTIVE";
+            return DateTime.Now > Date(deal["EndDate"]) ? "EXPIRED" : "ACTIVE";
         }
 
         /// <summary>

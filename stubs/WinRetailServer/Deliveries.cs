@@ -193,7 +193,7 @@ namespace WinRetailServer
             }
             this.Update("Orders", new[] { ("OrderID", Text(delivery["OrderID"])), ("SiteID", r["SiteID"]) }, ("Status", "DELIVERED"));
             delivery["Status"] = "AUTHORISED";
-            delivery["AuthorisedDate"] = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+            delivery["AuthorisedDate"] = Now();
             AddRow(result, delivery["DeliveryID"]);
             return result;
         }

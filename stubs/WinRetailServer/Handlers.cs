@@ -102,8 +102,5 @@ namespace WinRetailServer
         };
 
         private Dictionary<string, Func<Request, DataTable>> _handlers;
-
-        /// <summary>The RequestIDs answered.</summary>
-        public IEnumerable<string> RequestIDs => this.Handlers.Keys;
     }
 }

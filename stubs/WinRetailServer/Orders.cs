@@ -18,8 +18,6 @@ namespace WinRetailServer
 
         private static string Whole(object value) => Math.Round(Number(value)).ToString("0", CultureInfo.InvariantCulture);
 
-        private static string Now() => DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-
         private DataRow FindOrder(Request r) => this.SelectOne("Orders", ("OrderID", r["OrderID"]), ("SiteID", r["SiteID"]));
 
         private List<DataRow> OrderLines(DataRow order) => this.Select("OrderLines", ("OrderID", Text(order["OrderID"])));

@@ -30,9 +30,6 @@ namespace WinRetailServer
 
         private static bool IsPriceEmbedded(string code) => code.Length == 13 && code.StartsWith("2") && code.All(char.IsDigit);
 
-        private static decimal Number(object value) =>
-            decimal.TryParse(Text(value), NumberStyles.Number, CultureInfo.InvariantCulture, out var d) ? d : 0m;
-
         /// <summary>PDAPLUGET {SiteID, SupplierID, PLUID}: the product's prices, stock and details; no row when not on file.</summary>
         private DataTable PLUGet(Request r)
         {
@@ -104,7 +101,7 @@ namespace WinRetailServer
             if (plu == null)
                 return result;
             this.Insert("LabelRequests", ("PDAID", r["PDAID"]), ("PLUID", Text(plu["PLUID"])), ("LabelTypeID", Text(plu["LabelTypeID"])),
-                ("RequestDate", DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture)));
+                ("RequestDate", Now()));
             AddRow(result, plu["PLUID"]);
             return result;
         }

@@ -28,7 +28,7 @@ namespace WinRetailServer
                 ("PLUID", Text(plu["PLUID"])), ("ScannedCode", r["PLUID"]), ("PLUDescription", r["PLUDescription"]),
                 ("CurrentSellPrice", r["CurrentSellPrice"]), ("ReducedSellPrice", r["ReducedSellPrice"]), ("DiscountPercent", r["DiscountPercent"]),
                 ("Reason", r["Reason"]), ("LabelsToPrint", r["LabelsToPrint"]), ("LabelBarcode", r["LabelBarcode"]), ("Printed", Flag(r["Printed"])),
-                ("ReductionDate", DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture)));
+                ("ReductionDate", Now()));
             AddRow(result, id);
             return result;
         }
@@ -42,7 +42,7 @@ namespace WinRetailServer
             if (plu != null)
                 this.Insert("PrintJobs", ("UnitID", r.UnitID), ("LabelType", r["LabelType"]), ("PLUID", Text(plu["PLUID"])),
                     ("PLUDescription", r["PLUDescription"]), ("Price", r["ReducedSellPrice"]), ("LabelBarcode", r["LabelBarcode"]),
-                    ("Labels", r["LabelsToPrint"]), ("PrintDate", DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture)));
+                    ("Labels", r["LabelsToPrint"]), ("PrintDate", Now()));
             AddRow(result, Flag(plu != null));
             return result;
         }

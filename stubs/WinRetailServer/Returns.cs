@@ -16,8 +16,6 @@ namespace WinRetailServer
             "BinLocationDescription", "PLUOuterSizeID", "PLUOuterSizeDescription", "Units", "Outers", "UnitsInOuter"
         };
 
-        private static string Quantity(decimal value) => value.ToString("0.####", CultureInfo.InvariantCulture);
-
         private void AddReturnLine(DataTable result, DataRow line)
         {
             var plu = this.SelectOne("PLUs", ("PLUID", Text(line["PLUID"])));
@@ -96,7 +94,7 @@ namespace WinRetailServer
                     .Select(x => long.TryParse(Text(x["ReturnID"]).Substring(3), out long n) ? n : 0).DefaultIfEmpty(0).Max() + 1;
                 ret = this.Insert("Returns", ("ReturnID", "RTN" + next.ToString("0000000", CultureInfo.InvariantCulture)), ("SiteID", r["SiteID"]),
                     ("SupplierID", r["SupplierID"]), ("ReturnRef", r["ReturnRef"].Trim()), ("Note", r["Note"]),
-                    ("ReturnDate", DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture)), ("Status", "O"),
+                    ("ReturnDate", Now()), ("Status", "O"),
                     ("UnitID", r.UnitID), ("UserID", r.UserID));
             }
             else if (!Same(ret["Status"], "O"))

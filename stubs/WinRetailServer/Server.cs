@@ -41,7 +41,7 @@ namespace WinRetailServer
             this.Data = LoadSeed(this.SeedPath);
         }
 
-        public static string DefaultSeedPath()
+        private static string DefaultSeedPath()
         {
             string dir = Path.GetDirectoryName(typeof(Server).Assembly.Location);
             if (string.IsNullOrEmpty(dir))

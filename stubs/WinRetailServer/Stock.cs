@@ -12,9 +12,6 @@ namespace WinRetailServer
 
         private static string Count(string value) => Number(value).ToString("0.##", CultureInfo.InvariantCulture);
 
-        private static DateTime When(object value) =>
-            DateTime.TryParseExact(Text(value), "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out var d) ? d : DateTime.MinValue;
-
         private string UserFullName(string userName)
         {
             var user = this.SelectOne("Users", ("UserName", userName));
@@ -129,7 +126,7 @@ namespace WinRetailServer
         private DataTable ZReadGet(Request r)
         {
             var result = Result("ZReadDate");
-            var last = this.Select("ZReads", ("SiteID", r["SiteID"])).OrderByDescending(z => When(z["ZReadDate"])).FirstOrDefault();
+            var last = this.Select("ZReads", ("SiteID", r["SiteID"])).OrderByDescending(z => Date(z["ZReadDate"])).FirstOrDefault();
             if (last != null)
                 AddRow(result, last["ZReadDate"]);
             return result;
@@ -146,8 +143,8 @@ namespace WinRetailServer
         {
             var result = Result("ReturnDate", "PLUID", "PLUBarcode", "Description", "LocationID", "BinLocationID", "SiteID", "UserName", "PLOFCode",
                 "AdjustUnits", "AdjustReason");
-            var adjustments = this.Select("StockAdjustments", ("SiteID", r["SiteID"])).Where(a => When(a["AdjustDate"]).Date == DateTime.Today)
-                .OrderByDescending(a => When(a["AdjustDate"]));
+            var adjustments = this.Select("StockAdjustments", ("SiteID", r["SiteID"])).Where(a => Date(a["AdjustDate"]).Date == DateTime.Today)
+                .OrderByDescending(a => Date(a["AdjustDate"]));
             foreach (var a in adjustments)
             {
                 var plu = this.FindPLU(Text(a["PLUID"]));
@@ -193,8 +190,8 @@ namespace WinRetailServer
         {
             var result = Result("SiteID", "LocationID", "BinLocationID", "PLUID", "PLUBarcode", "Description", "WastageDateTime", "WastageUnits",
                 "WastageReason", "UserName");
-            var wastage = this.Select("Wastage", ("SiteID", r["SiteID"])).Where(w => When(w["WastageDate"]).Date == DateTime.Today)
-                .OrderByDescending(w => When(w["WastageDate"]));
+            var wastage = this.Select("Wastage", ("SiteID", r["SiteID"])).Where(w => Date(w["WastageDate"]).Date == DateTime.Today)
+                .OrderByDescending(w => Date(w["WastageDate"]));
             foreach (var w in wastage)
             {
                 var plu = this.FindPLU(Text(w["PLUID"]));

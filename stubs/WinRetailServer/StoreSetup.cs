@@ -52,7 +52,7 @@ namespace WinRetailServer
             this.Insert("StoreSetupShelfLabels", ("LabelNo", labelNo), ("SiteID", r["SiteID"]),
                 ("PDAID", r["PDAID"]), ("ShelfID", r["ShelfID"]), ("PLUID", pluid), ("LabelTypeID", Text(plu["LabelTypeID"])),
                 ("NewPrice", Text(plu["Price"])), ("IsPrinted", "False"),
-                ("DateScanned", DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture)));
+                ("DateScanned", Now()));
             AddRow(result, pluid);
             return result;
         }
@@ -79,7 +79,7 @@ namespace WinRetailServer
             var result = Result("PLUID");
             this.Insert("StoreSetupPLUNotFound", ("SiteID", r["SiteID"]), ("PDAID", r["PDAID"]), ("PLUID", r["PLUID"].Trim()), ("ShelfID", r["ShelfID"]),
                 ("Description", r["Description"]), ("Comment", r["Comment"]),
-                ("DateScanned", DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture)));
+                ("DateScanned", Now()));
             AddRow(result, r["PLUID"].Trim());
             return result;
         }

@@ -33,7 +33,7 @@ namespace WinRetailServer
         /// Reads a seed file: <c>[TableName]</c>, then a header line <c>Col|Col|...</c>, then one row per line.
         /// Cells are trimmed; blank lines and lines starting with # are skipped.
         /// </summary>
-        public static DataSet LoadSeed(string path)
+        private static DataSet LoadSeed(string path)
         {
             var data = new DataSet("WinRetail");
             DataTable table = null;
@@ -164,6 +164,20 @@ namespace WinRetailServer
                 AddRow(t, columns.Select(c => r[c]).ToArray());
             return t;
         }
+
+        /// <summary>A number sent or stored as text (invariant culture); 0 when it is none.</summary>
+        public static decimal Number(object value) =>
+            decimal.TryParse(Text(value), NumberStyles.Number, CultureInfo.InvariantCulture, out var d) ? d : 0m;
+
+        /// <summary>A quantity as text, without trailing zeros.</summary>
+        public static string Quantity(decimal value) => value.ToString("0.####", CultureInfo.InvariantCulture);
+
+        /// <summary>A date as the back office stores and sends it (dd/MM/yyyy HH:mm:ss); DateTime.MinValue when it is none.</summary>
+        public static DateTime Date(object value) =>
+            DateTime.TryParseExact(Text(value).Trim(), "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out var d) ? d : DateTime.MinValue;
+
+        /// <summary>The server's time, as dates are stored.</summary>
+        public static string Now() => DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 
         /// <summary>A boolean as the back office sends it, "True"/"False" (the handheld reads it with Convert.ToBoolean).</summary>
         public static string Flag(object value)

@@ -37,8 +37,6 @@ namespace WinRetailServer
                 line == null ? "" : line["DeliveredUnits"], line == null ? "" : line["DeliveredOuters"], plu["UnitsInOuter"] };
         }
 
-        private static string Quantity(string value) => Number(value).ToString("0.####", CultureInfo.InvariantCulture);
-
         /// <summary>PDAXFERSITES {SiteID}: the sites stock can be sent to (every site but this one).</summary>
         private DataTable TransferSites(Request r)
         {
@@ -96,7 +94,7 @@ namespace WinRetailServer
                 int next = this.Table("Transfers").Rows.Cast<DataRow>()
                     .Select(t => int.TryParse(Text(t["TransferID"]).Substring(3), out int n) ? n : 0).DefaultIfEmpty(0).Max() + 1;
                 transfer = this.Insert("Transfers", ("TransferID", "TRN" + next.ToString("0000000", CultureInfo.InvariantCulture)),
-                    ("TransferDate", DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture)),
+                    ("TransferDate", Now()),
                     ("FromSiteID", r["FromSiteID"]), ("ToSiteID", r["ToSiteID"]), ("Note", r["Note"].Trim()), ("Status", "0"));
             }
             string transferID = Text(transfer["TransferID"]);
@@ -120,13 +118,13 @@ namespace WinRetailServer
                 ("PLUID", Text(plu["PLUID"])), ("Units", "0"), ("Outers", "0"));
             if (Same(transfer["Status"], "0"))
             {
-                line["Units"] = Quantity(r["Units"]);
-                line["Outers"] = Quantity(r["Outers"]);
+                line["Units"] = Quantity(Number(r["Units"]));
+                line["Outers"] = Quantity(Number(r["Outers"]));
             }
             else
             {
-                line["DeliveredUnits"] = Quantity(r["DeliveredUnits"]);
-                line["DeliveredOuters"] = Quantity(r["DeliveredOuters"]);
+                line["DeliveredUnits"] = Quantity(Number(r["DeliveredUnits"]));
+                line["DeliveredOuters"] = Quantity(Number(r["DeliveredOuters"]));
             }
             AddRow(result, this.TransferValues(transfer).Concat(this.TransferLineValues(line, plu)).ToArray());
             return result;

@@ -122,8 +122,8 @@ namespace Android.Net.Wifi
 {
     public class WifiInfo
     {
-        // received signal strength in dBm; the device sets it
-        public int Rssi { get; set; } = -50;
+        // received signal strength in dBm: a good signal in the shop
+        public int Rssi { get; } = -50;
     }
 
     public class WifiManager

@@ -6,11 +6,9 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
+        // nothing to set up headlessly: the application captures its main thread itself
         public static void Init(Context activity, Bundle bundle)
         {
-            IsInitialized = true;
         }
     }
 }

@@ -122,13 +122,6 @@ namespace Xamarin.Forms
 
         public void SetValue(BindableProperty property, object value) => SetValueCore(property, value, Layer.Local, null, true);
 
-        public void ClearValue(BindableProperty property)
-        {
-            Slot s = GetSlot(property, false);
-            if (s == null || !s.HasLocal) return;
-            Update(property, () => { s.HasLocal = false; s.Local = null; }, null, false);
-        }
-
         internal void SetValueFromBinding(BindableProperty p, object value) => SetValueCore(p, value, Layer.Local, null, false);
 
         internal void SetValueCore(BindableProperty property, object value, Layer layer, object triggerKey, bool pushToSource)

@@ -266,10 +266,8 @@ namespace Xamarin.Forms
         protected virtual void OnSleep() { }
         protected virtual void OnResume() { }
 
-        // Host-facing: the platform's lifecycle calls.
+        // Host-facing: the platform starts the application.
         public void SendStart() => OnStart();
-        public void SendSleep() { OnSleep(); SavePropertiesAsync(); }
-        public void SendResume() => OnResume();
 
         internal void PushModal(Page page)
         {

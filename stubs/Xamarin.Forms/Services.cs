@@ -1,4 +1,4 @@
-// Part of the stand-in for Xamarin.Forms: Device, commands, MessagingCenter, DependencyService, animations, Shell colours.
+// Part of the stand-in for Xamarin.Forms: Device, commands, MessagingCenter, DependencyService, animations.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -147,21 +147,6 @@ namespace Xamarin.Forms
     {
         // No animation headlessly: done at once (false = not cancelled).
         public static Task<bool> ScaleTo(this VisualElement view, double scale, uint length = 250, Easing easing = null) => Task.FromResult(false);
-    }
-
-    // Shell colours named by a Style in the XAML (TargetType Element); nothing shows them.
-    public static class Shell
-    {
-        static BindableProperty C(string name) => BindableProperty.CreateAttached(name, typeof(Color), typeof(Shell), Color.Default);
-        public static readonly BindableProperty BackgroundColorProperty = C("BackgroundColor");
-        public static readonly BindableProperty ForegroundColorProperty = C("ForegroundColor");
-        public static readonly BindableProperty TitleColorProperty = C("TitleColor");
-        public static readonly BindableProperty DisabledColorProperty = C("DisabledColor");
-        public static readonly BindableProperty UnselectedColorProperty = C("UnselectedColor");
-        public static readonly BindableProperty TabBarBackgroundColorProperty = C("TabBarBackgroundColor");
-        public static readonly BindableProperty TabBarForegroundColorProperty = C("TabBarForegroundColor");
-        public static readonly BindableProperty TabBarTitleColorProperty = C("TabBarTitleColor");
-        public static readonly BindableProperty TabBarUnselectedColorProperty = C("TabBarUnselectedColor");
     }
 }
 
