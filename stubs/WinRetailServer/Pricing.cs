@@ -11,8 +11,9 @@ namespace WinRetailServer
     public partial class Server
     {
         /// <summary>
-        /// The product a scanned or keyed code names: its PLUID (padded to 13 digits), another barcode of it, or,
-        /// for a 13-digit code starting with 2, the price-embedded product whose PLUID is the code's first 7 digits and zeros.
+        /// The product a scanned or keyed code names: its PLUID (padded to 13 digits), another barcode of it, the PLOF code
+        /// of it alone (the handheld pads it too), or, for a 13-digit code starting with 2, the price-embedded product whose
+        /// PLUID is the code's first 7 digits and zeros.
         /// </summary>
         public DataRow FindPLU(string code)
         {
@@ -25,6 +26,10 @@ namespace WinRetailServer
             var barcode = this.SelectOne("Barcodes", ("Barcode", code));
             if (barcode != null)
                 return this.SelectOne("PLUs", ("PLUID", Text(barcode["PLUID"])));
+            var byPLOF = this.Table("PLUs").Rows.Cast<DataRow>()
+                .Where(p => Text(p["PLOFCode"]).Length > 0 && Text(p["PLOFCode"]).PadLeft(13, '0') == code.PadLeft(13, '0')).ToList();
+            if (byPLOF.Count == 1)
+                return byPLOF[0];
             return IsPriceEmbedded(code) ? this.SelectOne("PLUs", ("PLUID", code.Substring(0, 7) + "000000")) : null;
         }
 

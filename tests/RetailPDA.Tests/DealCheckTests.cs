@@ -84,6 +84,27 @@ namespace RetailPDA.Tests
         }
 
         [Fact]
+        public void ARemovedBasketLineIsGoneAndTheTestTestsWhatIsLeft()
+        {
+            using var app = DealsOfProduct("cmdCurrentDeals", "5449000000996");
+            app.WaitForScreen("row: BUY 3 COLA 330ML CAN FOR 2.50");
+            app.Do("tap DEALS");
+            app.Do("tap BUY 3 COLA 330ML CAN FOR 2.50");
+            app.Do("tap SELECT");
+            app.WaitFor<DealCheckTestPage>();
+            app.Do("scan 5449000000996");
+            app.Do("scan 5449000000996");
+            app.Do("scan 5449000054227");
+            app.WaitForScreen("row: COLA 2L | 1");
+            Test(app, "Deal Triggered");
+
+            app.Do("tap imgTrash");
+            Assert.True(app.Device.WaitFor(() => !app.Screen.Contains("COLA 330ML CAN")), app.Screen);
+            Assert.Contains("row: COLA 2L | 1", app.Screen);
+            Test(app, "Deal Not Triggered");
+        }
+
+        [Fact]
         public void EachKindListsOnlyItsDealsAndAProductWithoutOneIsSaidSo()
         {
             using var app = DealsOfProduct("cmdFutureDeals", "5449000000996");

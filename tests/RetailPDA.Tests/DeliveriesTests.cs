@@ -121,5 +121,35 @@ namespace RetailPDA.Tests
             Assert.Equal(2, app.Rows("DeliveryLines", r => r["DeliveryID"].ToString() == "DEL0000001").Length);
             Assert.Empty(app.Rows("PLUs", r => r["PLUID"].ToString() == "5099999999990"));
         }
+
+        [Fact]
+        public void AProductSetUpFromADeliveryIsLookedUpAndCountedIn()
+        {
+            using var app = new AppSession();
+            app.Go<DeliveryNonOrderListPage>("Deliveries", "cmdNonOrderDels");
+            app.Do("tap LOCALFARM");
+            app.Do("tap EDIT");
+            app.Do("tap ADD");
+            app.WaitFor<DeliveryNonOrderScanEditItemPage>();
+            app.Do("scan 5391234567892");
+            app.Do("answer YES");
+            app.WaitFor<ProductSetupView>();
+            app.Do("enter entDescriptionProductSetup NEW CRISPS 40G");
+            app.Do("enter 5 0.50");
+            app.Do("enter 9 1.20");
+            app.Do("tap ...");
+            app.Do("tap Soft Drinks");
+            app.Do("tap CONFIRM");
+            app.Do("tap ..");
+            app.Do("enter entSupplier LOCAL");
+            app.Do("tap btnBack");
+            app.WaitForScreen("label: Local Farm Produce");
+            app.Do("tap Save");
+            app.WaitFor<DeliveryNonOrderScanEditItemPage>();
+            app.WaitForScreen("lblDescription: NEW CRISPS 40G");
+            app.Do("type entUnits 6");
+            Save(app, "NEW CRISPS 40G");
+            Assert.Single(app.Rows("DeliveryLines", r => r["DeliveryID"].ToString() == "DEL0000001" && r["PLUID"].ToString() == "5391234567892"));
+        }
     }
 }

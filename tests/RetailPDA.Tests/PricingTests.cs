@@ -10,7 +10,7 @@ namespace RetailPDA.Tests
     public class PricingTests
     {
         [Fact]
-        public void PriceCheckShowsAScannedProductAndNotOnFileForAnUnknownCode()
+        public void PriceCheckShowsAScannedProductOneNamedByItsPLOFCodeAndNotOnFileForAnUnknownCode()
         {
             using var app = new AppSession();
             app.Do("tap Pricing");
@@ -24,6 +24,11 @@ namespace RetailPDA.Tests
             app.Do("type 1 4242");
             app.Do("tap K");
             app.WaitForScreen("NOT ON FILE!");
+
+            // the PLOF code of one product names it
+            app.Do("type 1 101");
+            app.Do("tap K");
+            app.WaitForScreen("MILK 1L");
         }
 
         [Fact]

@@ -21,7 +21,7 @@ namespace RetailPDA.Tests
         }
 
         [Fact]
-        public void ANewSheetForAGroupCountsProductsAndAddsToACount()
+        public void ANewSheetForAGroupCountsProductsAddsToACountAndOpensAgain()
         {
             using var app = new AppSession();
             app.Go<StockSheetListPage>("Stock", "cmdStockSheet");
@@ -56,6 +56,13 @@ namespace RetailPDA.Tests
 
             app.Do("tap BACK");
             app.WaitForScreen("row: STK0000002 | 2 |");
+
+            // the lines page opens again while the sheets' view model still holds these lines
+            app.Do("tap STK0000002");
+            app.Do("tap EDIT");
+            app.Do("answer Continue");
+            app.WaitFor<StockSheetLinesPage>();
+            app.WaitForScreen("row: BUTTER 454G | 0.00 | 2");
         }
 
         [Fact]

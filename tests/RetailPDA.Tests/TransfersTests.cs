@@ -48,6 +48,11 @@ namespace RetailPDA.Tests
             app.Do("tap btnBack");
             app.WaitForScreen("COLA 330ML CAN | 2 | 0.00");
             app.Do("tap btnBack");
+            // the add page opens again while the view model still holds its sites
+            app.Do("tap btnAddTransfer");
+            app.WaitFor<TransfersOutAddPage>();
+            app.WaitForScreen("ST002 | Second Store");
+            app.Do("back");
 
             app.Do("tap " + id);
             app.Do("tap btnSendTransfer");

@@ -5,7 +5,8 @@ using Xamarin.Forms;
 
 namespace ZENVIVIO.RetailPDA.Behaviours
 {
-    // a list with AutoSelectFirstItem selects its first row whenever its rows change and none is selected
+    // a list with AutoSelectFirstItem selects its first row whenever its rows change and none is selected;
+    // a newly bound list selects once the main thread is free, so the page that binds it has been built
     public static class ListViewBehaviour
     {
         public static readonly BindableProperty AutoSelectFirstItemProperty =
@@ -31,7 +32,7 @@ namespace ZENVIVIO.RetailPDA.Behaviours
                 {
                     if (listView.ItemsSource is INotifyCollectionChanged items)
                         items.CollectionChanged += (s, a) => SelectFirst(listView);
-                    SelectFirst(listView);
+                    Device.BeginInvokeOnMainThread(() => SelectFirst(listView));
                 }
             };
         }

@@ -41,6 +41,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
         private ICommand clearCmd;
 
+        private ICommand testItemRemoveCmd;
+
 
         private bool _requiresQuantity;
 
@@ -654,6 +656,19 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             get
             {
                 return clearCmd ?? (clearCmd = new Command(() => clearAllFields()));
+            }
+        }
+
+        // a basket line's trash removes the line, so the next TEST tests what is left
+        public ICommand TestItemRemoveCmd
+        {
+            get
+            {
+                return testItemRemoveCmd ?? (testItemRemoveCmd = new Command(obj =>
+                {
+                    CurrentTestLines.RemoveAll(line => line.TestPLUID == obj as string);
+                    CurrentTestL = new BindingList<DealTestLine>(CurrentTestLines);
+                }));
             }
         }
 

@@ -338,7 +338,7 @@ namespace ZENVIVIO.RetailPDA.Views
                         {
                             if (_deliveryVM.KeyedBarcodeCompleteCmd.CanExecute(null))
                             {
-                                _deliveryVM.KeyedBarcodeCompleteCmd.Execute(null);
+                                _deliveryVM.KeyedBarcodeCompleteCmd.Execute(_deliveryVM.SelectedDeliveryLine.PLUID.PadLeft(13, '0'));
                                 await productSetupPage.Navigation.PopModalAsync();
                                 MessagingCenter.Unsubscribe<Object>(this, "NewProductCreated");
                             }
