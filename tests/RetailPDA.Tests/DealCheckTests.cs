@@ -16,6 +16,16 @@ namespace RetailPDA.Tests
             return app;
         }
 
+        // the deals list's deal is chosen for testing
+        private static void ChooseDeal(AppSession app, string deal)
+        {
+            app.Do("tap DEALS");
+            app.WaitFor<DealCheckList>();
+            app.Do("tap " + deal);
+            app.Do("tap SELECT");
+            app.WaitFor<DealCheckTestPage>();
+        }
+
         private static void Test(AppSession app, string alert)
         {
             app.Do("tap TEST");
@@ -30,11 +40,7 @@ namespace RetailPDA.Tests
             app.WaitForScreen("row: BUY 3 COLA 330ML CAN FOR 2.50");
             Assert.Contains("row: 6 COLA 330ML CAN FOR 4.50", app.Screen);
             Assert.DoesNotContain("CHOC BAR 1.50", app.Screen);
-            app.Do("tap DEALS");
-            app.WaitFor<DealCheckList>();
-            app.Do("tap BUY 3 COLA 330ML CAN FOR 2.50");
-            app.Do("tap SELECT");
-            app.WaitFor<DealCheckTestPage>();
+            ChooseDeal(app, "BUY 3 COLA 330ML CAN FOR 2.50");
 
             app.Do("scan 5449000000996");
             app.Do("scan 5449000054227");
@@ -57,10 +63,7 @@ namespace RetailPDA.Tests
         {
             using var app = DealsOfProduct("cmdCurrentDeals", "5449000000996");
             app.WaitForScreen("row: 6 COLA 330ML CAN FOR 4.50");
-            app.Do("tap DEALS");
-            app.Do("tap 6 COLA 330ML CAN FOR 4.50");
-            app.Do("tap SELECT");
-            app.WaitFor<DealCheckTestPage>();
+            ChooseDeal(app, "6 COLA 330ML CAN FOR 4.50");
             app.Do("enter entPLUID 5000000000099");
             app.WaitForAlert("Product Not on file");
             app.Do("answer OK");
@@ -88,10 +91,7 @@ namespace RetailPDA.Tests
         {
             using var app = DealsOfProduct("cmdCurrentDeals", "5449000000996");
             app.WaitForScreen("row: BUY 3 COLA 330ML CAN FOR 2.50");
-            app.Do("tap DEALS");
-            app.Do("tap BUY 3 COLA 330ML CAN FOR 2.50");
-            app.Do("tap SELECT");
-            app.WaitFor<DealCheckTestPage>();
+            ChooseDeal(app, "BUY 3 COLA 330ML CAN FOR 2.50");
             app.Do("scan 5449000000996");
             app.Do("scan 5449000000996");
             app.Do("scan 5449000054227");

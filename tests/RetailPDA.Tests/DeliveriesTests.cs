@@ -15,6 +15,18 @@ namespace RetailPDA.Tests
             Assert.True(app.Device.WaitFor(() => !app.Screen.Contains(description)), app.Screen);
         }
 
+        // the scan page of the open delivery from LOCALFARM
+        private static AppSession LocalFarmScanPage()
+        {
+            var app = new AppSession();
+            app.Go<DeliveryNonOrderListPage>("Deliveries", "cmdNonOrderDels");
+            app.Do("tap LOCALFARM");
+            app.Do("tap EDIT");
+            app.Do("tap ADD");
+            app.WaitFor<DeliveryNonOrderScanEditItemPage>();
+            return app;
+        }
+
         [Fact]
         public void ReceivedDeliveryOfTwoProductsIsAuthorisedAndTheStockFollows()
         {
@@ -98,12 +110,7 @@ namespace RetailPDA.Tests
         [Fact]
         public void AnUnknownCodeIsOfferedToProductSetupAndAnotherSuppliersProductIsRefused()
         {
-            using var app = new AppSession();
-            app.Go<DeliveryNonOrderListPage>("Deliveries", "cmdNonOrderDels");
-            app.Do("tap LOCALFARM");
-            app.Do("tap EDIT");
-            app.Do("tap ADD");
-            app.WaitFor<DeliveryNonOrderScanEditItemPage>();
+            using var app = LocalFarmScanPage();
             app.Do("scan 5099999999990");
             app.Do("answer NO");
             Assert.DoesNotContain("lblDescription", app.Screen);
@@ -125,12 +132,7 @@ namespace RetailPDA.Tests
         [Fact]
         public void AProductSetUpFromADeliveryIsLookedUpAndCountedIn()
         {
-            using var app = new AppSession();
-            app.Go<DeliveryNonOrderListPage>("Deliveries", "cmdNonOrderDels");
-            app.Do("tap LOCALFARM");
-            app.Do("tap EDIT");
-            app.Do("tap ADD");
-            app.WaitFor<DeliveryNonOrderScanEditItemPage>();
+            using var app = LocalFarmScanPage();
             app.Do("scan 5391234567892");
             app.Do("answer YES");
             app.WaitFor<ProductSetupView>();
