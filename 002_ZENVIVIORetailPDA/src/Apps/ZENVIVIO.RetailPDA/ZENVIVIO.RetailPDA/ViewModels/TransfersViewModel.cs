@@ -856,6 +856,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     catch (Exception ex)
                     {
                         WRCommunication.AnalyticsLogException(ex);
+                        productOK = false;
                     }
 
                     if (timedOut)
@@ -999,6 +1000,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     catch (Exception ex)
                     {
                         WRCommunication.AnalyticsLogException(ex);
+                        return;
                     }
 
                     if (timedOut)
@@ -1095,6 +1097,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     catch (Exception ex)
                     {
                         WRCommunication.AnalyticsLogException(ex);
+                        return;
                     }
 
                     if (timedOut)
@@ -1355,6 +1358,10 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
         private async void execRemoveTransferLine()
         {
+            if (this.SelectedTransferLine == null)
+            {
+                return;
+            }
             int intSelectedLine = this.SelectedTransferLine.RecordID;
             List<ITransferLine> currLines = this.CurrentTransferLines.ToList();
             int pos = 0;
