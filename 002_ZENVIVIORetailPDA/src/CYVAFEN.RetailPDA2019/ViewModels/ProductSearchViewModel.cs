@@ -77,7 +77,15 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 {
                     if (retry == true)
                     {      //about to retry
-                        await DAL.ForceConnect();
+                        try
+                        {
+                            await DAL.ForceConnect();
+                        }
+                        catch
+                        {
+                            IsBusy = false;
+                            throw;
+                        }
                     }
                     else
                     {        //we've succeeded or failed
