@@ -349,7 +349,7 @@ namespace ZENVIVIO.RetailPDA.Services.DataLayer
             ArrayList alParameterValues = new ArrayList();
             alParameterValues.Add("DEFST");
             alParameterValues.Add(Application.Current.Properties["UnitID"]);
-            alParameterValues.Add(strScanCode);
+            alParameterValues.Add(Barcode);
 
             DataSet dsPLULBL;
             try
