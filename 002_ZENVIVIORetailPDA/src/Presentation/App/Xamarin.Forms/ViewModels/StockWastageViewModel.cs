@@ -95,8 +95,11 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     CurrentScanCode = String.Empty;
                     return true;
                 }
-                catch (Exception)
-                { /* swallow */ }
+                catch (Exception e)
+                {
+                    WRCommunication.AnalyticsLogException(e);
+                    await ActionSheetDisplayer.DisplayAlert("Wastage not saved", "The wastage record could not be saved", "OK");
+                }
             }
             return false;
         }
@@ -851,6 +854,12 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                         }
                     }
                 }
+            }
+            if (pc == null)
+            {
+                await ActionSheetDisplayer.DisplayAlert("Product not found", "The product details could not be retrieved", "OK");
+                ReEnableScan();
+                return;
             }
             await pc.GetPLUExtraDetails();
             await mapModelToViewModel(pc);
