@@ -19,7 +19,7 @@ namespace ZENVIVIO.RetailPDA.Behaviours
             return (ICommand)view.GetValue(CommandProperty);
         }
 
-        public static void SetCommand(BindableObject view, bool value)
+        public static void SetCommand(BindableObject view, ICommand value)
         {
             view.SetValue(CommandProperty, value);
         }
