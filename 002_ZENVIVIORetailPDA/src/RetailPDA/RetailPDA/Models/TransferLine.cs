@@ -138,6 +138,10 @@ namespace ZENVIVIO.RetailPDA.Models
             if (row["UnitsInOuter"] == null || row["UnitsInOuter"].ToString().Trim().Length == 0)
             {
                 UnitsInOuter = 0.0m;
+            }
+            else if (Decimal.TryParse(row["UnitsInOuter"].ToString(), out d))
+            {
+                UnitsInOuter = d;
             }        
         }
 
