@@ -34,6 +34,7 @@ namespace ZENVIVIO.RetailPDA.Views
 
 		protected override void OnBindingContextChanged()
 		{
+			base.OnBindingContextChanged();
 			this.viewModel = base.BindingContext as StockWastageViewModel;
 			this.viewModel.PropertyChanged += Vm_PropertyChanged;
 
@@ -254,7 +255,7 @@ namespace ZENVIVIO.RetailPDA.Views
 				if(viewModel.ScanningStatus == "ScanningProcessed"
 					 || viewModel.ScanningStatus == "ScanningProcessedK")
 				{
-					if( viewModel.ProductDescription.StartsWith("NOT FOU") == false  )
+					if( viewModel.ProductDescription == null || viewModel.ProductDescription.StartsWith("NOT FOU") == false  )
 					{
 						var x = entPLUID; // Force a repaint? (Otherwise text will be pasted into the next rendered Entry)
 						if(viewModel.ProductDescription != null && viewModel.ProductDescription.StartsWith("NOT ON FILE")) // There IS already a return after DisplayAlert()
