@@ -602,7 +602,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         {
             foreach (IStockSheetLine line in CurrentStockSheetLines)
             {
-                if (SelectedStockSheetLine.RecordID == line.RecordID)
+                if (SelectedStockSheetLine != null && SelectedStockSheetLine.RecordID == line.RecordID)
                 {
                     line.IsSelected = true;
                 }
@@ -1076,6 +1076,10 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     }
                 }
             }
+            if (returnedSheet == null)
+            {
+                return;
+            }
             CurrentSheetRecord = returnedSheet;
             returnedSheet.Lines = new List<IStockSheetLine>();
             CurrentStockSheetLines.ReplaceRange(returnedSheet.Lines);
@@ -1169,6 +1173,12 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                         }
                     }
                 }
+            }
+
+            if (returnedSheet == null)
+            {
+                IsBusy = false;
+                return;
             }
 
             IsBusy = true;
