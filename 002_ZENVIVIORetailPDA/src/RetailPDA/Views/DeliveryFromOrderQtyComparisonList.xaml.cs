@@ -15,6 +15,7 @@ namespace ZENVIVIO.RetailPDA.Views
         private ListView MainListView;
         private ListView MainListViewAlt;
         private Button btnDismissModal;
+        private DeliveryOrderQtyComparison lastSelectedL1;
 
 		public DeliveryFromOrderQtyComparisonList ()
 		{
@@ -209,9 +210,10 @@ namespace ZENVIVIO.RetailPDA.Views
         {
             if(e.SelectedItem is DeliveryOrderQtyComparison deliveryOrderQtyComparison)
             {
-                if (MainListView.SelectedItem is null)
+                if (lastSelectedL1 is null)
                 {
                     MainListView.SelectedItem = deliveryOrderQtyComparison;
+                    lastSelectedL1 = deliveryOrderQtyComparison;
 
                     (BindingContext as DeliveryFromOrderQtyComparisonListViewModel).DeliveryByOrderSummaryList.Clear();
 
@@ -231,8 +233,9 @@ namespace ZENVIVIO.RetailPDA.Views
                 }
                 else
                 {
-                    if (MainListView.SelectedItem is DeliveryOrderQtyComparison selectedDeliveryOrderQtyComparison && selectedDeliveryOrderQtyComparison.Id == deliveryOrderQtyComparison.Id)
+                    if (lastSelectedL1 is DeliveryOrderQtyComparison selectedDeliveryOrderQtyComparison && selectedDeliveryOrderQtyComparison.Id == deliveryOrderQtyComparison.Id)
                     {
+                        lastSelectedL1 = null;
                         MainListView.SelectedItem = null;
 
                         (BindingContext as DeliveryFromOrderQtyComparisonListViewModel).DeliveryByOrderSummaryList.Clear();
@@ -248,6 +251,7 @@ namespace ZENVIVIO.RetailPDA.Views
                     else
                     {
                         MainListView.SelectedItem = deliveryOrderQtyComparison;
+                        lastSelectedL1 = deliveryOrderQtyComparison;
 
                         (BindingContext as DeliveryFromOrderQtyComparisonListViewModel).DeliveryByOrderSummaryList.Clear();
 
