@@ -111,6 +111,8 @@ namespace ZENVIVIO.RetailPDA.Views
         {
             _returnVM.ReturnsRef = "";
             _returnVM.ActionSheetDisplayer = this;
+            _returnVM.PropertyChanged -= Vm_PropertyChanged;
+            _returnVM.PropertyChanged += Vm_PropertyChanged;
             var supplierLookupEntry = FindByName("entSupplier") as Entry;
             supplierLookupEntry.Text = "";
             supplierLookupEntry.Focus();
