@@ -935,7 +935,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
       foreach (IReturn ret in OpenReturns)
         {
-        if (returnRef.Trim() == ret.ReturnRef)
+        if ((returnRef ?? "").Trim() == ret.ReturnRef)
           {
           await ActionSheetDisplayer.DisplayAlert("Return Reference already used", "Please choose a unique Returns Reference ID", "OK");
           return;
@@ -997,6 +997,9 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             await DAL.ForceConnect();
           }
         }
+
+      if (returnedSheet == null)
+        return;
 
       IsBusy = true;
 
@@ -1078,6 +1081,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
     private async void
       execRemoveReturnLine()
       {
+      if (SelectedReturnLine == null)
+        return;
       int recID = SelectedReturnLine.RecordID;
       List<IReturnLine> currLines = currentReturnLines.ToList();
 
