@@ -80,7 +80,7 @@ namespace ZENVIVIO.RetailPDA.Views
 			{
 				_productSearchVM.SelectedPLUEntry = new PLULookupEntry(pluEntries[0].PLUID, pluEntries[0].Description);
 				lblPLUAssignedVal.IsVisible = true;
-				lblPLUAssignedVal.IsVisible = false;
+				pluListView.IsVisible = false;
 				lblChosenPLU.IsVisible = false;
 			}
 		}
