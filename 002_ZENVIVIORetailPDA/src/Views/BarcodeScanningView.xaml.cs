@@ -1,6 +1,7 @@
 using ZENVIVIO.RetailPDA.ViewModels;
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using ZXing;
 using ZXing.Mobile;
 using Xamarin.Forms;
@@ -13,6 +14,7 @@ namespace ZENVIVIO.RetailPDA.Views
     public partial class BarcodeScanningView : ContentPage
     {
         private ViewModel _scanVM;
+        private int _resultHandled;
         public BarcodeScanningView(ViewModel vm)
         {
             InitializeComponent();
@@ -42,6 +44,7 @@ namespace ZENVIVIO.RetailPDA.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            Interlocked.Exchange(ref _resultHandled, 0);
             scanView.IsAnalyzing = true;
 
             scanBarcodePage.Title = "Scan Barcode";
@@ -49,6 +52,9 @@ namespace ZENVIVIO.RetailPDA.Views
 
         private void Zxing_OnScanResult(ZXing.Result result)
         {
+            if (Interlocked.Exchange(ref _resultHandled, 1) == 1)
+                return;
+
             var barcodeResult = result.Text;
 
             Device.BeginInvokeOnMainThread(() =>
