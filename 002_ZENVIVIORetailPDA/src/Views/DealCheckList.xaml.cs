@@ -102,11 +102,13 @@ namespace ZENVIVIO.RetailPDA.Views
                 await this.Navigation.PushModalAsync(new PLUDescriptionSearchPage(pSearchVM));
 
                 isViewBusy = false;
+                btnSearch.IsEnabled = true;
             }
         }
 
         protected override void OnBindingContextChanged()
         {
+            base.OnBindingContextChanged();
             viewModel = this.BindingContext as DealViewModel;
         }
 
@@ -123,7 +125,7 @@ namespace ZENVIVIO.RetailPDA.Views
                 if (viewModel.ScanningStatus.StartsWith("ScanningProcessed"))
                 {
                     List<IDealCheck> deals = await viewModel.GetDealsByPLU(GlobalData.SITECODE, viewModel.PLUID, viewModel.FilterMode);
-                    var dealsCount = deals.Count;
+                    var dealsCount = deals?.Count ?? 0;
                     ListView listDeals = this.FindByName<View>("DealListView") as ListView;
                     Button btnSelectPLU = this.FindByName<View>("btnDealSelectConfirm") as Button;
                     if (deals != null && dealsCount > 1)
