@@ -24,6 +24,7 @@ namespace ZENVIVIO.RetailPDA.Views
 
         protected override void OnBindingContextChanged()
         {
+            base.OnBindingContextChanged();
             viewModel = BindingContext as ProductScanViewModel;
             viewModel.PropertyChanged += Vm_PropertyChanged;
         }
