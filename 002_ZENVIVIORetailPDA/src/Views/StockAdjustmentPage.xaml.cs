@@ -158,7 +158,7 @@ namespace ZENVIVIO.RetailPDA.Views
             }
 
 
-            if (taxSettings != null)
+            if (taxSettings != null && taxSettings.TaxAuthorities.Any())
             {
                 List<Tax> taxAuthorities = taxSettings.TaxAuthorities.ToList();
 
@@ -204,7 +204,7 @@ namespace ZENVIVIO.RetailPDA.Views
             Receipt3 = entPLUID.Text.ToString();
             Receipt4 = "Date: " + timestamp + " " + user.Name ;
             Receipt5 = "New count: " + entNewStockVal.Text.ToString();
-            if (selectedStockControl.RequiresCaptureReason == true)
+            if (selectedStockControl?.RequiresCaptureReason == true)
             {
                 Receipt6 = "Reason " + savedReasonText.Text.ToString();
             }
@@ -253,9 +253,9 @@ namespace ZENVIVIO.RetailPDA.Views
                 {
                     if (await CheckPrinterProfile())
                     {
-                        if (!PrinterState.Contains("Reconnecting") &&
-                            !PrinterState.Contains("Removed") &&
-                            !PrinterState.Contains("Value of type"))
+                        if (!(PrinterState ?? "").Contains("Reconnecting") &&
+                            !(PrinterState ?? "").Contains("Removed") &&
+                            !(PrinterState ?? "").Contains("Value of type"))
                         {
                             userSettingService.Connected = printerHelper.Connected;
                             //Check Printer State Again After Connecting Printer
@@ -710,6 +710,7 @@ namespace ZENVIVIO.RetailPDA.Views
                     return;
                 }
 
+                IsBusy = false;
                 return;
             }
             catch (Exception ex)
