@@ -175,6 +175,9 @@ namespace ZENVIVIO.RetailPDA.Views
 
         protected override void OnAppearing()
         {
+            _deliveryVM.PropertyChanged -= Vm_PropertyChanged;
+            _deliveryVM.PropertyChanged += Vm_PropertyChanged;
+
             _deliveryVM.DeliveryRef = string.Empty;
 
             var entSupplier = this.FindByName<Entry>("entSupplier");
