@@ -137,6 +137,10 @@ namespace ZENVIVIO.RetailPDA.Models
             {
                 UnitsInOuter = 0.0M;
             }
+            else if (decimal.TryParse(row["UnitsInOuter"].ToString(), out decimal result3))
+            {
+                UnitsInOuter = result3;
+            }
         }
 
         /// <summary>
