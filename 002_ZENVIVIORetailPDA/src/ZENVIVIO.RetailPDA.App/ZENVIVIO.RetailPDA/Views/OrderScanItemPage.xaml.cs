@@ -169,6 +169,7 @@ namespace ZENVIVIO.RetailPDA.Views
                 btnPLUDesc.IsEnabled = false;
 
                 ProductSearchViewModel pSearchVM = new ProductSearchViewModel();
+                MessagingCenter.Unsubscribe<object>(this, "ProductFromListSelected");
                 MessagingCenter.Subscribe<object>(this, "ProductFromListSelected", _sender =>
                 {
                     //path back from prod search
