@@ -26,6 +26,7 @@ namespace ZENVIVIO.RetailPDA.Models
         bool _isInvMatched;
         decimal _actualSupplierCharge;
         bool _authorised;
+        bool _sageSynched;
         bool _isDelOut;
         bool _isCage;
         DateTime? _authoriseDate;
@@ -277,8 +278,8 @@ namespace ZENVIVIO.RetailPDA.Models
 
         public bool SageSynched
         {
-            get { return _authorised; }
-            set { _authorised = value; }
+            get { return _sageSynched; }
+            set { _sageSynched = value; }
         }
 
         public bool IsDelOut
