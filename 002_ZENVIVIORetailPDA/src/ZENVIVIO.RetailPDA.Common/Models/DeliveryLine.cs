@@ -164,26 +164,26 @@ namespace ZENVIVIO.RetailPDA.Models
 
             if (row.Table.Columns.Contains("OrderOuters"))
             {
-                this.OrderOuters = row["OrderOuters"] == null ? decimal.Zero :
+                this.OrderOuters = row.IsNull("OrderOuters") ? decimal.Zero :
                                                          decimal.Parse(row["OrderOuters"].ToString());
             }
             if (row.Table.Columns.Contains("OrderUnits"))
             {
-                this.OrderUnits = row["OrderUnits"] == null ? decimal.Zero :
+                this.OrderUnits = row.IsNull("OrderUnits") ? decimal.Zero :
                                                          decimal.Parse(row["OrderUnits"].ToString());
             }
             if (row.Table.Columns.Contains("OnDelivery"))
             {
-                OnDelivery = row["OnDelivery"] != null && Boolean.Parse(row["OnDelivery"].ToString());
+                OnDelivery = !row.IsNull("OnDelivery") && Boolean.Parse(row["OnDelivery"].ToString());
             }
             if (row.Table.Columns.Contains("OnOrder"))
             {
-                OnOrder = row["OnOrder"] != null && Boolean.Parse(row["OnOrder"].ToString());
+                OnOrder = !row.IsNull("OnOrder") && Boolean.Parse(row["OnOrder"].ToString());
             }
 
             if (row.Table.Columns.Contains("OrderCost"))
             {
-                OrderCost = row["OrderCost"] == null ? new decimal(0, 0, 0, false, 1) :
+                OrderCost = row.IsNull("OrderCost") ? new decimal(0, 0, 0, false, 1) :
                                                decimal.Parse(row["OrderCost"].ToString());
             }
 
