@@ -17,6 +17,7 @@ namespace ZENVIVIO.RetailPDA.Models
         {
             this.Title = groupDept.DeptName;
             this.ShortName = groupDept.DeptName[0].ToString();
+            this.GroupEntries = new ObservableCollection<IGroupDepartmentEntry>();
         }
 
         string _shortName;
