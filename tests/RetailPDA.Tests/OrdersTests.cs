@@ -123,6 +123,7 @@ namespace RetailPDA.Tests
                 app.Server.Table("Orders").Rows[0]["Status"] = "AUTHORISED"; // authorised meanwhile on the back office
             app.Do("type entOuters 2");
             app.Do("tap btnSave");
+            app.Do("answer OK");
             app.Do("enter entPLUID 5000159461122");
             app.WaitForScreen("lblDescription: CHOC BAR 50G");
             Assert.Single(Lines(app, "ORD0000001"));

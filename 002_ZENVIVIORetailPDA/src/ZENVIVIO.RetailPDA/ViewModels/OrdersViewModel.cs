@@ -20,6 +20,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         private bool _alreadyScanned;
         private bool _saveButtonEnable;
         private string pageCommand;
+        private bool _lastOrderUpdateSaved;
         public bool AlreadyScanned
         {
             get => _alreadyScanned;
@@ -622,6 +623,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     ol.Op = "DELETE";
                     SelectedOrderLine.Op = "DELETE";
                     await updateOrder(SelectedOrderLine);
+                    if (!_lastOrderUpdateSaved)
+                        return;
                     currLines.RemoveAt(linePos);
                     break;
                 }
@@ -699,6 +702,11 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             {
                 await GetCurrentOrderLines();
             }
+            if (CurrentOrderRecord.Lines == null)
+            {
+                await ActionSheetDisplayer.DisplayAlert("Error", "The lines for this order could not be loaded. Please try again", "OK");
+                return;
+            }
             foreach (IOrderLine l in CurrentOrderRecord.Lines)
             {
                 if (string.IsNullOrEmpty(((OrderLine)l).PLOFCode))
@@ -729,6 +737,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
         public async Task updateOrder(IOrderLine updateLine)
         {
+            _lastOrderUpdateSaved = false;
             SignalStrength = DependencyService.Get<IWifiSignalStrengthResult>().GetWifiStrength();
             IDataLayer DAL = GlobalData.DAL as IDataLayer;
             if (IsBusy)
@@ -760,6 +769,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     catch (Exception ex)
                     {
                         WRCommunication.AnalyticsLogException(ex);
+                        await ActionSheetDisplayer.DisplayAlert("Save Failed", "The order could not be updated. Please try again", "OK");
                     }
                 }
                 finally
@@ -781,6 +791,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
             if (orderSheet == null)
                 return;
+            _lastOrderUpdateSaved = true;
             IsBusy = true;
 
             OrderItemSaveSuccess = true;
@@ -960,6 +971,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     if (CurrentOrderRecord.InvoiceRef == null)
                         CurrentOrderRecord.InvoiceRef = CurrentOrderRecord.InvoiceRef;
                     await updateOrder(SelectedOrderLine);
+                    if (!_lastOrderUpdateSaved)
+                        return;
                     SelectedOrderLine = new OrderLine(CurrentOrderRecord.OrderID);
                     SaveButtonEnable = false;
                 }
