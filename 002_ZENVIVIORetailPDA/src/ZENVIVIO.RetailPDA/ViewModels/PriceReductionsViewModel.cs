@@ -678,7 +678,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
             }
 
-            mapModelToViewModel(pc);
+            if (pc != null)
+                mapModelToViewModel(pc);
 
             if (!keyboardPLU)
             {
@@ -897,6 +898,10 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                         WRCommunication.AnalyticsLogException(dt);
                         await ActionSheetDisplayer.DisplayAlert("Still waiting", "Press OK to retry", "OK");
                         retry = true;
+                    }
+                    catch (Exception ex)
+                    {
+                        WRCommunication.AnalyticsLogException(ex);
                     }
                 }
                 finally
