@@ -118,7 +118,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             Device.BeginInvokeOnMainThread(() =>
             {
                 GroupDeptList.ReplaceRange(gDeptList);
-                SelectedGroupDept = gDeptList[0] as GroupDeparmentEntry;
+                if (gDeptList.Count > 0) SelectedGroupDept = gDeptList[0] as GroupDeparmentEntry;
             });
             return gDeptList;
         }
@@ -171,7 +171,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             Device.BeginInvokeOnMainThread(() =>
             {
                 AvailableVATScales.ReplaceRange(vatScaleList);
-                SelectedVATRate = vatScaleList[0] as VATScaleEntry;
+                if (vatScaleList.Count > 0) SelectedVATRate = vatScaleList[0] as VATScaleEntry;
             });
             return vatScaleList;
         }
@@ -225,7 +225,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             Device.BeginInvokeOnMainThread(() =>
             {
                 AvailablePackSizes.ReplaceRange(packSizesList);
-                SelectedPackSize = packSizesList[0] as PLUPackSizeEntry;
+                if (packSizesList.Count > 0) SelectedPackSize = packSizesList[0] as PLUPackSizeEntry;
             });
             return packSizesList;
         }
@@ -280,7 +280,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             Device.BeginInvokeOnMainThread(() =>
                 {
                     AvailableLabelTypes.ReplaceRange(labelTypeList);
-                    SelectedLabelType = labelTypeList[0] as LabelType;
+                    if (labelTypeList.Count > 0) SelectedLabelType = labelTypeList[0] as LabelType;
                 });
             return labelTypeList;
         }
@@ -297,7 +297,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 listOfSuppliers = await DAL.GetSuppliers(supplierLookupID, "A");
                 IsBusy = false;
 
-                foreach (ISupplierLookup sl in listOfSuppliers) sl.SupplierName = sl.SupplierName.Trim();
+                foreach (ISupplierLookup sl in listOfSuppliers) if (sl.SupplierName != null) sl.SupplierName = sl.SupplierName.Trim();
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     AvailableSuppliers.ReplaceRange(listOfSuppliers);
@@ -306,8 +306,9 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 return listOfSuppliers;
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                WRCommunication.AnalyticsLogException(ex);
             }
             IsBusy = false;
             return null;
@@ -584,7 +585,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             {
                 if (Convert.ToDecimal(RetailPrice) > 0)
                 {
-                    Margin = DoFormat(((Convert.ToDecimal(RetailPrice) - VATRate) - Convert.ToDecimal(Cost)) / (Convert.ToDecimal(RetailPrice) - VATRate) * 100.0m);
+                    decimal netPrice = Convert.ToDecimal(RetailPrice) * 100.0m / (100.0m + VATRate);
+                    Margin = DoFormat((netPrice - Convert.ToDecimal(Cost)) / netPrice * 100.0m);
                 }
             }
             catch (FormatException formEx)
@@ -673,7 +675,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     catch (Exception ex)
                     {
                         WRCommunication.AnalyticsLogException(ex);
-                        continue;
+                        throw;
                     }
                 }
                 finally
@@ -742,7 +744,16 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         {
             await Task.Delay(10);
             
-            await mapProductDetails();
+            try
+            {
+                await mapProductDetails();
+            }
+            catch (Exception ex)
+            {
+                WRCommunication.AnalyticsLogException(ex);
+                await ActionSheetDisplayer.DisplayAlert("Error", "The product could not be saved", "OK");
+                return;
+            }
             MessagingCenter.Send<object>(this, "NewProductCreated");
         }
         #endregion
