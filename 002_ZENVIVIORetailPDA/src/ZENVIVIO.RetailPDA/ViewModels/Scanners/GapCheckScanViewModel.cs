@@ -17,6 +17,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
     public class GapCheckScanViewModel : ViewModel
     {
         bool isCurrentPLUActive;
+        bool gapCheckFailed;
 
         public GapCheckScanViewModel() : base()
         {
@@ -379,6 +380,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 catch (Exception ex)
                 {
                     WRCommunication.AnalyticsLogException(ex);
+                    await ActionSheetDisplayer.DisplayAlert("Lookup failed", "The product could not be looked up. Please try again", "OK");
                 }
                 finally
                 {
@@ -590,8 +592,9 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 return;
 
             IsBusy = true;
+            gapCheckFailed = false;
 
-            if (string.IsNullOrEmpty(PLUID))
+            if (string.IsNullOrEmpty(PLUID) || !ProductValidated)
             {
                 await ActionSheetDisplayer.DisplayAlert("No Barcode", "Please scan a barcode before attempting to do Gap Check", "OK");
                 IsBusy = false;
@@ -623,6 +626,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 catch (Exception ex)
                 {
                     WRCommunication.AnalyticsLogException(ex);
+                    gapCheckFailed = true;
+                    await ActionSheetDisplayer.DisplayAlert("Gap Check failed", "The Gap Check could not be submitted. Please try again", "OK");
                 }
                 finally
                 {
@@ -641,8 +646,11 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 }
             }
 
-            clearDataFields("");
-            clearAllFields();
+            if (!gapCheckFailed)
+            {
+                clearDataFields("");
+                clearAllFields();
+            }
             IsBusy = false;
         }
 
@@ -675,7 +683,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         public ICommand GapCheckCmd => gapCheckCmd ?? (gapCheckCmd = new Command(async () =>
         {
             await processGapCheck();
-            clearAllFields();
+            if (!gapCheckFailed)
+                clearAllFields();
         }));
 
         // Print Label
@@ -711,7 +720,16 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
             if (!string.IsNullOrEmpty(scanCode))
             {
-                await GlobalData.DAL.PrintPLULabel(scanCode);
+                try
+                {
+                    await GlobalData.DAL.PrintPLULabel(scanCode);
+                }
+                catch (Exception ex)
+                {
+                    WRCommunication.AnalyticsLogException(ex);
+                    await ActionSheetDisplayer.DisplayAlert("Print failed", "The label could not be printed. Please try again", "OK");
+                    return;
+                }
                 LabelPrintSuccess = true;
 
                 await WaitAndExecute(Convert.ToInt32(1300), () =>
