@@ -21,7 +21,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     _scanResult = value;
                 }
 
-                if (_scanResult.Text != null && _scanResult.Text.Length > 0)
+                if (_scanResult != null && _scanResult.Text != null && _scanResult.Text.Length > 0)
                 {
                 }
 
