@@ -9,9 +9,9 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         public SettingsViewModel()
         {
             if (Application.Current.Properties.ContainsKey("IPAddress"))
-                this.ServerIP = Application.Current.Properties["IPAddress"].ToString();
+                this.ServerIP = Application.Current.Properties["IPAddress"]?.ToString();
             if (Application.Current.Properties.ContainsKey("IPPort"))
-                this.ServerPort = Application.Current.Properties["IPPort"].ToString();
+                this.ServerPort = Application.Current.Properties["IPPort"]?.ToString();
         }
 
         private string _serverIP;
