@@ -510,10 +510,11 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 }
                 catch (Exception ex)
                 {
+                    CurrentAdjustmentRecord.AdjustUnits = 0.0M;
                     WRCommunication.AnalyticsLogException(ex);
                 }
-                IsBusyAdjusting = false;
             }
+            IsBusyAdjusting = false;
         }
 
         public async Task commitToList()
@@ -532,6 +533,11 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 return;
             }
 
+            if (CurrentAdjustmentRecord == null)
+            {
+                return;
+            }
+
             await UpdateAdjustmentTrans();
             if(CurrentAdjustmentRecord.AdjustUnits != 0.0M)
             {
@@ -541,6 +547,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
 
             clearDataFields("");
+            CurrentAdjustmentRecord = null;
         }
 
         #region Reset Commands
@@ -723,7 +730,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             if (GlobalData.SHOP_USES_PRICE_EMBEDDED == true && GlobalData.SHOP_USES_WEIGHT_EMBEDDED == false)
             {
                 decimal ScanValue = 0.0m;
-                if (Utilities.IsNonPLUBarcode(currentScanCode) && currentScanCode.Length > 12)
+                if (Utilities.IsNonPLUBarcode(currentScanCode) && currentScanCode.Length > 12 && pc.RetailPrice != 0.0M)
                 {
                     ScanValue = Convert.ToDecimal(Utilities.GetNonPLUBarcodePrice(currentScanCode)) / pc.RetailPrice;
                     ScanQuantity = ScanValue;
