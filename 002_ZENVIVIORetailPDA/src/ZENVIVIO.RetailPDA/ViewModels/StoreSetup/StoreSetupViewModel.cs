@@ -108,6 +108,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     catch (Exception ex1)
                     {
                         WRCommunication.AnalyticsLogException(ex1);
+                        _saveFailed = true;
                     }
                     if (ex != null)
                     {
@@ -185,6 +186,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     catch (Exception ex1)
                     {
                         WRCommunication.AnalyticsLogException(ex1);
+                        _saveFailed = true;
                     }
                     if (ex != null)
                     {
@@ -632,6 +634,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         private Boolean _productFoundinMasterList = false;
         private Boolean _isScannedProductActive = false;
         private Boolean _pricingSetup = false;
+        private bool _saveFailed = false;
+        private bool _lookupFailed = false;
 
         GlobalData.StoreSetupType _setupMode;
         public GlobalData.StoreSetupType SetupMode
@@ -809,6 +813,13 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
             }
 
+            if (_saveFailed)
+            {
+                _saveFailed = false;
+                await ActionSheetDisplayer.DisplayAlert("Product not saved", "Press OK to continue", "OK");
+                return;
+            }
+
             await AddStoreSetupShelfLabel(GlobalData.UNITID, CurrentShelfID, PLUID);
             var list = await GetLastScannedLabelList(CurrentShelfID);
             clearDataFields("");
@@ -841,6 +852,14 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
         private async Task ValidateProduct() 
         {
+            if (_lookupFailed)
+            {
+                _lookupFailed = false;
+                await ActionSheetDisplayer.DisplayAlert("Lookup failed", "Please scan again", "OK");
+                clearDataFields("");
+                return;
+            }
+
             if (!ProductLookupGood)
             {
                 CurrentScannedProduct = await GetPLUFromStoreSetupMaster(PLUID);
@@ -913,6 +932,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         {
 
             Exception ex = null;
+            _lookupFailed = false;
             IPriceCheck pcInterface = await GetBasicPLUDetails(scanCode);
             PriceCheck pcBasicDetails = pcInterface as PriceCheck;
 
@@ -951,6 +971,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     catch (Exception ex1)
                     {
                         WRCommunication.AnalyticsLogException(ex1);
+                        _lookupFailed = true;
                     }
                     if (ex != null)
                     {
