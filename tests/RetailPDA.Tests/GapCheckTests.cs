@@ -39,6 +39,9 @@ namespace RetailPDA.Tests
             app.WaitForAlert("Search too short");
             app.Do("answer OK");
             Assert.DoesNotContain("row:", app.Screen);
+            app.Do("back");
+            app.WaitFor<GapCheckScanPage>();
+            app.Do("tap DESC");
 
             app.Do("enter entPLUDesc COLA");
             app.WaitForScreen("row: 5449000000996 | COLA 330ML CAN");

@@ -223,6 +223,8 @@ namespace ZENVIVIO.RetailPDA.Views
 
                 ProductSearchViewModel pSearchVM = new ProductSearchViewModel();
 
+                MessagingCenter.Unsubscribe<object>(this, "ProductFromListSelected");
+
                 MessagingCenter.Subscribe<object>(this, "ProductFromListSelected", (_sender) =>
                 {
                     viewModel.PLUID = pSearchVM.SelectedPLUEntry.PLUID;
@@ -254,6 +256,8 @@ namespace ZENVIVIO.RetailPDA.Views
                     if (bRes)
                     {
                         ProductSetupView productSetupPage = new ProductSetupView(new ProductSetupViewModel(viewModel.PLUID.PadLeft(13, '0')));
+
+                        MessagingCenter.Unsubscribe<object>(this, "NewProductCreated");
 
                         MessagingCenter.Subscribe<object>(this, "NewProductCreated", async (_sender) =>
                         {
