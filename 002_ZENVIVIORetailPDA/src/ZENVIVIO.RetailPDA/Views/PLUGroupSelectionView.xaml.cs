@@ -50,7 +50,7 @@ namespace ZENVIVIO.RetailPDA.Views
             Entry entDeptNameSearch = FindByName<View>("entDeptNameSearch") as Entry;
             Entry entDeptCodeSearch = FindByName<View>("entDeptCodeSearch") as Entry;
 
-            if (entDeptCodeSearch.Text.Length > 0)
+            if (!string.IsNullOrEmpty(entDeptCodeSearch.Text))
             {
                 entDeptNameSearch.Text = "";
             }
