@@ -85,8 +85,13 @@ namespace ZENVIVIO.RetailPDA.Views
         protected async void ScanBarcode(Entry entry)
         {
             ZXingScannerPage scanPage = new ZXingScannerPage(null, null);
+            bool handled = false;
             scanPage.OnScanResult += (result) => Device.BeginInvokeOnMainThread(async () =>
             {
+                if (handled)
+                    return;
+                handled = true;
+                scanPage.IsScanning = false;
                 await this.Navigation.PopAsync();
                 entry.Text = result.Text;
                 entry.SendCompleted();
@@ -101,8 +106,13 @@ namespace ZENVIVIO.RetailPDA.Views
                 return;
             vm.CameraScanner = "";
             ZXingScannerPage scanPage = new ZXingScannerPage(null, null);
+            bool handled = false;
             scanPage.OnScanResult += (result) => Device.BeginInvokeOnMainThread(async () =>
             {
+                if (handled)
+                    return;
+                handled = true;
+                scanPage.IsScanning = false;
                 await page.Navigation.PopAsync();
                 await vm.SetCameraBarcode(result.Text);
             });
