@@ -348,7 +348,7 @@ namespace ZENVIVIO.RetailPDA.Views
                 {
                     new Setter { Property = Button.TextProperty, Value = "SAVE" },
                     new Setter { Property = VisualElement.StyleProperty, Value = LookupResource("standardButton") },
-                    new Setter { Property = VisualElement.IsEnabledProperty, Value = false }
+                    new Setter { Property = VisualElement.IsEnabledProperty, Value = true }
                 }
             });
             buttonBar.Children.Add(btnSave);
@@ -391,8 +391,10 @@ namespace ZENVIVIO.RetailPDA.Views
             }
 
             RetailViewModel.SelectedTransferLine.PLUID = entPLUID.Text;
-            RetailViewModel.SelectedTransferLine.Units = double.Parse(entUnits.Text);
-            RetailViewModel.SelectedTransferLine.Outers = double.Parse(entOuters.Text);
+            if (double.TryParse(entUnits.Text, out var units))
+                RetailViewModel.SelectedTransferLine.Units = units;
+            if (double.TryParse(entOuters.Text, out var outers))
+                RetailViewModel.SelectedTransferLine.Outers = outers;
 
             RetailViewModel.SelectedTransferLine.ScanTime = DateTime.Now;
 
