@@ -94,7 +94,7 @@ namespace ZENVIVIO.RetailPDA.Views
 
         public async void OnBackButtonPressed(object sender, EventArgs args)
         {
-            if (_transfersVM != null)
+            if (_transfersVM != null && !_transfersVM.IsBusy)
             {
                 _transfersVM.PropertyChanged -= Vm_PropertyChanged;
             }
