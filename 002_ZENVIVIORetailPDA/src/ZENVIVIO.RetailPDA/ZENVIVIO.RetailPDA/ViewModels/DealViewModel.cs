@@ -411,7 +411,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
             ReEnableScan();
 
-            if (pc != null & !pc.IsActiveProduct)
+            if (pc != null && !pc.IsActiveProduct)
             {
                 if (pc.Description.StartsWith("NOT ON FILE"))
                 {
@@ -431,7 +431,10 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 return;
             }
 
-            mapModelToViewModel(pc);
+            if (pc != null)
+            {
+                mapModelToViewModel(pc);
+            }
 
 
             ScanningStatus = !keyboardPLU ? "ScanningProcessed" : "ScanningProcessedK";
@@ -858,6 +861,10 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
                 CurrentRecord = dealForLine;
 
+                if (dealForLine.AllLines != null)
+                {
+                    dealLines.AddRange(dealForLine.AllLines);
+                }
                 var dealLineCount = dealLines.Count;
                 if (dealForLine.AllLines != null && dealLineCount > 0)
                 {
