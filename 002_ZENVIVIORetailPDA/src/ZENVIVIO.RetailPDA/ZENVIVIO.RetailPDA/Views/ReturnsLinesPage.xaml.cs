@@ -93,7 +93,7 @@ namespace ZENVIVIO.RetailPDA.Views
         {
             foreach (Models.IReturnLine rl in _returnsVM.CurrentReturnLines)
             {
-                if (_returnsVM.SelectedReturnLine.RecordID == rl.RecordID)
+                if (_returnsVM.SelectedReturnLine != null && _returnsVM.SelectedReturnLine.RecordID == rl.RecordID)
                 {
                     bool X = await DisplayAlert("Remove Item", "Are you sure you wish to remove this item -" + rl.PLUDescription + "- ?", "YES", "NO");
                     if (X)
