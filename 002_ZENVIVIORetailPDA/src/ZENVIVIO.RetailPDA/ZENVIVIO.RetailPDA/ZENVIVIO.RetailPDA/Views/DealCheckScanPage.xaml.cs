@@ -146,7 +146,7 @@ namespace ZENVIVIO.RetailPDA.Views
                     List<IDealCheck> dealCheckList = await viewModel.GetDealsByPLU(GlobalData.SITECODE,
                                                                                         viewModel.PLUID,
                                                                                         viewModel.FilterMode);
-                    int count = dealCheckList.Count;
+                    int count = dealCheckList?.Count ?? 0;
 
                     Button dealSelectConfirmButton = this.FindByName<View>("btnDealSelectConfirm") as Button;
                    
