@@ -1514,6 +1514,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 catch (Exception e)
                 {
                     WRCommunication.AnalyticsLogException(e);
+                    await ActionSheetDisplayer.DisplayAlert("Save Failed", "The delivery line could not be saved. Please try again.", "OK");
                 }
 
                 if (retry == 1)
@@ -1702,6 +1703,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     WRCommunication.AnalyticsLogException(new Exception("Delivery count check timeout exceeded"));
                     WRCommunication.AnalyticsLogException(ex);
                     retry = 1;
+                    await ActionSheetDisplayer.DisplayAlert("Still waiting", "Press OK to retry", "OK");
                     continue;
                 }
                 
