@@ -69,8 +69,6 @@ namespace ZENVIVIO.RetailPDA.Views
                     menuItem.IsVisible = true;
                 }
             }
-
-            cmdCurrentDeals.IsVisible = cmdFutureDeals.IsVisible = cmdExpiredDeals.IsVisible = cmdInactiveDeals.IsVisible = true;
         }
 
         public void OnBackButtonPressed(object sender, EventArgs args)
