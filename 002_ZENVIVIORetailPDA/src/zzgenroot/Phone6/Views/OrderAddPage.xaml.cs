@@ -114,6 +114,8 @@ namespace ZENVIVIO.RetailPDA.Views
 
         protected override async void OnAppearing()
         {
+            _ordersVM.PropertyChanged -= Vm_PropertyChanged;
+            _ordersVM.PropertyChanged += Vm_PropertyChanged;
             _ordersVM.OrderRef = "";
             Label lblOrderRef = this.FindByName<View>("lblOrderRef") as Label;
             Entry entOrderRef = this.FindByName<View>("entOrderRef") as Entry;
