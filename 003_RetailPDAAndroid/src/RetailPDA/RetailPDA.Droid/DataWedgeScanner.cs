@@ -24,7 +24,7 @@ namespace RetailPDA.Droid
 
         public void RemoveListener()
         {
-            if (receiver != null)
+            if (receiver != null && !receiver.Result.Task.IsCompleted)
                 Context.UnregisterReceiver(receiver);
             receiver = null;
         }
