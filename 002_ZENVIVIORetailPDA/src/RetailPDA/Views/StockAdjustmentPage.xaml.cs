@@ -52,6 +52,7 @@ namespace ZENVIVIO.RetailPDA.Views
 
         protected override void OnBindingContextChanged()
         {
+            base.OnBindingContextChanged();
             viewModel = BindingContext as StockAdjustViewModel;
             viewModel.PropertyChanged += Vm_PropertyChanged;
         }

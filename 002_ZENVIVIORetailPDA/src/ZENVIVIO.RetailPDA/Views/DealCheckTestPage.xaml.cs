@@ -34,6 +34,7 @@ namespace ZENVIVIO.RetailPDA.Views
 
         protected override void OnBindingContextChanged()
         {
+            base.OnBindingContextChanged();
             viewModel = BindingContext as DealViewModel;
             viewModel.PropertyChanged += Vm_PropertyChanged;
         }

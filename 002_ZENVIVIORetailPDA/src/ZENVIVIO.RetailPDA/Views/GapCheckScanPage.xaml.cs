@@ -241,6 +241,7 @@ namespace ZENVIVIO.RetailPDA.Views
 
         protected override void OnBindingContextChanged()
         {
+            base.OnBindingContextChanged();
             viewModel = this.BindingContext as GapCheckScanViewModel;
         }
 

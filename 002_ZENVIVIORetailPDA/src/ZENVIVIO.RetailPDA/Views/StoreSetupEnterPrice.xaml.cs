@@ -39,6 +39,7 @@ namespace ZENVIVIO.RetailPDA.Views
         }
         protected override void OnBindingContextChanged()
         {
+            base.OnBindingContextChanged();
             viewModel = BindingContext as StoreSetupViewModel;
         }
         void OnPriceTextChanged(object sender, TextChangedEventArgs e)

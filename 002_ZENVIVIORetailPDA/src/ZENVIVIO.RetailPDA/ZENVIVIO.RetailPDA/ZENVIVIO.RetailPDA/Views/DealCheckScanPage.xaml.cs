@@ -129,6 +129,7 @@ namespace ZENVIVIO.RetailPDA.Views
 
         protected override void OnBindingContextChanged()
         {
+            base.OnBindingContextChanged();
             viewModel = this.BindingContext as DealViewModel;
         }
 
