@@ -58,6 +58,8 @@ namespace ZENVIVIO.RetailPDA.Views
         }
         protected async override void OnAppearing()
         {
+            _transfersVM.PropertyChanged -= Vm_PropertyChanged;
+            _transfersVM.PropertyChanged += Vm_PropertyChanged;
             _transfersVM.TransfersNote = "";
             Entry entTransfersNote = this.FindByName("entTransfersNote") as Entry;
             entTransfersNote.Text = "";
