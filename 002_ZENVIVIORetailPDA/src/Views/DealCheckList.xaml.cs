@@ -93,6 +93,7 @@ namespace ZENVIVIO.RetailPDA.Views
 
                 ProductSearchViewModel pSearchVM = new ProductSearchViewModel();
 
+                MessagingCenter.Unsubscribe<object>(this, "ProductFromListSelected");
                 MessagingCenter.Subscribe<object>(this, "ProductFromListSelected", (_sender) => {
                     viewModel.PLUID = pSearchVM.SelectedPLUEntry.PLUID;
                     if (viewModel.KeyedBarcodeCompleteCmd.CanExecute(null)) { viewModel.KeyedBarcodeCompleteCmd.Execute(null); }

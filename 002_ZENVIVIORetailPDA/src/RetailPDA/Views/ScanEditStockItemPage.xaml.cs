@@ -225,6 +225,7 @@ namespace ZENVIVIO.RetailPDA.Views
 
 						if (setupNewProduct)
 						{
+							MessagingCenter.Unsubscribe<object>(this, "NewProductCreated");
 							MessagingCenter.Subscribe<object>(this, "NewProductCreated", (_sender) =>
 							{
 								if (_stockVM.KeyedBarcodeCompleteCmd.CanExecute(null))

@@ -334,6 +334,7 @@ namespace ZENVIVIO.RetailPDA.Views
                     if (createProduct)
                     {
                         var productSetupPage = new ProductSetupView(new ProductSetupViewModel(_deliveryVM.SelectedDeliveryLine.PLUID.PadLeft(13, '0')));
+                        MessagingCenter.Unsubscribe<Object>(this, "NewProductCreated");
                         MessagingCenter.Subscribe<Object>(this, "NewProductCreated", async (_sender) =>
                         {
                             if (_deliveryVM.KeyedBarcodeCompleteCmd.CanExecute(null))

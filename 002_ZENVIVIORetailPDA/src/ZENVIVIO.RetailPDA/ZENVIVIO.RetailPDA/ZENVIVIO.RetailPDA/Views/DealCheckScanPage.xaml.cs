@@ -110,6 +110,7 @@ namespace ZENVIVIO.RetailPDA.Views
                 descInputButton.IsEnabled = false;
 
                 ProductSearchViewModel pSearchVM = new ProductSearchViewModel();
+                MessagingCenter.Unsubscribe<object>(this, "ProductFromListSelected");
                 MessagingCenter.Subscribe<object>(this, "ProductFromListSelected",
                                                   _sender =>
                                                   {
