@@ -103,7 +103,7 @@ namespace ZENVIVIO.RetailPDA.Views
         {
             foreach (var s in _transfersVM.CurrentTransferLines)
             {
-                if (_transfersVM.SelectedTransferLine.RecordID == s.RecordID)
+                if (_transfersVM.SelectedTransferLine != null && _transfersVM.SelectedTransferLine.RecordID == s.RecordID)
                 {
                     if (await DisplayAlert("Remove Item", "Are you sure you wish to remove this item -" + s.PLUDescription + "- ?", "YES", "NO"))
                     {

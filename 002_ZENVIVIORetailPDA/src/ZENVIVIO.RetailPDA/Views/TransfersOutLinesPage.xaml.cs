@@ -80,7 +80,7 @@ namespace ZENVIVIO.RetailPDA.Views
         {
             foreach (ITransferLine transferLine in _transfersVM.CurrentTransferLines)
             {
-                if (_transfersVM.SelectedTransferLine.RecordID == transferLine.RecordID)
+                if (_transfersVM.SelectedTransferLine != null && _transfersVM.SelectedTransferLine.RecordID == transferLine.RecordID)
                 {
                     if (await DisplayAlert("Remove Item", "Are you sure you wish to remove this item -" + transferLine.PLUDescription + "- ?", "YES", "NO")
                         && _transfersVM.RemoveLineCmd.CanExecute(null))

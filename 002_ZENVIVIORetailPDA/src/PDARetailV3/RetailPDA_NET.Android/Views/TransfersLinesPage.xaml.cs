@@ -101,7 +101,7 @@ namespace ZENVIVIO.RetailPDA.Views
             // Get tapped line data
             foreach (ITransferLine tline in _transfersVM.CurrentTransferLines)
             {
-                if (_transfersVM.SelectedTransferLine.RecordID == tline.RecordID)
+                if (_transfersVM.SelectedTransferLine != null && _transfersVM.SelectedTransferLine.RecordID == tline.RecordID)
                 {
                     // Prompt for remove
                     var answer = await DisplayAlert("Remove Item", "Are you sure you wish to remove this item -" + tline.PLUDescription + "- ?", "YES", "NO");
