@@ -45,7 +45,7 @@ namespace ZENVIVIO.RetailPDA.Views
 
 			List<IPLULookupEntry> pluEntries = await _productSearchVM.GetProductsByDescription(entPLUDesc.Text);
 
-			var countValues = pluEntries.Count;
+			var countValues = pluEntries?.Count ?? 0;
 
 			ListView pluListView = this.FindByName<View>("PLUListView") as ListView;
 			Label lblChosenPLU = this.FindByName<View>("lblChosenPLU") as Label;
