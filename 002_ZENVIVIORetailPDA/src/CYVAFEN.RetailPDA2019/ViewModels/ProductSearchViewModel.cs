@@ -14,7 +14,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         #region constructor
         public ProductSearchViewModel()
         {
-            MatchingPLUs = new _ObservableCollection<IPLULookupEntry>();
+            MatchingPLUs = new ObservableRangeCollection<IPLULookupEntry>();
             this.Initialization = InitializationAsync();
         }
         public Task Initialization { get; private set; }
@@ -50,7 +50,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     {
                         StartBusyTimer();
                         pluList = await DAL.GetPluDetailsByDescription(filterDescription);
-                        this.MatchingPLUs = new _ObservableCollection<IPLULookupEntry>();                       //This triggers
+                        this.MatchingPLUs = new ObservableRangeCollection<IPLULookupEntry>();                       //This triggers
                         this.MatchingPLUs.ReplaceRange(pluList);            //This doesn't trigger
                     }
                     #region Exception handling
@@ -152,7 +152,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        public _ObservableCollection<IPLULookupEntry> MatchingPLUs
+        public ObservableRangeCollection<IPLULookupEntry> MatchingPLUs
         {
             set
             {
@@ -164,7 +164,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 return matchingPLUs;
             }
         }
-        _ObservableCollection<IPLULookupEntry> matchingPLUs;
+        ObservableRangeCollection<IPLULookupEntry> matchingPLUs;
 
         static string DoFormat(decimal myNumber)
         {

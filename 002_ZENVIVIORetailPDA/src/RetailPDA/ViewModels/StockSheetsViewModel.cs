@@ -68,13 +68,13 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         public StockSheetsViewModel()
         {
             ProductDescription = string.Empty;
-            OpenSheets = new _ObservableCollection<IStockSheet>();
-            CurrentStockSheetLines = new _ObservableCollection<IStockSheetLine>();
+            OpenSheets = new ObservableRangeCollection<IStockSheet>();
+            CurrentStockSheetLines = new ObservableRangeCollection<IStockSheetLine>();
             ScanQuantity = 0;
             RequiresQuantity = true;
             ProductValidated = false;
-            GroupList = new _ObservableCollection<IGroupDepartmentEntry>();
-            SelectedGroup = new _ObservableCollection<object>();
+            GroupList = new ObservableRangeCollection<IGroupDepartmentEntry>();
+            SelectedGroup = new ObservableRangeCollection<object>();
             StockSheetListEditEnabled = false;
             SelectedGroup.CollectionChanged += MyObjectsSelected_CollectionChanged;
         }
@@ -113,13 +113,13 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         private bool _stockItemSaveSuccess;
         private bool _thisUnitOnly;
         private bool _enableSaveButton;
-        private _ObservableCollection<IStockSheet> openSheets;
-        private _ObservableCollection<IStockSheetLine> currentStockSheetLines;
-        _ObservableCollection<IGroupDepartmentEntry> groupList;
-        _ObservableCollection<ObservableGroupCollection<string, IGroupDepartmentEntry>> _groupedData;
-        _ObservableCollection<Object> _selectedGroup;
+        private ObservableRangeCollection<IStockSheet> openSheets;
+        private ObservableRangeCollection<IStockSheetLine> currentStockSheetLines;
+        ObservableRangeCollection<IGroupDepartmentEntry> groupList;
+        ObservableRangeCollection<ObservableGroupCollection<string, IGroupDepartmentEntry>> _groupedData;
+        ObservableRangeCollection<Object> _selectedGroup;
         private ICommand printLabelCmd;
-        private _ObservableCollection<ILabelType> _labelTypes;
+        private ObservableRangeCollection<ILabelType> _labelTypes;
         private ILabelType _selectedLabelType;
         private bool _labelPrintSuccess;
         private bool _printingRequested;
@@ -213,7 +213,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
                 if (sheetForLine.Lines == null || sheetForLine.Lines.Count == 0)
                 {
-                    CurrentStockSheetLines = new _ObservableCollection<IStockSheetLine>();
+                    CurrentStockSheetLines = new ObservableRangeCollection<IStockSheetLine>();
                 }
 
                 if (sheetForLine.Lines != null)
@@ -578,7 +578,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 OnPropertyChanged();
             }
         }
-        public _ObservableCollection<IStockSheet> OpenSheets
+        public ObservableRangeCollection<IStockSheet> OpenSheets
         {
             get => openSheets;
             set
@@ -587,7 +587,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 OnPropertyChanged();
             }
         }
-        public _ObservableCollection<IStockSheetLine> CurrentStockSheetLines
+        public ObservableRangeCollection<IStockSheetLine> CurrentStockSheetLines
         {
             get => currentStockSheetLines;
             set
@@ -612,7 +612,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 }
             }
         }
-        public _ObservableCollection<IGroupDepartmentEntry> GroupList
+        public ObservableRangeCollection<IGroupDepartmentEntry> GroupList
         {
             get => groupList;
             set
@@ -621,7 +621,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 OnPropertyChanged();
             }
         }
-        public _ObservableCollection<ObservableGroupCollection<string, IGroupDepartmentEntry>> GroupedData
+        public ObservableRangeCollection<ObservableGroupCollection<string, IGroupDepartmentEntry>> GroupedData
         {
             get => _groupedData;
             set
@@ -630,7 +630,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 OnPropertyChanged();
             }
         }
-        public _ObservableCollection<Object> SelectedGroup
+        public ObservableRangeCollection<Object> SelectedGroup
         {
             get => _selectedGroup;
             set
@@ -674,7 +674,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 ((Command)PrintLabelCmd).ChangeCanExecute();
             }
         }
-        public _ObservableCollection<ILabelType> LabelTypes
+        public ObservableRangeCollection<ILabelType> LabelTypes
         {
             get => _labelTypes;
             set
@@ -828,7 +828,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
         public void clearStockSheetLines()
         {
-            CurrentStockSheetLines = new _ObservableCollection<IStockSheetLine>();
+            CurrentStockSheetLines = new ObservableRangeCollection<IStockSheetLine>();
         }
 
         private void mapStockLineModelToViewModel(IStockSheetLine line)
@@ -1249,7 +1249,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                             SelectedGroup.ReplaceRange(selectedGroup);
                         }
                       
-                        SelectedGroup = new _ObservableCollection<Object>();
+                        SelectedGroup = new ObservableRangeCollection<Object>();
                         SelectedGroup.CollectionChanged += MyObjectsSelected_CollectionChanged;
 
                         PageCommand = "AddSheet";

@@ -334,8 +334,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 OnPropertyChanged("CurrentOrderRecord");
             }
         }
-        private _ObservableCollection<IOrderLine> _currentOrderLines;
-        public _ObservableCollection<IOrderLine> CurrentOrderLines
+        private ObservableRangeCollection<IOrderLine> _currentOrderLines;
+        public ObservableRangeCollection<IOrderLine> CurrentOrderLines
         {
             get => _currentOrderLines;
             set
@@ -354,8 +354,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 OnPropertyChanged("SelectedSupplier");
             }
         }
-        private _ObservableCollection<ISupplierLookup> supplierList;
-        public _ObservableCollection<ISupplierLookup> SupplierList
+        private ObservableRangeCollection<ISupplierLookup> supplierList;
+        public ObservableRangeCollection<ISupplierLookup> SupplierList
         {
             get => supplierList;
             set
@@ -364,8 +364,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 OnPropertyChanged("SupplierList");
             }
         }
-        private _ObservableCollection<IOrder> openOrders;
-        public _ObservableCollection<IOrder> OpenOrders
+        private ObservableRangeCollection<IOrder> openOrders;
+        public ObservableRangeCollection<IOrder> OpenOrders
         {
             get => openOrders;
             set
@@ -374,8 +374,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 OnPropertyChanged("OpenOrders");
             }
         }
-        private _ObservableCollection<IPLUPackSizeEntry> availablePackSizes;
-        public _ObservableCollection<IPLUPackSizeEntry> AvailablePackSizes
+        private ObservableRangeCollection<IPLUPackSizeEntry> availablePackSizes;
+        public ObservableRangeCollection<IPLUPackSizeEntry> AvailablePackSizes
         {
             get => availablePackSizes;
             set
@@ -492,11 +492,11 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         public OrdersViewModel()
         {
             ProductDescription = string.Empty;
-            CurrentOrderLines = new _ObservableCollection<IOrderLine>();
-            OpenOrders = new _ObservableCollection<IOrder>();
-            SupplierList = new _ObservableCollection<ISupplierLookup>();
+            CurrentOrderLines = new ObservableRangeCollection<IOrderLine>();
+            OpenOrders = new ObservableRangeCollection<IOrder>();
+            SupplierList = new ObservableRangeCollection<ISupplierLookup>();
             SelectedSupplier = new SupplierLookup("","");            
-            AvailablePackSizes = new _ObservableCollection<IPLUPackSizeEntry>();
+            AvailablePackSizes = new ObservableRangeCollection<IPLUPackSizeEntry>();
             EnableToggleUnits = GlobalData.ALLOW_ORDER_IN_UNITS;
 
         }
@@ -506,7 +506,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             AlreadyScanned = false;
             SaveButtonEnable = false;
             UnitsActivated = false;
-            AvailablePackSizes = new _ObservableCollection<IPLUPackSizeEntry>();
+            AvailablePackSizes = new ObservableRangeCollection<IPLUPackSizeEntry>();
             if (GlobalData.usesDLScanner)
             {
                 DependencyService.Get<IBarcodeStringResult>().RemoveListener();
@@ -593,7 +593,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 if (returnedOL.Lines == null || returnedOL.Lines.Count == 0)
                 {
                     // clear the list if it is currently populated
-                    CurrentOrderLines = new _ObservableCollection<IOrderLine>();
+                    CurrentOrderLines = new ObservableRangeCollection<IOrderLine>();
                 }
                 if (returnedOL.Lines != null && returnedOL.Lines.Count > 0)
                 {

@@ -27,10 +27,10 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        private _ObservableCollection<IMenuTileDetails> _menuTiles;
+        private ObservableRangeCollection<IMenuTileDetails> _menuTiles;
 
         // the main menu's tiles; set after the page is bound, so it notifies
-        public _ObservableCollection<IMenuTileDetails> MenuTiles
+        public ObservableRangeCollection<IMenuTileDetails> MenuTiles
         {
             get
             {

@@ -28,7 +28,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         string _mergedStockLevel;
         bool _scanningProgress;
         bool _dismissScanner;
-        _ObservableCollection<IReason> scanTypes;
+        ObservableRangeCollection<IReason> scanTypes;
         string _scanTypeDescription;
 
         ICommand camScanCmd, scanTypeChangedCmd, reductionCmd, newRetailPriceEnteredCmd, newPercentReductionEnteredCmd, keyedBarcodeCompleteCmd;
@@ -39,7 +39,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             this.ProductDescription = "";
             RetailPriceNew = "0.0";
             LabelsToPrint = "1";
-            ScanTypes = new _ObservableCollection<IReason>();
+            ScanTypes = new ObservableRangeCollection<IReason>();
             ReductionSuccess = false;
             WifiPrintingOn = GlobalData.WIRELESS_PRINTER_ENABLED;
 
@@ -546,7 +546,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        public _ObservableCollection<IReason> ScanTypes
+        public ObservableRangeCollection<IReason> ScanTypes
         {
             get { return scanTypes; }
             set

@@ -21,11 +21,11 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
         public ProductScanViewModel()
         {
-            this.PValues = new _ObservableCollection<ICustomScan>();
+            this.PValues = new ObservableRangeCollection<ICustomScan>();
             this.StartScanning();
         }
 
-        public _ObservableCollection<ICustomScan> PValues { get; }
+        public ObservableRangeCollection<ICustomScan> PValues { get; }
 
         private string _pluid = "";
 

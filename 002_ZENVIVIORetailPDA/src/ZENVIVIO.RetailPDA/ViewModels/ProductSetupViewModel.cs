@@ -23,12 +23,12 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         private String _deptCodeSearch;
         private string _deptNameSearch;
         private int _deptNameSearchIndex;
-        private _ObservableCollection<IVATScaleEntry> availableVATScales;
-        private _ObservableCollection<ISupplierLookup> availableSuppliers;
-        private _ObservableCollection<IPLUPackSizeEntry> availablePackSizes;
-        private _ObservableCollection<ILabelType> availableLabelTypes;
-        private _ObservableCollection<IGroupDepartmentEntry> groupDeptList;
-        private _ObservableCollection<ObservableGroupCollection<String, IGroupDepartmentEntry>> _groupedData;
+        private ObservableRangeCollection<IVATScaleEntry> availableVATScales;
+        private ObservableRangeCollection<ISupplierLookup> availableSuppliers;
+        private ObservableRangeCollection<IPLUPackSizeEntry> availablePackSizes;
+        private ObservableRangeCollection<ILabelType> availableLabelTypes;
+        private ObservableRangeCollection<IGroupDepartmentEntry> groupDeptList;
+        private ObservableRangeCollection<ObservableGroupCollection<String, IGroupDepartmentEntry>> _groupedData;
 
         public ProductSetupViewModel(String pluid)
         {
@@ -45,12 +45,12 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             MinStock = 0.0m;
             PLUOuterSizeID = string.Empty;
 
-            AvailableVATScales = new _ObservableCollection<IVATScaleEntry>();
-            AvailableSuppliers = new _ObservableCollection<ISupplierLookup>();
-            AvailablePackSizes = new _ObservableCollection<IPLUPackSizeEntry>();
-            AvailableLabelTypes = new _ObservableCollection<ILabelType>();
-            GroupDeptList = new _ObservableCollection<IGroupDepartmentEntry>();
-            GroupedData = new _ObservableCollection<ObservableGroupCollection<String, IGroupDepartmentEntry>>();
+            AvailableVATScales = new ObservableRangeCollection<IVATScaleEntry>();
+            AvailableSuppliers = new ObservableRangeCollection<ISupplierLookup>();
+            AvailablePackSizes = new ObservableRangeCollection<IPLUPackSizeEntry>();
+            AvailableLabelTypes = new ObservableRangeCollection<ILabelType>();
+            GroupDeptList = new ObservableRangeCollection<IGroupDepartmentEntry>();
+            GroupedData = new ObservableRangeCollection<ObservableGroupCollection<String, IGroupDepartmentEntry>>();
 
             Initialization = InitializationAsync();
         }
@@ -83,7 +83,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                         gDeptList = await DAL.GetPLUGroupsDepartments();
                         if (deptCodeFilter.Length > 0) gDeptList = gDeptList.Where(p => p.DeptCode.StartsWith(deptCodeFilter)).ToList() as List<IGroupDepartmentEntry>;
                         else if (filter.Length > 0) gDeptList = gDeptList.Where(p => p.DeptName.StartsWith(filter)).ToList() as List<IGroupDepartmentEntry>;
-                        GroupedData = new _ObservableCollection<ObservableGroupCollection<string, IGroupDepartmentEntry>>();
+                        GroupedData = new ObservableRangeCollection<ObservableGroupCollection<string, IGroupDepartmentEntry>>();
                         GroupedData.ReplaceRange(
                             gDeptList.
                             OrderBy(p => p.DeptName).
@@ -449,7 +449,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         }
 
 
-        public _ObservableCollection<IVATScaleEntry> AvailableVATScales
+        public ObservableRangeCollection<IVATScaleEntry> AvailableVATScales
         {
             get
             {
@@ -462,7 +462,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        public _ObservableCollection<ISupplierLookup> AvailableSuppliers
+        public ObservableRangeCollection<ISupplierLookup> AvailableSuppliers
         {
             get
             {
@@ -475,7 +475,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        public _ObservableCollection<IPLUPackSizeEntry> AvailablePackSizes
+        public ObservableRangeCollection<IPLUPackSizeEntry> AvailablePackSizes
         {
             get
             {
@@ -488,7 +488,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        public _ObservableCollection<ILabelType> AvailableLabelTypes
+        public ObservableRangeCollection<ILabelType> AvailableLabelTypes
         {
             get
             {
@@ -501,7 +501,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        public _ObservableCollection<IGroupDepartmentEntry> GroupDeptList
+        public ObservableRangeCollection<IGroupDepartmentEntry> GroupDeptList
         {
             get
             {
@@ -514,7 +514,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        public _ObservableCollection<ObservableGroupCollection<String, IGroupDepartmentEntry>> GroupedData
+        public ObservableRangeCollection<ObservableGroupCollection<String, IGroupDepartmentEntry>> GroupedData
         {
             get
             {

@@ -267,8 +267,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        private _ObservableCollection<IReason> scanTypes;
-        public _ObservableCollection<IReason> ScanTypes
+        private ObservableRangeCollection<IReason> scanTypes;
+        public ObservableRangeCollection<IReason> ScanTypes
         {
             get { return scanTypes; }
             set
@@ -343,8 +343,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        private _ObservableCollection<IStockAdjustment> adjustmentLines;
-        public _ObservableCollection<IStockAdjustment> AdjustmentLines
+        private ObservableRangeCollection<IStockAdjustment> adjustmentLines;
+        public ObservableRangeCollection<IStockAdjustment> AdjustmentLines
         {
             get { return adjustmentLines; }
             set
@@ -442,8 +442,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         public StockAdjustViewModel()
         {
             ProductDescription = string.Empty;
-            AdjustmentLines = new _ObservableCollection<IStockAdjustment>();
-            ScanTypes = new _ObservableCollection<IReason>();
+            AdjustmentLines = new ObservableRangeCollection<IStockAdjustment>();
+            ScanTypes = new ObservableRangeCollection<IReason>();
             ScanQuantity = 0.1M;
             RequiresQuantity = true;
             PickerEnabled = false;
@@ -543,7 +543,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             {
                 AdjustmentLines.Add(CurrentAdjustmentRecord);
 
-                AdjustmentLines = new _ObservableCollection<IStockAdjustment>(AdjustmentLines.OrderByDescending(i => i.AdjustDateTime));
+                AdjustmentLines = new ObservableRangeCollection<IStockAdjustment>(AdjustmentLines.OrderByDescending(i => i.AdjustDateTime));
             }
 
             clearDataFields("");

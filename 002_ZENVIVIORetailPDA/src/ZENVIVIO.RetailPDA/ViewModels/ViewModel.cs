@@ -231,7 +231,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        public _ObservableCollection<Grouping<string, IPLULookupEntry>> GroupedMatches { get; } = new _ObservableCollection<Grouping<string, IPLULookupEntry>>();
+        public ObservableRangeCollection<Grouping<string, IPLULookupEntry>> GroupedMatches { get; } = new ObservableRangeCollection<Grouping<string, IPLULookupEntry>>();
 
         private IPLULookupEntry selectedProduct;
 

@@ -69,7 +69,7 @@ namespace ZENVIVIO.RetailPDA.Views
             }
 
             //Binds list of menu tile to view
-            priceCheckViewModel.MenuTiles = new Helpers._ObservableCollection<Models.IMenuTileDetails>();
+            priceCheckViewModel.MenuTiles = new Helpers.ObservableRangeCollection<Models.IMenuTileDetails>();
             //If super user, show all the menu tiles
             if (!isSuperUser) { allMenus = allowedMenuTiles; }
             priceCheckViewModel.MenuTiles.ReplaceRange(allMenus);

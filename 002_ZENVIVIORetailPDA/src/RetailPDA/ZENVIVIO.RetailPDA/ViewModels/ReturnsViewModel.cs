@@ -307,8 +307,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         }
       }
 
-    private _ObservableCollection<IReturnLine> currentReturnLines;
-    public _ObservableCollection<IReturnLine> CurrentReturnLines
+    private ObservableRangeCollection<IReturnLine> currentReturnLines;
+    public ObservableRangeCollection<IReturnLine> CurrentReturnLines
       {
       get { return currentReturnLines; }
       set
@@ -401,8 +401,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         }
       }
 
-    private _ObservableCollection<ISupplierLookup> supplierList;
-    public _ObservableCollection<ISupplierLookup> SupplierList
+    private ObservableRangeCollection<ISupplierLookup> supplierList;
+    public ObservableRangeCollection<ISupplierLookup> SupplierList
       {
       get { return supplierList; }
       set
@@ -412,8 +412,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         }
       }
 
-    private _ObservableCollection<IReturn> openReturns;
-    public _ObservableCollection<IReturn> OpenReturns
+    private ObservableRangeCollection<IReturn> openReturns;
+    public ObservableRangeCollection<IReturn> OpenReturns
       {
       get { return openReturns; }
       set
@@ -580,9 +580,9 @@ namespace ZENVIVIO.RetailPDA.ViewModels
     public ReturnsViewModel()
       {
       ProductDescription = string.Empty;
-      CurrentReturnLines = new _ObservableCollection<IReturnLine>();
-      OpenReturns = new _ObservableCollection<IReturn>();
-      SupplierList = new _ObservableCollection<ISupplierLookup>();
+      CurrentReturnLines = new ObservableRangeCollection<IReturnLine>();
+      OpenReturns = new ObservableRangeCollection<IReturn>();
+      SupplierList = new ObservableRangeCollection<ISupplierLookup>();
       SelectedSupplier = new SupplierLookup("", "");
       ScanQuantity = 0;
       }
@@ -684,7 +684,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         if (returnForLine.Lines != null && returnForLine.Lines.Count > 0)
           returnForLine.Lines = new List<IReturnLine>(returnForLine.Lines.OrderByDescending(i => i.RecordID));
 
-        if ((returnForLine.Lines == null) || returnForLine.Lines.Count == 0) CurrentReturnLines = new _ObservableCollection<IReturnLine>();
+        if ((returnForLine.Lines == null) || returnForLine.Lines.Count == 0) CurrentReturnLines = new ObservableRangeCollection<IReturnLine>();
 
         if (returnForLine.Lines != null && returnForLine.Lines.Count > 0)
           Device.BeginInvokeOnMainThread(() =>

@@ -265,8 +265,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        private _ObservableCollection<IReason> scanTypes;
-        public _ObservableCollection<IReason> ScanTypes
+        private ObservableRangeCollection<IReason> scanTypes;
+        public ObservableRangeCollection<IReason> ScanTypes
         {
             get => scanTypes;
             set

@@ -20,7 +20,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
         public StoreSetupViewModel()
         {
-            ScannedShelfLabels = new _ObservableCollection<IStoreSetupLabelEntry>();
+            ScannedShelfLabels = new ObservableRangeCollection<IStoreSetupLabelEntry>();
             Initialization = InitializationAsync();
             StartScanning();
         }
@@ -238,7 +238,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     {
                         StartBusyTimer();
                         scannedLabelList = await DAL.GetStoreSetupLastScannedPLUs(GlobalData.UNITID, shelfID);
-                        ScannedShelfLabels = new _ObservableCollection<IStoreSetupLabelEntry>();
+                        ScannedShelfLabels = new ObservableRangeCollection<IStoreSetupLabelEntry>();
                         ScannedShelfLabels.ReplaceRange(scannedLabelList);
                     }
                     catch (DALTimeoutException e)
@@ -653,8 +653,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
         }
 
-        private _ObservableCollection<IStoreSetupLabelEntry> scannedShelfLabels;
-        public _ObservableCollection<IStoreSetupLabelEntry> ScannedShelfLabels
+        private ObservableRangeCollection<IStoreSetupLabelEntry> scannedShelfLabels;
+        public ObservableRangeCollection<IStoreSetupLabelEntry> ScannedShelfLabels
         {
             get
             {

@@ -19,15 +19,15 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
         private Services.DataLayer.IDataLayer DAL;
 
-        private _ObservableCollection<IDealCheck> matchingDeals;
-        private _ObservableCollection<DealTestLine> testLines;
+        private ObservableRangeCollection<IDealCheck> matchingDeals;
+        private ObservableRangeCollection<DealTestLine> testLines;
 
         private bool _dismissScanner;
 
 
         private bool _productRepeatScan;
 
-        private _ObservableCollection<IReason> scanTypes;
+        private ObservableRangeCollection<IReason> scanTypes;
 
         private string _scanTypeDescription;
 
@@ -48,7 +48,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
         private IScanExtractLine _currentScan;
 
-        private _ObservableCollection<DealTestLine> _currentPromotionLines;
+        private ObservableRangeCollection<DealTestLine> _currentPromotionLines;
 
         private List<DealTestLine> _currentTestLines;
 
@@ -60,9 +60,9 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         public DealViewModel()
         {
             ProductDescription = "";
-            CurrentPromotionLines = new _ObservableCollection<DealTestLine>();
-            MatchingDeals = new _ObservableCollection<IDealCheck>();
-            TestLines = new _ObservableCollection<DealTestLine>();
+            CurrentPromotionLines = new ObservableRangeCollection<DealTestLine>();
+            MatchingDeals = new ObservableRangeCollection<IDealCheck>();
+            TestLines = new ObservableRangeCollection<DealTestLine>();
 
             DealCheckSuccess = false;
             FilterMode = "ALL";
@@ -106,7 +106,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        public _ObservableCollection<IDealCheck> MatchingDeals
+        public ObservableRangeCollection<IDealCheck> MatchingDeals
         {
             get { return matchingDeals; }
             set
@@ -117,7 +117,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         }
 
 
-        public _ObservableCollection<DealTestLine> TestLines
+        public ObservableRangeCollection<DealTestLine> TestLines
         {
             get { return testLines; }
             set
@@ -296,7 +296,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        public _ObservableCollection<IReason> ScanTypes
+        public ObservableRangeCollection<IReason> ScanTypes
         {
             get { return scanTypes; }
             set
@@ -702,7 +702,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
                         dealList = await DAL.getDealDetailsByPLU(strSiteId, strPLUID, strfilter);
 
-                        MatchingDeals = new _ObservableCollection<IDealCheck>();
+                        MatchingDeals = new ObservableRangeCollection<IDealCheck>();
                         MatchingDeals.ReplaceRange(dealList);
 
                     }
@@ -795,7 +795,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        public _ObservableCollection<DealTestLine> CurrentPromotionLines
+        public ObservableRangeCollection<DealTestLine> CurrentPromotionLines
         {
             get { return _currentPromotionLines; }
             set
@@ -872,7 +872,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 }
                 if (dealForLine.AllLines != null && dealLineCount == 0)
                 {
-                    CurrentPromotionLines = new _ObservableCollection<DealTestLine>();
+                    CurrentPromotionLines = new ObservableRangeCollection<DealTestLine>();
                 }
 
                 if (dealForLine.AllLines != null && dealLineCount > 0 && dealLines != null && dealLines.Count > 0)

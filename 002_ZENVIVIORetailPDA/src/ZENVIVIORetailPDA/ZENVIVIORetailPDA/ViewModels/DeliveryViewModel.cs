@@ -33,7 +33,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         private string deliveryID;
 
         private IDelivery _currentDeliveryRecord;
-        private _ObservableCollection<IDeliveryLine> _currentDeliveryLines;
+        private ObservableRangeCollection<IDeliveryLine> _currentDeliveryLines;
         private string _deliveryRef;
         private string _matchTypeDescription;
         private bool _authorizeSuccess;
@@ -41,12 +41,12 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         private IDeliveryLine _selectedDeliveryLine;
 
         private ISupplierLookup selectedSupplier;
-        private _ObservableCollection<ISupplierLookup> supplierList;
-        private _ObservableCollection<IDelivery> openDeliverys;
-        private _ObservableCollection<IOrder> orderListForDeliveries;
-        private _ObservableCollection<IDeliveryLine> deliveryByOrderSummaryList;
+        private ObservableRangeCollection<ISupplierLookup> supplierList;
+        private ObservableRangeCollection<IDelivery> openDeliverys;
+        private ObservableRangeCollection<IOrder> orderListForDeliveries;
+        private ObservableRangeCollection<IDeliveryLine> deliveryByOrderSummaryList;
 
-        private _ObservableCollection<IPLUPackSizeEntry> availablePackSizes;
+        private ObservableRangeCollection<IPLUPackSizeEntry> availablePackSizes;
         private IOrder _currentOrderForDelivery;
         private string _deliveryDetailsTitle;
         private string _deliveryMenuOptionValue;
@@ -76,13 +76,13 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         {
             ProductDescription = string.Empty;                       
 
-            CurrentDeliveryLines = new _ObservableCollection<IDeliveryLine>();
-            OpenDeliverys = new _ObservableCollection<IDelivery>();
-            SupplierList = new _ObservableCollection<ISupplierLookup>();
-            OrderListForDeliveries = new _ObservableCollection<IOrder>();
-            DeliveryByOrderSummaryList = new _ObservableCollection<IDeliveryLine>();
+            CurrentDeliveryLines = new ObservableRangeCollection<IDeliveryLine>();
+            OpenDeliverys = new ObservableRangeCollection<IDelivery>();
+            SupplierList = new ObservableRangeCollection<ISupplierLookup>();
+            OrderListForDeliveries = new ObservableRangeCollection<IOrder>();
+            DeliveryByOrderSummaryList = new ObservableRangeCollection<IDeliveryLine>();
 
-            AvailablePackSizes = new _ObservableCollection<IPLUPackSizeEntry>();
+            AvailablePackSizes = new ObservableRangeCollection<IPLUPackSizeEntry>();
             SelectedSupplier = new SupplierLookup("", "");
             
             ScanQuantity = 0;
@@ -177,7 +177,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                         new List<IDeliveryLine>(delivery.Lines.OrderByDescending(i => i.RecordID));
                 if ((delivery.Lines == null) || (delivery.Lines.Count == 0))
                 {
-                  CurrentDeliveryLines = new _ObservableCollection<IDeliveryLine>();  
+                  CurrentDeliveryLines = new ObservableRangeCollection<IDeliveryLine>();  
                 }
 
                 if ((delivery.Lines != null) && (delivery.Lines.Count > 0))
@@ -728,7 +728,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        public _ObservableCollection<IDeliveryLine> CurrentDeliveryLines
+        public ObservableRangeCollection<IDeliveryLine> CurrentDeliveryLines
         {
             get
             {
@@ -855,7 +855,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        public _ObservableCollection<ISupplierLookup> SupplierList
+        public ObservableRangeCollection<ISupplierLookup> SupplierList
         {
             get
             {
@@ -868,7 +868,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        public _ObservableCollection<IDelivery> OpenDeliverys
+        public ObservableRangeCollection<IDelivery> OpenDeliverys
         {
             get
             {
@@ -881,7 +881,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        public _ObservableCollection<IOrder> OrderListForDeliveries
+        public ObservableRangeCollection<IOrder> OrderListForDeliveries
         {
             get
             {
@@ -894,7 +894,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        public _ObservableCollection<IDeliveryLine> DeliveryByOrderSummaryList
+        public ObservableRangeCollection<IDeliveryLine> DeliveryByOrderSummaryList
         {
             get
             {
@@ -907,7 +907,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
         
-        public _ObservableCollection<IPLUPackSizeEntry> AvailablePackSizes
+        public ObservableRangeCollection<IPLUPackSizeEntry> AvailablePackSizes
         {
             get
             {

@@ -30,9 +30,9 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         {
             this.ProductDescription = "";
 
-            CurrentTransferLines = new _ObservableCollection<ITransferLine>();
-            OpenTransfers = new _ObservableCollection<ITransfer>();
-            TransferSiteList = new _ObservableCollection<ITransferSite>();
+            CurrentTransferLines = new ObservableRangeCollection<ITransferLine>();
+            OpenTransfers = new ObservableRangeCollection<ITransfer>();
+            TransferSiteList = new ObservableRangeCollection<ITransferSite>();
             SelectedTransferSite = new TransferSite();
             // Reset the Count on the Running Total Scan
             this.ScanQuantity = 0;
@@ -138,7 +138,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
                 if (transf.Lines == null || transf.Lines.Count == 0)
                 {
-                    CurrentTransferLines = new _ObservableCollection<ITransferLine>();
+                    CurrentTransferLines = new ObservableRangeCollection<ITransferLine>();
                 }
                 if (transf.Lines != null && transf.Lines.Count > 0)
                 {
@@ -518,11 +518,11 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 OnPropertyChanged("CurrentTransfersRecord");
             }
         }
-        private _ObservableCollection<ITransferLine> currentTransferLines;
+        private ObservableRangeCollection<ITransferLine> currentTransferLines;
         /// <summary>
         /// Gets the lines of the current Transfer in play
         /// </summary>
-        public _ObservableCollection<ITransferLine> CurrentTransferLines
+        public ObservableRangeCollection<ITransferLine> CurrentTransferLines
         {
             get { return currentTransferLines; }
             set
@@ -632,11 +632,11 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 OnPropertyChanged("SelectedSupplier");
             }
         }
-        private _ObservableCollection<ITransferSite> transferSiteList;
+        private ObservableRangeCollection<ITransferSite> transferSiteList;
         /// <summary>
         /// Gets the list of sites for Transfers to be sent to
         /// </summary>
-        public _ObservableCollection<ITransferSite> TransferSiteList
+        public ObservableRangeCollection<ITransferSite> TransferSiteList
         {
             get { return transferSiteList; }
             set
@@ -646,11 +646,11 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        private _ObservableCollection<ITransfer> openTransfers;
+        private ObservableRangeCollection<ITransfer> openTransfers;
         /// <summary>
         /// Gets the list of Open Transfers
         /// </summary>
-        public _ObservableCollection<ITransfer> OpenTransfers
+        public ObservableRangeCollection<ITransfer> OpenTransfers
         {
             get { return openTransfers; }
             set

@@ -29,8 +29,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         public StockWastageViewModel()
         {
             ProductDescription = string.Empty;
-            WastageLines = new _ObservableCollection<IWastage>();
-            ScanTypes = new _ObservableCollection<IReason>();
+            WastageLines = new ObservableRangeCollection<IWastage>();
+            ScanTypes = new ObservableRangeCollection<IReason>();
             ScanQuantity = 0.0m;
             RequiresQuantity = true;
             PickerEnabled = false;
@@ -110,7 +110,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 return;
             WastageLines.Add(CurrentWastageRecord);
 
-            WastageLines = new _ObservableCollection<IWastage>(
+            WastageLines = new ObservableRangeCollection<IWastage>(
                                 WastageLines.OrderByDescending(i => i.WastageDateTime));
         }
 
@@ -338,8 +338,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        _ObservableCollection<IReason> scanTypes;
-        public _ObservableCollection<IReason> ScanTypes
+        ObservableRangeCollection<IReason> scanTypes;
+        public ObservableRangeCollection<IReason> ScanTypes
         {
             get { return scanTypes; }
             set
@@ -423,8 +423,8 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             }
         }
 
-        _ObservableCollection<IWastage> wastageLines;
-        public _ObservableCollection<IWastage> WastageLines
+        ObservableRangeCollection<IWastage> wastageLines;
+        public ObservableRangeCollection<IWastage> WastageLines
         {
             get { return wastageLines; }
             set

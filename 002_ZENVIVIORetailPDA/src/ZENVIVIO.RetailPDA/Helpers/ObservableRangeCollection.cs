@@ -5,13 +5,13 @@ namespace ZENVIVIO.RetailPDA.Helpers
     using System.Collections.Specialized;
 
     // an ObservableCollection whose whole content can be replaced with one change notification
-    public class _ObservableCollection<T> : ObservableCollection<T>
+    public class ObservableRangeCollection<T> : ObservableCollection<T>
     {
-        public _ObservableCollection()
+        public ObservableRangeCollection()
         {
         }
 
-        public _ObservableCollection(IEnumerable<T> collection)
+        public ObservableRangeCollection(IEnumerable<T> collection)
             : base(collection)
         {
         }
