@@ -95,8 +95,8 @@ namespace ZENVIVIO.RetailPDA.Views
             {
                 if (_returnsVM.SelectedReturnLine != null && _returnsVM.SelectedReturnLine.RecordID == rl.RecordID)
                 {
-                    bool X = await DisplayAlert("Remove Item", "Are you sure you wish to remove this item -" + rl.PLUDescription + "- ?", "YES", "NO");
-                    if (X)
+                    bool answer = await DisplayAlert("Remove Item", "Are you sure you wish to remove this item -" + rl.PLUDescription + "- ?", "YES", "NO");
+                    if (answer)
                     {
                         if (_returnsVM.RemoveLineCmd.CanExecute(null)) _returnsVM.RemoveLineCmd.Execute(null);
                     }
