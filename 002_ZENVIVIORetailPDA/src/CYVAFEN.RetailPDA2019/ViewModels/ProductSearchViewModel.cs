@@ -98,7 +98,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             {
                 if (pluList?.Count > 0)
                 {
-                    SelectedPLUEntry = (IPLULookupEntry)pluList[0] as PLULookupEntry;
+                    SelectedPLUEntry = pluList[0] as PLULookupEntry;
                 }
             });
             return pluList;

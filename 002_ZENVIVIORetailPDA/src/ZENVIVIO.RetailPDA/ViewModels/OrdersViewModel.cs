@@ -516,7 +516,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         public async Task<List<ISupplierLookup>> GetSupplierList(string supplierLookupID)
         {
             List<ISupplierLookup> listOfSuppliers = new List<ISupplierLookup>();
-            DAL = GlobalData.DAL as IDataLayer;
+            DAL = GlobalData.DAL;
             IsBusy = true;
             try
             {
@@ -554,7 +554,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         {
             List<IOrder> ordersList = new List<IOrder>();
             IsBusy = true;
-            DAL = GlobalData.DAL as IDataLayer;
+            DAL = GlobalData.DAL;
 
             try
             {
@@ -579,7 +579,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             IsBusy = true;
             if (CurrentOrderLines != null)
                 CurrentOrderLines.Clear();
-            DAL = GlobalData.DAL as IDataLayer;
+            DAL = GlobalData.DAL;
             try
             {
                 IOrder returnedOL = await DAL.GetOrderLines(CurrentOrderRecord);
@@ -715,7 +715,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     return;
                 }
             }
-            DAL = GlobalData.DAL as IDataLayer;
+            DAL = GlobalData.DAL;
             IsBusy = true;
             bool authorised = true;
             try
@@ -739,7 +739,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         {
             _lastOrderUpdateSaved = false;
             SignalStrength = DependencyService.Get<IWifiSignalStrengthResult>().GetWifiStrength();
-            IDataLayer DAL = GlobalData.DAL as IDataLayer;
+            IDataLayer DAL = GlobalData.DAL;
             if (IsBusy)
                 return;
             IsBusy = true;
@@ -813,7 +813,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         public async Task GetOrderTotals()
         {
             SignalStrength = DependencyService.Get<IWifiSignalStrengthResult>().GetWifiStrength();
-            IDataLayer DAL = GlobalData.DAL as IDataLayer;
+            IDataLayer DAL = GlobalData.DAL;
             if (IsBusy)
                 return;
             IsBusy = true;
@@ -866,7 +866,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         public async Task GetOrderCounts()
         {
             SignalStrength = DependencyService.Get<IWifiSignalStrengthResult>().GetWifiStrength();
-            IDataLayer DAL = GlobalData.DAL as IDataLayer;
+            IDataLayer DAL = GlobalData.DAL;
             if (IsBusy)
                 return;
             IsBusy = true;
@@ -1104,7 +1104,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
         public override async Task processScanCode(string scanCode, bool keyboardPLU = false)
         {
             SignalStrength = DependencyService.Get<IWifiSignalStrengthResult>().GetWifiStrength();
-            IDataLayer DAL = GlobalData.DAL as IDataLayer;
+            IDataLayer DAL = GlobalData.DAL;
             if (IsBusy)
                 return;
             IsBusy = true;

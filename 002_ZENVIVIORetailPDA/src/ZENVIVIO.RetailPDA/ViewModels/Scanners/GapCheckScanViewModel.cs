@@ -612,7 +612,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     await DAL.GapCheckProcess(gc);
                     GapCheckSuccess = true;
 
-                    await WaitAndExecute(Convert.ToInt32(1300), () =>
+                    await WaitAndExecute(1300, () =>
                     {
                         this.GapCheckSuccess = false;
                     });
@@ -732,7 +732,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                 }
                 LabelPrintSuccess = true;
 
-                await WaitAndExecute(Convert.ToInt32(1300), () =>
+                await WaitAndExecute(1300, () =>
                 {
                     this.LabelPrintSuccess = false;
                 });
