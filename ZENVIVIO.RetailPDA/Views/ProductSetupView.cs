@@ -4,7 +4,7 @@ using ZENVIVIO.RetailPDA.ViewModels;
 
 namespace ZENVIVIO.RetailPDA.Views
 {
-    // the new product page's code-behind; its layout is built in ProductSetupOmConstruct.xaml.cs
+    // the new product page's code-behind; its layout is built in ProductSetupView.Layout.cs
     public partial class ProductSetupView : Interfaces.IDisplayActionSheet
     {
         private Grid controlGrid;
