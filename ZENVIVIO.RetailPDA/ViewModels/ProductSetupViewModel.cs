@@ -585,7 +585,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
             {
                 if (Convert.ToDecimal(RetailPrice) > 0)
                 {
-                    decimal netPrice = Convert.ToDecimal(RetailPrice) * 100.0m / (100.0m + VATRate);
+                    decimal netPrice = Convert.ToDecimal(RetailPrice) - Utilities.GetVATAdded(VATRate, Convert.ToDecimal(RetailPrice));
                     Margin = DoFormat((netPrice - Convert.ToDecimal(Cost)) / netPrice * 100.0m);
                 }
             }
