@@ -125,7 +125,16 @@ namespace ZENVIVIO.RetailPDA.ViewModels
 
             GlobalData.DAL = this.DAL;
 
-            await this.DAL.Connect();
+            try
+            {
+                await this.DAL.Connect();
+            }
+            catch (Exception)
+            {
+                this.IsBusy = false;
+                await Application.Current.MainPage.DisplayAlert("Connection failed", "The server could not be reached. Please try again", "OK");
+                return;
+            }
 
             await this.processUserLogin(this.UserName);
 

@@ -25,12 +25,18 @@ namespace RetailPDA.Tests
         }
 
         [Fact]
-        public void WrongPasswordIsRefusedAndStaysOnTheLoginPage()
+        public void WrongPasswordOrAnUnreachableServerIsRefusedAndStaysOnTheLoginPage()
         {
             using var app = new AppSession(null);
             app.Login("100", "9999");
             var alert = app.WaitForAlert("wrong login details");
             app.Do("answer " + alert.Buttons[0]);
+            Assert.IsType<LoginPageT>(app.Page);
+
+            app.Server.Stop();
+            app.Login("100", "1234");
+            app.WaitForAlert("could not be reached");
+            app.Do("answer OK");
             Assert.IsType<LoginPageT>(app.Page);
         }
     }
