@@ -376,6 +376,7 @@ namespace ZENVIVIO.RetailPDA.ViewModels
                     catch (Exception ex1)
                     {
                         WRCommunication.AnalyticsLogException(ex1);
+                        _lookupFailed = true;
                     }
                     if (ex != null)
                     {
